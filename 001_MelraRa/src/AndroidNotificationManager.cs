@@ -1,0 +1,6 @@
+/// <summary>
+/// Singleton with no members.
+/// </summary>
+public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
+{
+}

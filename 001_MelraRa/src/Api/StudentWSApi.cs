@@ -1,0 +1,9 @@
+namespace Api
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	internal class StudentWSApi
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using Api.Types;
+
+namespace Api
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class TeacherWSApi
+	{
+	}
+}

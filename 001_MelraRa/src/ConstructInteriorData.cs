@@ -1,0 +1,7 @@
+/// <summary>
+/// Empty record type.
+/// </summary>
+public class ConstructInteriorData
+{
+    
+}

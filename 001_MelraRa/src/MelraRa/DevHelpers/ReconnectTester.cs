@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace MelraRa.DevHelpers
+{
+  /// <summary>
+  /// Empty component for development builds.
+  /// </summary>
+  public class ReconnectTester : MonoBehaviour
+  {
+  }
+}

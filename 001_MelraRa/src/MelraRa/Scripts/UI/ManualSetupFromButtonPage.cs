@@ -1,0 +1,6 @@
+using MelraRa.UI;
+
+namespace MelraRa.Scripts.UI {
+    internal class ManualSetupFromButtonPage : Page {
+    }
+}

@@ -1,0 +1,24 @@
+using NaughtyAttributes;
+using Tymski;
+using TMPro;
+using DG.Tweening;
+using UnityEngine;
+using TeacherPro.Split;
+using School.CommandObject;
+using TeacherPro.StudentItem;
+using MelraRa.WiFiHelpers;
+using I2.Loc;
+using School;
+
+namespace MelraRa.UI
+{
+    /// <summary>
+    /// Result of looking for a device; None means no look has happened yet.
+    /// </summary>
+    public enum AbacusState
+    {
+        None,
+        NotFound,
+        Connected,
+    }
+}

@@ -1,0 +1,9 @@
+using Api;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace MelraRa.WebSocketApi.Types {
+    internal class SequanceEvent : WsApiBase {
+        public string hashSequence;
+    }
+}

@@ -1,0 +1,12 @@
+using Sound.iOS;
+using UnityEngine;
+
+namespace MelraRa.WiFiHelpers
+{
+	/// <summary>
+	/// Inherits all behaviour from MacOSHelper unchanged.
+	/// </summary>
+	internal class IOSHelper : MacOSHelper
+	{
+	}
+}

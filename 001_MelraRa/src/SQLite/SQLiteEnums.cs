@@ -1,0 +1,21 @@
+namespace SQLite
+{
+    /// <summary>
+    /// Whether creating a table made a new table or migrated an existing one.
+    /// </summary>
+    public enum CreateTableResult
+    {
+        Created,
+        Migrated
+    }
+
+    /// <summary>
+    /// Kind of row change reported to listeners.
+    /// </summary>
+    public enum NotifyTableChangedAction
+    {
+        Insert,
+        Update,
+        Delete
+    }
+}

@@ -1,0 +1,13 @@
+namespace Unity.Cloud.UserReporting.Client
+{
+    /// <summary>
+    /// Automatic collects metrics by itself, Manual waits for explicit calls, and Disabled collects
+    /// none.
+    /// </summary>
+    public enum MetricsGatheringMode
+    {
+        Automatic,
+        Manual,
+        Disabled
+    }
+}
