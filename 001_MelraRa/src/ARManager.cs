@@ -11,6 +11,32 @@ public class ARManager : MonoBehaviour
     AssetBundle currentBundle;
 
     public string testBundleUrl;
+
+    /// <summary>
+    /// Shows the animation of the card with this AR code. A card the pupil has not been given
+    /// stays locked; testBundleUrl, when set, stands in for the card's bundle.
+    /// </summary>
+    public void LoadAnimation(int arCode)
+    {
+        CardResponse card = Singleton<PuzzleManager>.I.GetCard(arCode);
+        lockGameObject.SetActive(card == null);
+        if (card == null)
+            return;
+
+        // A bundle cannot be loaded twice, so the one shown before is let go first.
+        if (currentBundle != null)
+        {
+            currentBundle.Unload(true);
+            currentBundle = null;
+        }
+
+        loading.SetActive(true);
+        if (string.IsNullOrEmpty(testBundleUrl))
+            Session.I.RequestAssetBundle(card, FinishedLoadingAnimation);
+        else
+            Session.I.RequestAssetBundle(testBundleUrl, card.version, FinishedLoadingAnimation);
+    }
+
     void FinishedLoadingAnimation(AssetBundle bundle)
     {
         currentBundle = bundle;

@@ -1,5 +1,4 @@
 using System;
-using E_SorobanEmulator;
 using Lean.Transition;
 using TMPro;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using AR.Utils;
 using NaughtyAttributes;
 using School;
-using School.Persistence;
-using School.Training.AlvovexTraining;
 using System;
 using System.Linq;
 using UnityEngine;

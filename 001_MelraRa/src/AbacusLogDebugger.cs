@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using AR.RemoteFileLoader.RequestsProcessing;
 using UnityEngine;
 using Utils;
 using Debug = Utils.DebugEx;

@@ -1,10 +1,7 @@
-using BridgeExtension;
 using ObnoLio.UI;
 using MelraRa;
 using Lean.Gui;
-using WebGLSupport;
 using JetBrains.Annotations;
-using Magnetar.Webos;
 using UnityEngine;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Api;
 using School;
-using School.Utils;
 using TeacherPro;
 using TeacherPro.Lessons;
 using UnityEngine;

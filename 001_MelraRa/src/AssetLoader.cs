@@ -134,7 +134,7 @@ public class AssetLoader : MonoBehaviour
     {
         if (Caching.ClearCache())
         {
-            Log("Asset bundles cache cleared");
+            DebugEx.Log("Asset bundles cache cleared");
             return true;
         }
 
@@ -390,7 +390,7 @@ public class AssetLoader : MonoBehaviour
         {
             if (versionTooOld) DebugEx.LogWarning($"Bundle version is too old! Current version: {versions[1]}, required minimum version: {minBundleVersion}");
             UseDefaultBundles();
-            Log("USING DEFAULT BUNDLES");
+            DebugEx.Log("USING DEFAULT BUNDLES");
 
             yield break;
         }
@@ -400,7 +400,7 @@ public class AssetLoader : MonoBehaviour
         yield return new WaitUntil(() => Caching.ready);
 
         var request = UnityWebRequestAssetBundle.GetAssetBundle(uri[0], versions[0]);
-        Log($"GetAssetBundle: {uri[0]}");
+        DebugEx.Log($"GetAssetBundle: {uri[0]}");
 
         needProgress = true;
         Api.ApiHelper.StartCoroutine(Progress(request));
@@ -499,7 +499,7 @@ public class AssetLoader : MonoBehaviour
 
             if (Singleton<UIPrimeController>.CheckInstance()) Singleton<UIPrimeController>.I.loadingPanel.Refresh(progress);
 
-            if (Utils.DevConfig.IsTestMode) Log($"Assets loading: {progress * 100f}");
+            if (Utils.DevConfig.IsTestMode) DebugEx.Log($"Assets loading: {progress * 100f}");
 
             yield return new WaitForEndOfFrame();
         }

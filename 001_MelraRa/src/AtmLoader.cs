@@ -12,12 +12,12 @@ public class AtmLoader : Clickable
     {
         // Clicks are ignored while the AR scene is loaded and its camera sits anywhere but the
         // default place.
-        if (SceneManager.GetSceneByName("AR").isLoaded && SceneCamera.Instance.CurrentCameraPlace != CameraPlace.Default)
+        if (SceneManager.GetSceneByName("AR").isLoaded && SceneCamera.Instance.CurrentCameraPlace != SceneCameraPlace.PreGame)
         {
             return;
         }
 
-        if (!Session.I.IsBusyPlaying && School.NewRoomController.mode == School.NewRoomController.QrMode.all)
+        if (!Session.I.IsBusyPlaying && School.NewRoomController.mode == School.Mode.Default)
         {
             UIPrimeController.I.ShowARPanel(false);
             ShowAtm();

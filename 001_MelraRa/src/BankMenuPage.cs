@@ -1,4 +1,5 @@
 using Api.Types.Bank;
+using MelraRa.Helpers;
 using TMPro;
 using UnityEngine;
 using Utils;

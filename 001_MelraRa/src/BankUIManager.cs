@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Api.Types;
 using Api.Types.Bank;
 
+using MelraRa.Helpers;
 using MelraRa.UI;
 
 using JetBrains.Annotations;

@@ -1,4 +1,3 @@
-using E_SorobanEmulator;
 using NaughtyAttributes;
 using UnityEngine;
 

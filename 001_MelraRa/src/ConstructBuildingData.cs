@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds coins remaining after construction.
 /// </summary>
-public class ConstructBuildingData : MonoBehaviour
+public class ConstructBuildingData
 {
     public int remainingCoins;
 }

@@ -148,8 +148,8 @@ public class ESMonitorItem : MonoBehaviour
             logs.RemoveAt(0);
         }
 
-        // Exception and any higher log type also mark the ping as unknown.
-        if (type >= WSLogType.Exception)
+        // Error and any higher log type also mark the ping as unknown.
+        if (type >= WSLogType.Error)
         {
             this.UpdatePing(-1);
         }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using School;
 using UnityEngine;
 
 /// <summary>

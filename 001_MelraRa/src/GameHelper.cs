@@ -24,14 +24,14 @@ public static class GameHelper
     /// the current text is kept.
     /// </summary>
     public static void UpdateTextLanguage(GameObject parent = null) {
-        TextMeshProUGUI[] objTmp = SorobanUtility.FindAllObjectsOfType<TextMeshProUGUI>(parent);
+        TextMeshProUGUI[] objTmp = SorobanUtility.FindAllObjectsOfType<TextMeshProUGUI>(parent).ToArray();
 
         for (int i = 0; i < objTmp.Length; i++) {
             string str = Session.GetLanguageString(objTmp[i].name);
             if (str.Length > 0) objTmp[i].text = str;
         }
 
-        UnityEngine.UI.Text[] objText = SorobanUtility.FindAllObjectsOfType<UnityEngine.UI.Text>(parent);
+        UnityEngine.UI.Text[] objText = SorobanUtility.FindAllObjectsOfType<UnityEngine.UI.Text>(parent).ToArray();
 
         for (int i = 0; i < objText.Length; i++) {
             string str = Session.GetLanguageString(objText[i].name);
@@ -45,7 +45,7 @@ public static class GameHelper
     /// Scenes in the build settings load directly. Any other name fetches the Firebase config,
     /// downloads the scene and then loads config.sceneName, not sceneName.
     /// </summary>
-    public static void SceneLoad(string sceneName, Action<AsyncOperation> returnAction) {
+    public static void SceneLoad(string sceneName, Action<AsyncOperation> returnAction = null) {
         Utils.DebugEx.Log("SceneLoad: " + sceneName);
         List<string> scenesInBuilding = new List<string>();
         for (int i = 0; i < SceneManager.sceneCountInBuildSettings; i++) {

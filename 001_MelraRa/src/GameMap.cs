@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Bounds = Billiard.Bounds;
 
 /// <summary>
 /// Places player and school markers on the UI map from world positions.

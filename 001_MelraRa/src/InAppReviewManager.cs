@@ -2,7 +2,6 @@ using NaughtyAttributes;
 using System;
 using System.Collections;
 using Utils;
-using Utils.PlayerPrefs;
 
 /// <summary>
 /// Offers a store review once per install, only on iOS or Android, for signed-in users, and only

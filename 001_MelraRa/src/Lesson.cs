@@ -37,7 +37,7 @@ public class Lesson : IEquatable<Lesson>
     /// <summary>
     /// GetHashCode is not overridden, so hashed collections do not use this equality.
     /// </summary>
-    public override bool Equals(Object obj)
+    public override bool Equals(object obj)
     {
         return Equals(obj as Lesson);
     }

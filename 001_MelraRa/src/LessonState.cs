@@ -127,7 +127,7 @@ public class LessonState
         {
             case "hands": type = TypeAction.Hands; break;
             case "abacus": type = TypeAction.Abacus; break;
-            case "abacusE": type = TypeAction.AbacusE; break;
+            case "abacuse": type = TypeAction.AbacusE; break;
             case "mind": type = TypeAction.Mind; break;
             case "audio": type = TypeAction.Audio; break;
             case "control": type = TypeAction.Control; break;

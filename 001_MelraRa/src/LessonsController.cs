@@ -2,7 +2,6 @@ using System;
 using Api;
 using Api.Types;
 using AR;
-using AR.RemoteFileLoader;
 using School;
 using System.Collections;
 using System.Collections.Generic;
@@ -234,7 +233,7 @@ public class LessonsController : Singleton<LessonsController>
         }
     }
     
-    public void EndLesson(bool result)
+    public void EndLesson(bool result = false)
     {
         controlAudio.StopAudio();
         Action onEnd = null;

@@ -17,8 +17,8 @@ public class MailSender : Singleton<MailSender>
         this.callback = callback;
         SmtpClient client = new SmtpClient
         {
-            Host = "mail.quizmail.example",
-            Port = 25025,
+            Host = ApplicationEx.TryGetCmdArg("smtpHost", out var host) ? host : "mail.quizmail.example",
+            Port = ApplicationEx.TryGetCmdArg("smtpPort", out var port) ? int.Parse(port) : 25025,
             EnableSsl = true,
             DeliveryMethod = SmtpDeliveryMethod.Network,
             UseDefaultCredentials = false,
@@ -43,7 +43,7 @@ public class MailSender : Singleton<MailSender>
         // The subject is carried through as the token shown in completion logs.
         string userState = subject;
         client.SendAsync(message, userState);
-        message.Dispose();
+        // Not disposed here: SendAsync writes the message only after connecting, and a disposed message fails the send.
     }
 
 

@@ -14,7 +14,7 @@ public abstract class MultiplyGame : IGame
 	
 	protected GameType gameType;
 
-	protected object host;
+	protected UISorobanMultiplyPanel host;
 	protected GameSettings gameSettings;
 	
 	protected ActiveCallbacks activeCallbacks;
@@ -39,7 +39,7 @@ public abstract class MultiplyGame : IGame
 	/// </summary>
 	public virtual void Init(params object[] args)
 	{
-		host = args[0];
+		host = (UISorobanMultiplyPanel) args[0];
 		gameSettings = (GameSettings) args[1];
 		activeCallbacks = (ActiveCallbacks) args[2];
 		currentResponse = (SequenceMultiplyResponse) args[3];

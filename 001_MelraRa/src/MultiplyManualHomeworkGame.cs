@@ -127,7 +127,7 @@ public class MultiplyManualHomeworkGame : MultiplyGame
 
         host.Finish(GameStat.empty);
         // The returned homework response is not used here.
-        var response = Singleton<HomeworkController>.I.ContinueManualHomework();
+        Singleton<HomeworkController>.I.ContinueManualHomework();
         return true;
     }
 }

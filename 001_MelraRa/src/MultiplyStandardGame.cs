@@ -85,7 +85,7 @@ public class MultiplyStandardGame : MultiplyGame
             {
                 beads += CorrectAnswerBonus.WinStreakBonusAmount;
                 Singleton<SorobanAnimator>.I.Dance(0, host);
-                Singleton<CatBehaviorManager>.I.FeedCat();
+                Singleton<School.CatBehaviorManager>.I.FeedCat();
             }
             else
             {

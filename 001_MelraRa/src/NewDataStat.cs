@@ -74,7 +74,7 @@ public class NewDataStat : Singleton<NewDataStat>
   /// Game key is date_name_calculate_gameType_digits_speed, such as "date_Ann_1_2_3_0.5"; the day
   /// key stops after calculate.
   /// </summary>
-  public void SetSaveKey(bool checkKey, bool checkSaves)
+  public void SetSaveKey(bool checkKey = false, bool checkSaves = true)
   {
     _key = DateTime.Today.ToShortDateString() +
            "_" + _name +

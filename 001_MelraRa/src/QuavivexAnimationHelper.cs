@@ -96,7 +96,7 @@ public class QuavivexAnimationHelper : Singleton<QuavivexAnimationHelper>
 
         if (currentGame != null && currentGame.gameType == GameType.Mult)
         {
-            var operations = TProUIManager.I.GetPanel<GamePanel>().currentMultOperations;
+            var operations = TeacherPro.TProUIManager.I.GetPanel<TeacherPro.GamePanel>().currentMultOperations;
             currentMultExample = $"{operations[0].GetNumber()}×{operations[1].GetNumber()}";
             currentMultResult = operations[0].GetNumber() * operations[1].GetNumber();
         }

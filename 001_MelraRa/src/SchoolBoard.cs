@@ -5,12 +5,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AR;
-using AR.Api;
 using Tymski;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using Play;
 using Api.Types;
 using TMPro;
 

@@ -13,10 +13,10 @@ public class SchoolSign : Clickable
                 return;
 
         // The school loads only when the sign alone was hit, by a logged-in user who is not busy
-        // playing, while the mode is Other.
+        // playing, while the mode is Default.
         if (components != null && components.Length == 1 && components[0] == transform
                                 && !Session.I.IsGuest && !Session.I.IsBusyPlaying
-                                && School.NewRoomController.mode == School.Mode.Other)
+                                && School.NewRoomController.mode == School.Mode.Default)
         {
             UIPublicPanel.I.ToggleSocialButton(false);
             Session.I.LoadSchool(School.Mode.Default);

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
-using Boomlagoon.JSON;
 using UnityEngine;
 using Utils;
 

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Api;
 using Api.Types;
-using AR.Types;
 using AR.Utils;
-using AR.Utils.Extensions;
 using JetBrains.Annotations;
 using Gallerex.Coffee.AssetSystem;
 using UnityEngine;
@@ -15,7 +13,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using SimpleJSON;
 using Utils;
-using Utils.Extensions;
 using CanBeNullAttribute = JetBrains.Annotations.CanBeNullAttribute;
 using Debug = UnityEngine.Debug;
 using Environment = System.Environment;
@@ -1390,7 +1387,7 @@ public class Session : Singleton<Session>
 
     #region Start game methods
 
-    public void InitLoadingGamingScene(Profile profile)
+    public void InitLoadingGamingScene(Profile profile = null)
     {
         Singleton<UIPrimeController>.I.GoLoadingPanel(true);
         AuthUser user = null;
@@ -1534,7 +1531,7 @@ public class Session : Singleton<Session>
         PauseTimer();
     }
 
-    public void SetHomeworkId(GameType gameType, string idStr)
+    public void SetHomeworkId(GameType gameType, string idStr = "")
     {
         homeworkIds[(int)gameType] = idStr;
     }
@@ -1780,9 +1777,8 @@ public class Session : Singleton<Session>
     }
     public static bool TestVar3
     {
-        get => false;
-        // The getter always returns false; the setter only updates the backing field and raises
-        // OnOnlineChanged when the value changes.
+        get => _testVar3;
+        // The setter raises OnOnlineChanged when the value changes.
         set
         {
             var isChange = _testVar3 != value;

@@ -1,9 +1,7 @@
 using Cinemachine;
-using DialogueEditor;
 using System.Collections;
 using UnityEngine;
 using SimpleInputNamespace;
-using Cinemachine.Utility;
 using UnityStandardAssets.Characters.ThirdPerson;
 using UnityEngine.EventSystems;
 using Utils;

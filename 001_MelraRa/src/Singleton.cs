@@ -18,8 +18,53 @@ public class Singleton<T> : UnityEngine.MonoBehaviour where T : UnityEngine.Obje
     {
         get
         {
+            // A subclass that declares its own Awake hides the one below, and Unity then never
+            // calls it; the slot is filled here instead from the live object in the scene.
+            if (_instance == null)
+            {
+                _instance = FindObjectOfType<T>();
+            }
             return _instance;
         }
+    }
+
+    /// <summary>
+    /// The live instance, or a new object holding one when none exists.
+    /// </summary>
+    public static T AutoInstance
+    {
+        get
+        {
+            if (Instance == null)
+            {
+                _instance = new UnityEngine.GameObject(typeof(T).Name).AddComponent(typeof(T)) as T;
+            }
+            return _instance;
+        }
+    }
+
+    /// <summary>
+    /// True when an instance is alive. With find false only the registered one counts, which keeps
+    /// the check cheap and lets an object ask from its own Awake whether another came first.
+    /// </summary>
+    public static bool CheckInstance(bool find = true)
+    {
+        return (find ? Instance : _instance) != null;
+    }
+
+    public static bool CheckInstanceStatic(bool find = true)
+    {
+        return CheckInstance(find);
+    }
+
+    public static bool NoInstance()
+    {
+        return !CheckInstance();
+    }
+
+    public static void SetInstance(T instance)
+    {
+        _instance = instance;
     }
 
     /// <summary>

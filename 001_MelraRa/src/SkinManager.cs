@@ -18,7 +18,7 @@ public class SkinManager : Singleton<SkinManager>
     private Quaternion rotation;
     private Transform parent;
 
-    public void InstantiateSkin(GameObject prefabDed, Vector3 position, Quaternion rotation, Transform parent, Action callback)
+    public void InstantiateSkin(GameObject prefabDed, Vector3 position, Quaternion rotation, Transform parent, Action callback = null)
     {
         this.position = position;
         this.rotation = rotation;

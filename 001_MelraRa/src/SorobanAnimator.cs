@@ -234,7 +234,7 @@ public class SorobanAnimator : Singleton<SorobanAnimator>
     }
 
     public void Angry(Action callback) => Angry(null, callback);
-    public void Dance(int danceAudioId, ICallback callback = null, Action callbackAction = null)
+    public void Dance(int danceAudioId = 0, ICallback callback = null, Action callbackAction = null)
     {
         if (!Session.ShowAnimation)
         {

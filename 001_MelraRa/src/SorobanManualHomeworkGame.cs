@@ -9,7 +9,7 @@ public class SorobanManualHomeworkGame : PlusMinusGame
 		// skipped.
 		if (HomeworkController.I.IsCurrentHomeworkMandatory)
 		{
-			GameSelection.I.GoHomework(reload: true);
+			GameSelection.I.GoHomework(init: true);
 			return;
 		}
 		PopupController.I.Show(Session.GetLanguageString("leave_homework", ""), 4f, PopupType.Default, null, null, null);

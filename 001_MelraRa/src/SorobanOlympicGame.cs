@@ -43,7 +43,7 @@ public class SorobanOlympicGame : IGame
     public void OnInterrupt()
     {
         Session.I.PlayingStopped();
-        UIPrimeController.I.GoTimerPanel(on: false);
+        UIPrimeController.I.GoTimerPanel(isActive: false);
         DisplayController.I.GoSettings();
         SceneCamera.Instance.SetCameraPlace(SceneCameraPlace.PreGame);
         ((IReusable)DisplayController.I.ManualStarter.Starter).Reuse();
@@ -94,7 +94,7 @@ public class SorobanOlympicGame : IGame
             {
                 SorobanAnimator.I.Happy((ICallback)host);
                 // The cat is fed only on plain correct answers, not on win-streak dances.
-                CatBehaviorManager.I.FeedCat();
+                School.CatBehaviorManager.I.FeedCat();
             }
             else
             {

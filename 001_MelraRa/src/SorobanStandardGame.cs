@@ -2,7 +2,6 @@ using System;
 
 using AR.Utils;
 
-using Managers;
 
 using UnityEngine;
 
@@ -73,7 +72,7 @@ public class SorobanStandardGame : PlusMinusGame
 					if (UIPrimeController.I.tutorialPanel.tutorialShown)
 						UIPrimeController.I.tutorialPanel.Continue();
 				});
-				CatBehaviorManager.I.FeedCat();
+				School.CatBehaviorManager.I.FeedCat();
 			}
 
 			// offline beads addition

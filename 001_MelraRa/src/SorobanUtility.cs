@@ -9,7 +9,6 @@ using Api.Types;
 using DG.Tweening;
 using JetBrains.Annotations;
 using TMPro;
-using UIModule.Shared.UIThemePanels;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -91,7 +90,7 @@ public static class SorobanUtility
 	/// Requires exactly one '@' with text on both sides and a domain that does not start with '.'.
 	/// It also needs at least one '.' with text before the first dot and after the last one.
 	/// </summary>
-	public static bool IsProperEmail(string email)
+	public static bool IsProperEmail(this string email)
 	{
 		string[] array = email.Split('@');
 		bool num = array.Length == 2 && array[0].Length > 0 && array[1].Length > 0 && !array[1].StartsWith(".");
@@ -814,7 +813,7 @@ public static class SorobanUtility
 		return time.ToString("mm:ss", CultureInfo.InvariantCulture);
 	}
 
-	public static string GetBase64(string text)
+	public static string GetBase64(this string text)
 	{
 		return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 	}

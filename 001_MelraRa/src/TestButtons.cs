@@ -1,4 +1,3 @@
-using UIModule.Shared.UIMessageBoxes;
 using UnityEngine;
 
 /// <summary>

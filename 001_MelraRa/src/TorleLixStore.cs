@@ -1,5 +1,6 @@
 using MelraRa;
 using SQLite;
+using WebSocketHelper = MelraRa.WebSocketHelper;
 
 /// <summary>
 /// Row of a paired abacus device in the Torlelixs table.

@@ -117,7 +117,7 @@ public class UIAuthorizationPanel : MonoBehaviour
 
     public void OnQuit()
     {
-        Singleton<Session>.I.LogOut(null, bKeepLogin: true);
+        Singleton<Session>.I.LogOut(null);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using Saves;
+using School;
 using System;
 using System.Collections;
 using TMPro;

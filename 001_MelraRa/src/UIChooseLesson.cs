@@ -5,7 +5,6 @@ using Api;
 using Cysharp.Threading.Tasks;
 using Lean.Transition;
 using UI;
-using UI.Elements.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

@@ -1,4 +1,3 @@
-using Common.Managers.CoroutineManager;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Common.Managers.CoroutineManager;
 
 /// <summary>
 /// Guess-number mini-game screen that takes typed answers and passes them to GuessNumber.

@@ -53,7 +53,7 @@ public class UIHomework : MonoBehaviour
     }
 
     private KeyValuePair<bool, ManualHomeworkResponse> savedHomework;
-    public void UpdateHomework(bool noHomework, ManualHomeworkResponse homework)
+    public void UpdateHomework(bool noHomework, ManualHomeworkResponse homework = null)
     {
         // Inputs are stored so UpdateLanguage can rebuild the text with the same data.
         savedHomework = new KeyValuePair<bool, ManualHomeworkResponse>(noHomework, homework);
@@ -95,7 +95,7 @@ public class UIHomework : MonoBehaviour
         }
     }
     [Obsolete]
-    internal void UpdateNewHomework(bool noHomework, Homework homework)
+    internal void UpdateNewHomework(bool noHomework, Homework homework = null)
     {
         isNew = true;
         dateText.transform.parent.gameObject.SetActive(true);

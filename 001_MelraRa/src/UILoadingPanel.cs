@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Utils;
-using Common.Managers.CoroutineManager;
 
 /// <summary>
 /// Loading bar that shows an animation until a real progress value arrives.

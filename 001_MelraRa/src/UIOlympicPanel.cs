@@ -1,4 +1,3 @@
-using Constants;
 using UnityEngine;
 using VirtualList;
 using TMPro;

@@ -1,7 +1,4 @@
 using AR.Utils;
-using ASTC.Scripts;
-using Constants;
-using LeanTransition;
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -121,7 +118,7 @@ public class UIPrimeController : Singleton<UIPrimeController>
 		emptyPanel.gameObject.SetActive(true);
 	}
 
-	public void GoLoadingPanel(bool isLoading)
+	public void GoLoadingPanel(bool isLoading = true)
 	{
 		loadingPanel.gameObject.SetActive(isLoading);
 	}
@@ -140,7 +137,7 @@ public class UIPrimeController : Singleton<UIPrimeController>
 		authorizationPanel.Init();
 	}
 
-	public void GoGameTypePanel(bool activateSelectionPanel)
+	public void GoGameTypePanel(bool activateSelectionPanel = true)
 	{
 		UpdateActiveAll(false);
 		// Must come after UpdateActiveAll, which turns the profile panel off.
@@ -269,7 +266,7 @@ public class UIPrimeController : Singleton<UIPrimeController>
 		return olympicGenericPanel;
 	}
 
-	public void GoSorobanStatPanel(bool isActive)
+	public void GoSorobanStatPanel(bool isActive = true)
 	{
 		// if sorobansimulator scene is active
 		if (SceneManager.GetActiveScene().name == "Soroban")
@@ -406,7 +403,7 @@ public class UIPrimeController : Singleton<UIPrimeController>
 		Singleton<UILessonPanel>.SetInstance(lessonPanel);
 	}
 
-	public void FeedbackToggle(bool isActive)
+	public void FeedbackToggle(bool isActive = true)
 	{
 		feedbackPanel.gameObject.SetActive(isActive);
 		feedbackPanel.Init();
@@ -423,7 +420,7 @@ public class UIPrimeController : Singleton<UIPrimeController>
 		}
 	}
 
-	public void ShowAchievementsPanel(bool isActive)
+	public void ShowAchievementsPanel(bool isActive = true)
 	{
 		// Showing goes through Show, but hiding just deactivates the object.
 		if (isActive)

@@ -1,9 +1,5 @@
-using Cinemachine.Utility;
 using NaughtyAttributes;
 using Saves;
-using Saves.Consts;
-using Saves.Repositories;
-using Saves.Services;
 using School;
 using TMPro;
 using UnityEngine;
@@ -14,7 +10,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WebSocketSharp;
 using Api;
-using Api.ServicesData;
 
 using System;
 using System.Collections.Generic;

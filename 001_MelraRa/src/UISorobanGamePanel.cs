@@ -386,7 +386,7 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
             esManager3.OnButtonPressed += OnButtonPressed;
             // The simulator receives the negation of mind, so it runs in step mode only when the
             // pupil works on the abacus.
-            yield return StartCoroutine(TestGameHelper.StartAndWaitSimulator(sequence, mind: !mind, oneLine: inline, delay, true));
+            yield return StartCoroutine(TestGameHelper.StartAndWaitSimulator(sequence, eabacus: !mind, inline: inline, delay, true));
             var firstDelay = TestStepGameManager.GetLedFirstDelay();
             yield return new WaitForSeconds(firstDelay);
         }
@@ -507,7 +507,7 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
                         if (_currentDelay > 0)
                         {
                             yield return StartCoroutine(TestGameHelper.WaitStep(i));
-                            yield return StartCoroutine(TestGameHelper.WaitAnswer(inlineResult, _currentDelay, i == sequence.Length - 1, false, wait: false));
+                            yield return StartCoroutine(TestGameHelper.WaitAnswer(inlineResult, _currentDelay, i == sequence.Length - 1, false, disableTimer: false));
                         }
                         else
                         {

@@ -8,8 +8,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UIControllers;
-using UIControllers.Statistics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
 using Api;
-using UIControllers;
-using UIControllers.Statistics;
+using Api.Types;
 using AR.Utils;
 
 /// <summary>

@@ -5,8 +5,6 @@ using AR.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UIControllers.Statistics;
-using UIControllers;
 
 [Serializable]
 public class StatDateItem

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using AR;
-using AR.Api;
-using FSpro;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Security.Authentication;
 using System.Text;
 using AR.Utils;
-using Api.Teacher;
 using Api.Types;
 using Api.Types.Bank;
 using MelraRa;
@@ -17,7 +16,6 @@ using UnityEngine.Networking;
 using Utils;
 using static MelraRa.WebSocketApi.WebSocketEx;
 using Newtonsoft.Json.Linq;
-using Soroban.Light;
 
 namespace Api
 {
@@ -35,14 +33,14 @@ namespace Api
 
         public static bool TestApiBuild = false;
         public static string ServerName = string.Empty;
-        public static string OldServerUrl => "https://api.mathschool.example/";
-        public static string server2Url = "https://apiv2.mathschool.example/";
+        public static string OldServerUrl { get; } = ApplicationEx.TryGetCmdArg("oldServerUrl", out var url) ? url : "https://api.mathschool.example/";
+        public static string server2Url = ApplicationEx.TryGetCmdArg("server2Url", out var url) ? url : "https://apiv2.mathschool.example/";
 
         public static string universalUrl => Session.IsNewApi ? serverUrl : OldServerUrl;
-        public static string serverUrl => "https://api.mathschool.example/";
-        public static string chatUrl = "https://chat-api.mathschool.example";
-        public static string bankUrl = "https://api-bank.mathschool.example/";
-        public static string wsUrl = "wss://ols.mathschool.example/socket.io/";
+        public static string serverUrl { get; } = ApplicationEx.TryGetCmdArg("serverUrl", out var url) ? url : "https://api.mathschool.example/";
+        public static string chatUrl = ApplicationEx.TryGetCmdArg("chatUrl", out var url) ? url : "https://chat-api.mathschool.example";
+        public static string bankUrl = ApplicationEx.TryGetCmdArg("bankUrl", out var url) ? url : "https://api-bank.mathschool.example/";
+        public static string wsUrl = ApplicationEx.TryGetCmdArg("wsUrl", out var url) ? url : "wss://ols.mathschool.example/socket.io/";
 
         private static MonoBehaviour _apiObject;
 
@@ -243,7 +241,7 @@ namespace Api
                         {
                             UIPrimeController.needConfirmPanel = true;
                         }
-                        Session.I.LogOut(logout: true);
+                        Session.I.LogOut();
 
                         ApplicationEx.ShowUpdateWarning(null);
                         break;
@@ -273,7 +271,7 @@ namespace Api
                         {
                             UIPrimeController.needConfirmPanel = true;
                         }
-                        Session.I.LogOut(logout: true);
+                        Session.I.LogOut();
 
                         if (respError?.error == "Token has been changed")
                         {
@@ -381,7 +379,7 @@ namespace Api
                             UIOfflinePanel.I.ShowExitButton();
                         }
 
-                        UIOfflinePanel.I.GoOfflinePanel();
+                        UIOfflinePanel.I.GoOfflinePanel(true);
                         UIOfflinePanel.I.StartTimer(timeout);
                     }
 
@@ -510,7 +508,7 @@ namespace Api
         }
 
         public static void PostJson<T>(string method, object @params, Action<T> callback, string path = "results",
-            bool needAuthorizationHeader = true, RequestTarget target = RequestTarget.User, AutorizationHeader authHeader = AutorizationHeader.Basic, bool returnError = false, HttpMethods httpMethod = HttpMethods.POST)
+            bool needAuthorizationHeader = true, RequestTarget target = RequestTarget.User, AutorizationHeader AutorizationHeader = AutorizationHeader.Basic, bool forceParseArray = false, HttpMethods httpMethod = HttpMethods.POST)
             where T : class
         {
             var form = new WWWForm();
@@ -521,7 +519,7 @@ namespace Api
 
             _apiObject.StartCoroutine(
                 SendRequestType(GetUrl(method), form, callback, path, httpMethod,
-                    needAuthorizationHeader, Converter.Default, target, authHeader, json, returnError));
+                    needAuthorizationHeader, Converter.Default, target, AutorizationHeader, json, forceParseArray));
         }
 
         public static void PutJson<T>(string method, object @params, Action<T> callback, string path = "results", bool needAuthorizationHeader = true, RequestTarget target = RequestTarget.User, AutorizationHeader authHeader = AutorizationHeader.Basic, bool returnError = false)
@@ -550,9 +548,9 @@ namespace Api
             }
         }
 
-        public static void Get<T>(string method, Action<T> callback, string path = "results", Converter converter = Converter.Default, RequestTarget target = RequestTarget.User, AutorizationHeader authHeader = AutorizationHeader.Basic) where T : class
+        public static void Get<T>(string method, Action<T> callback, string path = "results", Converter converter = Converter.Default, RequestTarget target = RequestTarget.User, AutorizationHeader auth = AutorizationHeader.Basic) where T : class
         {
-            _apiObject.StartCoroutine(SendRequestType(GetUrl(method), null, callback, path, HttpMethods.GET, true, converter, target, authHeader));
+            _apiObject.StartCoroutine(SendRequestType(GetUrl(method), null, callback, path, HttpMethods.GET, true, converter, target, auth));
         }
 
         public static void Delete<T>(string method, Action<T> callback, string path = "results", Converter converter = Converter.Default, RequestTarget target = RequestTarget.User, AutorizationHeader authHeader = AutorizationHeader.Basic) where T : class
@@ -790,12 +788,12 @@ namespace Api
                 string error = string.Empty;
                 bool isDone = false;
                 ws.callbacks = new ApiWebSocketCallbacks(
-                    onOpen: () =>
+                    open: () =>
                     {
                         if (data != null)
-                            ws.SendAsync(data);
+                            ws.SendAsync(data, null);
                     },
-                    onMessage: (MessageData args) =>
+                    message: (MessageData args) =>
                     {
                         isDone = true;
                         msg = args.Data;
@@ -811,14 +809,14 @@ namespace Api
                             ws.AutoClose();
                         }
                     },
-                    onError: (ErrorData args) =>
+                    error: (ErrorData args) =>
                     {
                         DebugEx.LogError(url + ": " + args.Message);
                         isDone = true;
                         error = args.Message;
                         ws.CloseAsync();
                     },
-                    onClose: (CloseData args) =>
+                    close: (CloseData args) =>
                     {
                         // A close without a message counts as success, because error stays empty.
                         // msgArgs can then be null.
@@ -870,7 +868,7 @@ namespace Api
                         UIPrimeController.I.offlinePanel.ShowExitButton();
                     }
 
-                    UIPrimeController.I.GoOfflinePanel();
+                    UIPrimeController.I.GoOfflinePanel(true);
                     UIPrimeController.I.offlinePanel.StartTimer(wsTimeout);
                 }
 

@@ -31,7 +31,7 @@ namespace Api
         {
             var url = ApiUrl + "customers/check-exist";
             ApiHelper.Get(url, LoginCallback(callback),
-                AutorizationHeader: AutorizationHeader.Bearer);
+                auth: AutorizationHeader.Bearer);
         }
 
         public static void Registration(Action<LoginResult> callback)
@@ -44,13 +44,13 @@ namespace Api
         {
             var url = ApiUrl + "customers/get-profile";
             ApiHelper.Get(url, callback,
-                AutorizationHeader: AutorizationHeader.BearerBank);
+                auth: AutorizationHeader.BearerBank);
         }
 
         public static void GetProducts(Action<List<Product>> callback)
         {
             var url = ApiUrl + "products";
-            ApiHelper.Get(url, callback, AutorizationHeader: AutorizationHeader.BearerBank);
+            ApiHelper.Get(url, callback, auth: AutorizationHeader.BearerBank);
         }
 
         public static void AddToCart(Product product, int quantity,
@@ -78,13 +78,13 @@ namespace Api
         {
             var url = string.Format("{0}cart/{1}", ApiUrl, cartId);
 
-            ApiHelper.Delete(url, callback, AutorizationHeader: AutorizationHeader.BearerBank);
+            ApiHelper.Delete(url, callback, authHeader: AutorizationHeader.BearerBank);
         }
 
         public static void GetCart(Action<List<CartProduct>> callback)
         {
             var url = ApiUrl + "cart";
-            ApiHelper.Get(url, callback, AutorizationHeader: AutorizationHeader.BearerBank);
+            ApiHelper.Get(url, callback, auth: AutorizationHeader.BearerBank);
         }
 
         public static void EditCart(int id, int productId,
@@ -104,7 +104,7 @@ namespace Api
                 {
                     var responce = new ArrayResponse<CartEdit>(result);
                     callback?.Invoke(responce);
-                }, AutorizationHeader: AutorizationHeader.BearerBank, forceParseArray: true);
+                }, authHeader: AutorizationHeader.BearerBank, returnError: true);
             
         }
 

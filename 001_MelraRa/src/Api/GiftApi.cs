@@ -50,7 +50,7 @@ namespace Api
                 },
                 AutorizationHeader: AutorizationHeader.Bearer,
                 forceParseArray: true,
-                method: HttpMethods.POST);
+                httpMethod: HttpMethods.POST);
         }
     }
 }

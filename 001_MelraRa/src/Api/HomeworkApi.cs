@@ -41,7 +41,7 @@ namespace Api
         public static void CheckHomeworkExits(int homework_id, Action<Homework> callback)
         {
             var url = string.Format("{0}homeworks/student/{1}/exist", ApiHelper.server2Url, homework_id);
-            ApiHelper.Get(url, callback, AutorizationHeader: AutorizationHeader.Bearer);
+            ApiHelper.Get(url, callback, auth: AutorizationHeader.Bearer);
         }
 
         public static void GetCycleInfo(Action<CycleInfo> callback)
@@ -282,7 +282,7 @@ namespace Api
                     LastMindHomework = null;
                     DebugEx.LogException(e);
                 }
-            }, AutorizationHeader: AutorizationHeader.Bearer);
+            }, auth: AutorizationHeader.Bearer);
         }
 
         public static void GetQuestSequence(Action<GameSequence> callback)

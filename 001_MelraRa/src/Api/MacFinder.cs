@@ -5,6 +5,8 @@ using MelraRa;
 using MelraRa.Utils;
 using System;
 using TeacherPro.DB;
+using ESLocalScanner = MelraRa.ESLocalScanner;
+using WebSocketHelper = MelraRa.WebSocketHelper;
 
 namespace Api
 {

@@ -10,7 +10,7 @@ namespace Api
 		/// playTime is sent with four decimals, for example 12.5 becomes "12.5000". The decimal
 		/// separator follows the current culture.
 		/// </summary>
-		public static void WriteStat(int levelId, int correctAnswers, float playTime, Action<PayloadBase> callback)
+		public static void WriteStat(int levelId, int correctAnswers, float playTime, Action<PayloadBase> callback = null)
 		{
 			var data = new Dictionary<string, string>
 			{

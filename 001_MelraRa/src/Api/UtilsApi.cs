@@ -9,6 +9,7 @@ using TeacherPro;
 using TeacherPro.DB;
 using UnityEngine;
 using UnityEngine.Networking;
+using WebSocketHelper = MelraRa.WebSocketHelper;
 
 namespace Api
 {
@@ -17,7 +18,7 @@ namespace Api
 		public static WSApi wsApi = new WSApi();
 		public static MelraRa.WebSocketApi.TorleLixWSApi esApi = new MelraRa.WebSocketApi.TorleLixWSApi();
 
-		private static string Url => "wss://dev.server.example:9011/";
+		private static string Url { get; } = Utils.ApplicationEx.TryGetCmdArg("lookupUrl", out var url) ? url : "wss://dev.server.example:9011/";
 
 		/// <summary>
 		/// Any reply that is not a JSON boolean, including null, is reported as false.

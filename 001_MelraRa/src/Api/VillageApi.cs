@@ -306,7 +306,7 @@ namespace Api
 		/// </summary>
 		internal static void RewardsSeq(string topic, Operation[] operations, int digit)
 		{
-			ApiHelper.PostJson($"{ApiUrl}game/rewards-seq",
+			ApiHelper.PostJson<object>($"{ApiUrl}game/rewards-seq",
 								new { 
 									topic=topic,
 									operations = operations,
@@ -332,7 +332,7 @@ namespace Api
 			var mops = new List<Operation>() { val.operations[1] };
 			mops[0].operation = mops[0].operation.Replace('+', 'x');
 			mops[0].time = (int)(showTime * 1000);
-			ApiHelper.PostJson($"{ApiUrl}game/rewards-seq",
+			ApiHelper.PostJson<object>($"{ApiUrl}game/rewards-seq",
 								new
 								{
 									topic = topic,

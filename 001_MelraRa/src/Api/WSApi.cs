@@ -1,5 +1,4 @@
 using System;
-using MelraRa.EABacus;
 using MelraRa.Utils;
 using MelraRa.WebSocketApi;
 using MelraRa.WebSocketApi.Types;
@@ -9,7 +8,6 @@ using UI;
 using UnityEngine;
 using ResultEvent = MelraRa.WebSocketApi.Types.ResultEvent;
 using SequanceEvent = MelraRa.WebSocketApi.Types.SequanceEvent;
-using StatisticEvent = MelraRa.WebSocketApi.Types.StatisticEvent;
 using StatTeacherEvent = MelraRa.WebSocketApi.Types.StatTeacherEvent;
 
 namespace Api

@@ -4,7 +4,6 @@ using MelraRa.WebSocketApi.Types;
 using MelraRa.WebSocketHelper;
 using TeacherPro;
 using Utils;
-using Api.WsEvents;
 using ResultEvent = MelraRa.WebSocketApi.Types.ResultEvent;
 using SequanceEvent = MelraRa.WebSocketApi.Types.SequanceEvent;
 using StatTeacherEvent = MelraRa.WebSocketApi.Types.StatTeacherEvent;

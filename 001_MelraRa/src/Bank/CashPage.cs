@@ -1,5 +1,7 @@
 using Api;
 using Api.Types.Bank;
+using AR.Utils;
+using MelraRa.Helpers;
 using TMPro;
 using UnityEngine;
 

@@ -1,4 +1,6 @@
 using Api;
+using AR.Utils;
+using MelraRa.Helpers;
 using TMPro;
 using UnityEngine;
 

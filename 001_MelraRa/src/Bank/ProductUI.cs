@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Utils;
 using VirtualList;
 using WebSocketSharp;
-using DateTime = Api.Types.DateTime;
 
 namespace Bank
 {

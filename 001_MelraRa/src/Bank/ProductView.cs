@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Api.Types.Bank;
+using MelraRa.Helpers;
 
 namespace Bank
 {

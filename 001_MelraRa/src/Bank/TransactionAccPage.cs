@@ -1,4 +1,6 @@
 using System.Linq;
+using AR.Utils;
+using MelraRa.Helpers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,3 +1,5 @@
+using AR.Utils;
+using MelraRa.Helpers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,3 +1,4 @@
+using MelraRa.Helpers;
 using TMPro;
 using UnityEngine;
 
@@ -26,10 +27,10 @@ namespace Bank
 
 			var transactNote = inputField.text.Trim();
 
-			Bank.BankUIManager.SetLoader(true);
+			BankUIManager.SetLoader(true);
 			Api.BankApi.TransferToCard(transactionAmount, transactAcc, transactNote, response =>
 			{
-				Bank.BankUIManager.SetLoader(false);
+				BankUIManager.SetLoader(false);
 				if (response.error == null && response.result == 1)
 				{
 					BankUIManager.I.Show(Session.GetLanguageString("ConfirmSuccessText"));

@@ -1,4 +1,5 @@
 using System;
+using MelraRa.Helpers;
 
 namespace Bank
 {

@@ -5,20 +5,17 @@ using System.Linq;
 using Api;
 using Api.Types;
 using AR.Utils;
-using Core;
 using MelraRa.ESLocalScanner;
 using UnityEngine.Networking;
 using MelraRa.UI;
 using MelraRa.Utils;
 using MelraRa.WebSocketHelper;
 using JetBrains.Annotations;
-using Lesson;
-using NativeWifi;
 using TeacherPro;
 using UnityEngine;
 using Utils;
 using Cysharp.Threading.Tasks;
-using Status = MelraRa.WebSocketHelper.Status;
+using Types = MelraRa.WebSocketHelper.Types;
 
 namespace MelraRa
 {

@@ -8,7 +8,6 @@ using TeacherPro.DB;
 using UnityEngine;
 using Utils;
 using Random = UnityEngine.Random;
-using Singleton;
 using AR.Utils;
 using UnityEngine.Networking;
 
@@ -118,7 +117,7 @@ namespace MelraRa
 		{
 			ESLocalScanner.LocalScanManager.Update();
 
-			bool needScan = Session.NoInstance() || !Session.instance.IsGuest || noWaitUser && DevConfig.IsTestMode;
+			bool needScan = Session.NoInstance() || !Session.I.IsGuest || noWaitUser && DevConfig.IsTestMode;
 			// Acts only on a change of the flag, so StopScan or the immediate scan runs once per
 			// transition rather than every frame.
 			if (needScan != _prevNeedScanValue)

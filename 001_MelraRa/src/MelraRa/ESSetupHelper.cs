@@ -11,12 +11,9 @@ using MelraRa.WebSocketHelper;
 using MelraRa.WiFiHelpers;
 using UnityEngine;
 using Debug = Utils.DebugEx;
-using Singleton;
+using Types = MelraRa.WebSocketHelper.Types;
 using Utils;
 using WebSocketSharp;
-using static MelraRa.WebSocketHelper.ESWebSocketEx;
-using static MelraRa.WebSocketHelper.Utils;
-using static Utils.StringBuilderPool;
 using Msg = MelraRa.WebSocketHelper.Msg<MelraRa.WebSocketHelper.Types.ReadSSID>;
 
 namespace MelraRa
@@ -27,7 +24,9 @@ namespace MelraRa
 	/// </summary>
 	public class ESSetupHelper
 	{
-		public const string SetupAddress = "ws://192.168.77.1:8081/";
+		// The device hotspot, or /setupAddress=ws://host:port/ from the command line.
+		public static readonly string SetupAddress =
+			ApplicationEx.TryGetCmdArg("setupAddress", out var address) ? address : "ws://192.168.77.1:8081/";
 
 		//отслеживание ошибок
 		internal int errorCount = 0;
@@ -70,7 +69,7 @@ namespace MelraRa
 					// Попытка подключения к сороботу с интервалом
 					while (errors < 3)
 					{
-						var result = await PlatformsManager.I.ConnectToWiFiAsync(_torlelixSSID, string.Empty, "open");
+						var result = await PlatformsManager.I.ConnectToWiFiAsync(_torlelixSSID, string.Empty, "open", false);
 						Debug.Log($"[ESSetupHelper] Connect to TorleLix WiFi SSID '{_torlelixSSID}' result: {result}");
 						if (result)
 							return true;
@@ -175,7 +174,7 @@ namespace MelraRa
 			{
 				if (ConnectionType == EsConnectionType.WiFi)
 				{
-					PlatformsManager.I.ConnectToWiFi(_torlelixSSID, string.Empty, "open", autoTry: false, action: SendData);
+					PlatformsManager.I.ConnectToWiFi(_torlelixSSID, string.Empty, "open", false, SendData);
 				}
 				else
 				{

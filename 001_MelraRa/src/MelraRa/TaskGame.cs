@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Api.Extensions;
 using Api.Types;
 using MelraRa.Utils;
 using MelraRa.WebSocketHelper;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Api;
@@ -17,14 +18,13 @@ using TeacherPro.DB;
 using UI;
 using UnityEngine;
 using Utils;
-using Utils.Settings;
 using WebSocketSharp;
 using Debug = UnityEngine.Debug;
 
 namespace MelraRa
 {
     [Serializable]
-    public class TorleLix : WebSocketHelpers.IWebSocketEvents
+    public class TorleLix : Api.WebSocketHelpers.IWebSocketEvents
     {
         internal static int TorleLixCount = 0;
         public readonly float createdTime;
@@ -1233,7 +1233,7 @@ namespace MelraRa
                 var crcStatus = WebSocketHelper.Crc16.ComputeChecksum(data);
                 bool crcOk = crcStatus == 0;
                 MelraRa.Telemetry.EAnomalyMonitor.I?.OnFrameRecv(MAC, null, (byte)dataId,
-                    System.Enum.IsDefined(typeof(WebSocketHelper.Types.DataId), dataId), data, accepted: crcOk, TelemetryMonoMs());
+                    System.Enum.IsDefined(typeof(WebSocketHelper.Types.DataId), dataId), data, crcOk: crcOk, TelemetryMonoMs());
 
                 if (crcStatus != 0)
                 {
@@ -1555,7 +1555,7 @@ namespace MelraRa
                             WebSocketHelper.AssignStatus.WS_SETMODE_RESP_ASSIGN_NEW,
                             WebSocketHelper.AssignStatus.WS_SETMODE_RESP_ASSIGN_AGAIN,
                             WebSocketHelper.AssignStatus.WS_SETMODE_RESP_ASSIGN_CHANGED,
-                        }.Contains(assignStatus => assignStatus == ackCode);
+                        }.Any(assignStatus => assignStatus == ackCode);
 
                         // Ack codes are interpreted only while this side is assigning. An
                         // unsolicited SetModeAck is published but changes no assign state.
@@ -2155,7 +2155,7 @@ namespace MelraRa
                 if (r.Hash == _taskHash && r.ActivationId == _act) { _rec = r; break; }
 
             RequestBuilder.Create(nameof(SendTestClass1))
-                .AddRange(testData, WebSocketHelper.Types.DataId.None, timeout: 2, delayAfter: true)
+                .AddRange(testData, WebSocketHelper.Types.DataId.None, timeout: 2)
                 // Stamp on TRANSPORT ACCEPT only.
                 .OnTransportAccept(ok =>
                 {

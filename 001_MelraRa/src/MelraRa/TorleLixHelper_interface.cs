@@ -27,7 +27,10 @@ namespace MelraRa
         ConnectToHomeWiFi,
         Completed,
         Skip,
-        CompletedAll
+        CompletedAll,
+        // Another name of ConnectToAbacusWiFi: the state a failed hotspot join finds, so that
+        // SendData(false) retries every 2 s until IsSetupSkippable.
+        Prepeare = ConnectToAbacusWiFi
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ using Lean.Gui;
 using Utils;
 using TMPro;
 using MelraRa;
+using ESLocalScanner = MelraRa.ESLocalScanner;
 
 namespace MyScripts
 {

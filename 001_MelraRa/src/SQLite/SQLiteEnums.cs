@@ -1,3 +1,5 @@
+// sqlite-net-pcl brings these two enums; the build defines SQLITE_NET_PCL where it references the package.
+#if !SQLITE_NET_PCL
 namespace SQLite
 {
     /// <summary>
@@ -19,3 +21,4 @@ namespace SQLite
         Delete
     }
 }
+#endif

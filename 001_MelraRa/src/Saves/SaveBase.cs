@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using Soroban;
 using Utils;
 
 namespace Saves

@@ -4,7 +4,6 @@ using Api;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Soroban;
 using UnityEngine;
 using Utils;
 

@@ -7,7 +7,6 @@ using Tymski;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ESGroup = MelraRa.Groups.ESGroup;
 
 namespace School {
 	/// <summary>

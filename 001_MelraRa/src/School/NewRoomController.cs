@@ -1074,7 +1074,7 @@ namespace School {
 			TestStepGameManager.ResetWasHints();
 			bool isConnected = ESManager.I.IsSelectedConnected;
 			FeedbackButton?.SetActive(false);
-			Singleton<AudioController>.I.CreateAudioArray(newSequence.operations);
+			Singleton<AudioController>.I.CreateAudioArray(newSequence.operations, false);
 			_currentSeq = newSequence;
 			bool setfirst = Singleton<LessonsController>.I.setFirst;
 			if (!setfirst) abacus.ResetAbacus();

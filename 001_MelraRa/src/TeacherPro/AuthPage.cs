@@ -190,7 +190,7 @@ namespace TeacherPro
 
         private void LogOut()
         {
-            Singleton<Session>.I.LogOut(quit: false);
+            Singleton<Session>.I.LogOut();
             loginPasswordPanel.gameObject.SetActive(true);
             userSelectionPanel.gameObject.SetActive(false);
         }

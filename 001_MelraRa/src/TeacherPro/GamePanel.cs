@@ -328,7 +328,7 @@ namespace TeacherPro
                         // On a written task the next number is not shown until every abacus has
                         // reached the hint state.
                         yield return new WaitUntil(() =>
-                            TestStepGameManager.CheckStatesAll(WebSocketHelper.TestStepState.HintShow));
+                            TestStepGameManager.CheckStatesAll(MelraRa.WebSocketHelper.TestStepState.HintShow));
                     }
 
                     if (currentGame.timeoutHint > 0 && !Inline)

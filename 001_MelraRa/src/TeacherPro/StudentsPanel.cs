@@ -77,7 +77,7 @@ namespace TeacherPro
                 }
             }
 
-            Utils.GameHelper.UpdateTextLanguage(content.gameObject);
+            GameHelper.UpdateTextLanguage(content.gameObject);
         }
 
         public override void Close()

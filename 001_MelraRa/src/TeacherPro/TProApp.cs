@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using System.Linq;
 using Api;
-using Api.Students.Types;
 using Api.Types;
 using JetBrains.Annotations;
 using Lean.Gui;

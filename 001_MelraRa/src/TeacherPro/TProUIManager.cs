@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using MelraRa;
 using TeacherPro.Lessons;
 using Utils;
-using Wifi = MelraRa.Wifi;
 
 namespace TeacherPro
 {

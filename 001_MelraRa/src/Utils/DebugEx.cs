@@ -33,7 +33,7 @@ namespace Utils
             Log(value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static void Log(string message, string tag = "", bool editorOnly = false, Object target = null)
+        public static void Log(this string message, string tag = "", bool editorOnly = false, Object target = null)
         {
             // Console mode returns early, so editorOnly is not checked and those messages print in
             // builds too.
@@ -49,14 +49,14 @@ namespace Utils
             Debug.Log(AddTime(message, tag), target);
         }
 
-        public static void LogError(string message)
+        public static void LogError(this string message)
         {
             // Errors go through LogException, so they also reach error reporting, wrapped in a new
             // Exception.
             LogException(message);
         }
 
-        internal static void LogWarning(string message, string tag = "")
+        internal static void LogWarning(this string message, string tag = "")
         {
             Debug.LogWarning(AddTime(message, tag));
         }
@@ -66,7 +66,7 @@ namespace Utils
             LogException(new Exception(message));
         }
 
-        internal static void LogException(Exception ex)
+        internal static void LogException(this Exception ex)
         {
             Debug.LogException(ex);
             // Before the ErrorReporting singleton exists, exceptions only go to the Unity log.

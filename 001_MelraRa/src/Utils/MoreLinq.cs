@@ -23,7 +23,7 @@ namespace Utils
         /// Enumerates the source twice (Count, then Skip); a count over the length gives the whole
         /// sequence.
         /// </summary>
-        public static IEnumerable<T> TakeLast<T>(this IEnumerable<T> source, int count)
+        public static IEnumerable<T> TakeLast<T>(IEnumerable<T> source, int count)
         {
             return source.Skip(System.Math.Max(0, source.Count() - count));
         }

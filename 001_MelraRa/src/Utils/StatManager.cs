@@ -1,5 +1,4 @@
 using System;
-using MelraRa.MultGame;
 using Saves;
 using UnityEngine;
 

@@ -369,7 +369,7 @@ namespace Api.Types
             return result.Trim();
         }
 
-        public List<string> GetSequenceStrings(bool inline, string multSeparator="x")
+        public List<string> GetSequenceStrings(bool inline = false, string multSeparator="x")
         {
             List<string> list = new List<string>();
             if (gameType == GameType.Mult)

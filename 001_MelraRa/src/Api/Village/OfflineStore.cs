@@ -37,7 +37,7 @@ namespace Api.Village
 
             // School is the only entry created with the last flag set and no requirements, so it
             // is where the dependency chain starts.
-            buildingsData.Add(new BuildingData(1, "Школа", 100, false, true));
+            buildingsData.Add(new BuildingData(1, "Школа", 100, false, true, null));
 
             buildingsData.Add(new BuildingData(2, "Дом фермера", 500, false, false, new []{1}));
             buildingsData.Add(new BuildingData(3, "Дом фермера", 500, false, false, new []{1}));
@@ -421,9 +421,9 @@ namespace Api.Village
         /// new chest is made with the given id; otherwise the beads go to an existing chest and the
         /// id is unused.
         /// </summary>
-        public static void AddOrIncreaseBeadsForChest(string id, int beads, System.Action<bool> callback)
+        public static void AddOrIncreaseBeadsForChest(string id, int beads, System.Action<bool> callback = null)
         {
-            if (Api.Session.I.IsGuest)
+            if (Session.I.IsGuest)
             {
                 if (currentSave.offlineConfig.guestChests == null || currentSave.offlineConfig.guestChests.Count == 0)
                 {
@@ -452,7 +452,7 @@ namespace Api.Village
         public static void AddChest(string id, int beads, System.Action<bool> callback)
         {
             Init();
-            if (Api.Session.I.IsGuest)
+            if (Session.I.IsGuest)
             {
                 if (currentSave.offlineConfig.guestChests == null)
                 {
@@ -501,7 +501,7 @@ namespace Api.Village
         public static void ChestOpen(string id, System.Action<ChestOpenData> callback = null)
         {
             Init();
-            if (Api.Session.I.IsGuest)
+            if (Session.I.IsGuest)
             {
                 var index = currentSave.offlineConfig.guestChests.FindIndex(x => x.id == id);
                 // For guests the chest's beads go onto the balance before the chest is removed.
@@ -660,7 +660,7 @@ namespace Api.Village
         public static void GetSelectedSkinId(System.Action<int> callback)
         {
             Init();
-            if (Api.Session.I.IsStudent)
+            if (Session.I.IsStudent)
             {
                 callback?.Invoke(currentSave.village.selectedSkinId);
                 return;
@@ -672,7 +672,7 @@ namespace Api.Village
         public static void SelectFatherSkin(int id)
         {
             Init();
-            if (Api.Session.I.IsStudent)
+            if (Session.I.IsStudent)
             {
                 currentSave.village.selectedSkinId = id;
             }
@@ -687,7 +687,7 @@ namespace Api.Village
         public static bool GetSelectedSkin()
         {
             Init();
-            if (Api.Session.I.IsStudent)
+            if (Session.I.IsStudent)
             {
                 return currentSave.village.selectedSkin;
             }
@@ -702,7 +702,7 @@ namespace Api.Village
         public static void SetSelectedSkin(bool value)
         {
             Init();
-            if (Api.Session.I.IsStudent)
+            if (Session.I.IsStudent)
             {
                 currentSave.village.selectedSkin = value;
             }

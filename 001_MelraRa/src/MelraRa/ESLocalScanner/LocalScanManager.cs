@@ -87,7 +87,8 @@ namespace MelraRa.ESLocalScanner
         /// </summary>
         public static void Scan(int scanCount = -1, string firstScanIp = "")
     {
-      var ips = WiFiEx.GetIPs();
+      // /scanIps=a,b on the command line probes just these addresses instead of the local subnets.
+      var ips = ApplicationEx.TryGetCmdArg("scanIps", out var scanIps) ? scanIps.Split(',').ToList() : WiFiEx.GetIPs();
 
       if (!string.IsNullOrEmpty(firstScanIp) && !manualIpList.Contains(firstScanIp))
       {
@@ -108,7 +109,7 @@ namespace MelraRa.ESLocalScanner
 
       // Manual IPs are excluded here so each address is probed only once, through the manual
       // queue.
-      var ranges = LocalScanner.CreateLocalRanges(ips, 1, 255, manualIpList);
+      var ranges = scanIps != null ? ips.Except(manualIpList).ToList() : LocalScanner.CreateLocalRanges(ips, 1, 255, manualIpList);
 
       var isTestMode = DevConfig.IsTestMode;
 

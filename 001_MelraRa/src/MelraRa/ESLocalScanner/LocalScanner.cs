@@ -225,8 +225,7 @@ namespace MelraRa.ESLocalScanner
           ESDebug.UpdateOfflineEndScanTime(Ip);
         },
         5,
-        isColormeter: false,
-        target: Api.WsTarget.Scanner);
+        wsTarget: Api.WsTarget.Scanner);
     }
   }
 }

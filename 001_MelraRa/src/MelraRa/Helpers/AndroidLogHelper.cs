@@ -7,12 +7,12 @@ public class AndroidLogHelper : UnityEngine.MonoBehaviour
 {
     public void Log(string text)
     {
-        Utils.DebugEx.Log(text);
+        global::Utils.DebugEx.Log(text);
     }
 
     public void LogError(string text)
     {
-        Utils.DebugEx.Log(text);
+        global::Utils.DebugEx.Log(text);
     }
 }
 }

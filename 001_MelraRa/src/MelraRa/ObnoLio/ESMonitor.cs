@@ -344,7 +344,7 @@ namespace MelraRa.ObnoLio
         /// <summary>
         /// Aggregate throws on an empty array, so at least one operation is needed.
         /// </summary>
-        internal void ScreenLog(MelraRa.Api.Types.Operation[] operations)
+        internal void ScreenLog(Api.Types.Operation[] operations)
         {
 	        var startTimeText = operations.Select(o => $"{o.operation}({o.startTime}) ").Aggregate((x, y) => x + y);
 	        var answerTimeText = operations.Select(o => $"{o.operation}({o.answerTime}) ").Aggregate((x, y) => x + y);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NaughtyAttributes;
 using UnityEngine;
 using MelraRa.Telemetry.Upload;
-using MelraRa.Api;
 
 namespace MelraRa.Telemetry
 {

@@ -9,12 +9,4 @@ namespace MelraRa.Telemetry
         /// </summary>
         public const string Version = "melrefen-anomaly/1";
     }
-
-    public enum RedactionReason
-    {
-        None,
-        Credential,
-        LessonContent,
-        UnknownDefault,
-    }
 }

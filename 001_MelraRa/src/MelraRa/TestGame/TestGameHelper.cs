@@ -1,4 +1,4 @@
-using MelraRa.Api.Types;
+using Api.Types;
 using MelraRa.TestGame;
 using MelraRa.Utils;
 using MelraRa.WebSocketHelper;

@@ -527,7 +527,7 @@ namespace MelraRa.TestGame
             SendCurrentStep(TestMode.Hint, wait:true);
         }
 
-        internal void ShowNumberHint(uint number, bool showCorrect, bool toNextStep = false, bool ignoreHigh = false)
+        internal void ShowNumberHint(uint number, bool showCorrect = true, bool toNextStep = false, bool ignoreHigh = false)
         {
             if (_currentGameStep == null) return;
 

@@ -354,12 +354,12 @@ namespace MelraRa.TestGame
             ApplyToSelectedGames(static x => x?.ShowCurrentHint());
         }
 
-        internal static void ShowNumberHint(uint number, bool showCorrect)
+        internal static void ShowNumberHint(uint number, bool showCorrect = true)
         {
             GetTestGame()?.ShowNumberHint(number, showCorrect, false, false);
         }
 
-        internal static void ShowNumberHints(uint number, bool showCorrect, bool toNextStep = false
+        internal static void ShowNumberHints(uint number, bool showCorrect = true, bool toNextStep = false
             , bool ignoreHigh = false)
         {
             ApplyToSelectedGames(x => x?.ShowNumberHint(number, showCorrect, toNextStep, ignoreHigh));
@@ -405,7 +405,7 @@ namespace MelraRa.TestGame
             GetTestGame()?.ResetWasHints();
         }
 
-        internal static void SetTimeoutMatch(ushort value)
+        internal static void SetTimeoutMatch(ushort value = ushort.MaxValue)
         {
             GetTestGame()?.SetTimeoutMatch(value);
         }

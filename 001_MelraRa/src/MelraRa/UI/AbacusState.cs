@@ -3,11 +3,7 @@ using Tymski;
 using TMPro;
 using DG.Tweening;
 using UnityEngine;
-using TeacherPro.Split;
-using School.CommandObject;
-using TeacherPro.StudentItem;
 using MelraRa.WiFiHelpers;
-using I2.Loc;
 using School;
 
 namespace MelraRa.UI

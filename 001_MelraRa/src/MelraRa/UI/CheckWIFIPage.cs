@@ -1,4 +1,5 @@
 using MelraRa;
+using MelraRa.Helpers;
 using MelraRa.WiFiHelpers;
 using UI;
 using UnityEngine;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelraRa.Bluetooth;
+using MelraRa.Helpers;
 using MelraRa.ESLocalScanner;
 using MelraRa.WebSocketHelper.Types;
 using MelraRa.WiFiHelpers;
@@ -156,7 +157,7 @@ namespace MelraRa.UI
             }
             else if (!WiFiSetup.I.SkipWiFi)
             {
-                PlatformsManager.I.ScanWiFi(v => OnScanResult(v, isNew));
+                PlatformsManager.I.ScanWiFi(v => OnScanResult(v, isNew), true);
             }
 
             SetupPages.I.UpdateView();

@@ -1,3 +1,4 @@
+using MelraRa.Helpers;
 using MelraRa.WiFiHelpers;
 using UnityEngine;
 using Utils;

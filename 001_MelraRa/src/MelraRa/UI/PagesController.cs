@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using MelraRa.Helpers;
 using System.Linq;
 using UnityEngine;
 using Utils;

@@ -1,3 +1,4 @@
+using MelraRa.Helpers;
 using MelraRa.UnityQrCode;
 using MelraRa.WiFiHelpers;
 using TMPro;

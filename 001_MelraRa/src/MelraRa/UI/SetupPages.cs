@@ -1,3 +1,4 @@
+using MelraRa.Helpers;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,3 +1,4 @@
+using MelraRa.Helpers;
 using MelraRa.WiFiHelpers;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,7 +41,7 @@ namespace MelraRa.UI
             for (int i = 0; i < results?.Count; i++)
             {
                 var item = Instantiate(eabacusItemPrefab, content);
-                item.UpdateView(results[i]);
+                item.UpdateView(results[i], false);
                 if (i == 0)
                 {
                     // The first network is preselected so Next can be used without a tap.

@@ -45,7 +45,7 @@ namespace MelraRa.Utils
         /// <summary>Convert byte array to uint array (each 2 bytes = 1 uint16)</summary>
         /// <param name="bytes">Source byte array</param>
         /// <returns>Converted uint array</returns>
-        internal static uint[] GetUInt16Array(byte[] bytes)
+        internal static uint[] GetUInt16Array(this byte[] bytes)
         {
             var result = new List<uint>();
             // Takes the bytes in pairs; an odd length makes bytes[i + 1] go out of range on the

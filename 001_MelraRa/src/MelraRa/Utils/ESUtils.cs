@@ -96,7 +96,7 @@ namespace MelraRa.Utils
 
         internal static void WaitSeconds(Action action, float time)
         {
-            MelraRa.Api.ApiHelper.helper.Invoke(action, time);
+            Api.ApiHelper.helper.Invoke(action, time);
         }
 
         public static uint GetRandomUInt()
@@ -201,6 +201,11 @@ namespace MelraRa.Utils
         internal static bool CheckForOtherNetworkSaved(System.Collections.Generic.List<ReadSSID> ssidList, string currentSsid)
         {
             return ssidList.Any(wifi => !string.IsNullOrEmpty(wifi.readSsid) && wifi.readSsid != currentSsid);
+        }
+
+        public static string JoinToString<T>(this System.Collections.Generic.IEnumerable<T> source, string separator)
+        {
+            return string.Join(separator, source);
         }
     }
 }

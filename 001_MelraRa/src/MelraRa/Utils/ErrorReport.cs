@@ -1,5 +1,5 @@
 using Cysharp.Threading.Tasks;
-using MelraRa.Utils.Api;
+using Api;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using TeacherPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using MelraRa.Utils.Api.Types;
+using Api.Types;
 
 namespace MelraRa.Utils
 {

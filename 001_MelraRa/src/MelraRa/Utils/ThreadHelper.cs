@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using AR.Utils;
-using MelraRa.Api;
+using Api;
 using TeacherPro;
 
 namespace MelraRa.Utils

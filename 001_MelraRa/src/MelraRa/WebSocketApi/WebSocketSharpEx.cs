@@ -29,7 +29,8 @@ namespace MelraRa.WebSocketApi {
 
         public TimeSpan WaitTime { get => webSocket.WaitTime; set => webSocket.WaitTime = value; }
 
-        public TimeSpan TcpTimeout { get => webSocket.TcpTimeout; set => webSocket.TcpTimeout = value; }
+        // websocket-sharp-netstandard has no TCP connect timeout: the value is kept without effect.
+        public TimeSpan TcpTimeout { get; set; }
 
         /// <summary>
         /// Must run before any other member is used: every property forwards to the WebSocket
@@ -66,15 +67,9 @@ namespace MelraRa.WebSocketApi {
         public void CloseAsync() => webSocket.CloseAsync();
         public void CloseAsync(CloseStatusCode code) => webSocket.CloseAsync(code);
 
-        /// <summary>
-        /// Writes retry fields on the websocket-sharp instance directly; these fields must exist in
-        /// the WebSocket type this package builds against.
-        /// </summary>
-        public void SetMaxRetryCountForConnect(int count) => webSocket._maxRetryCountForConnect = count;
-        /// <summary>
-        /// Sets the connect retry counter back to 1, not 0, so each reconnect attempt starts from
-        /// the first try.
-        /// </summary>
-        public void ResetRetryCountForConnect() => webSocket._retryCountForConnect = 1;
+        // The package keeps its retry limit private and fixed (10) and clears its counter itself
+        // after a failed series, so these two are without effect.
+        public void SetMaxRetryCountForConnect(int count) { }
+        public void ResetRetryCountForConnect() { }
     }
 }

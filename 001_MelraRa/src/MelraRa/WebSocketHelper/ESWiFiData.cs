@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelraRa.Utils;
 using JetBrains.Annotations;
-using MTLibEx;
 using Newtonsoft.Json;
 using UnityEngine;
 using Utils;

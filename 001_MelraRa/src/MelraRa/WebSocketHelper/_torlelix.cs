@@ -31,7 +31,13 @@ namespace MelraRa.WebSocketHelper
     public enum EsConnectionType
     {
         Network,
-        Bluetooth
+        Bluetooth,
+        // Another name of Network: devices are made as Network, yet CloseAsync, ForceCloseAsync and
+        // ForceReconnect act only on WebSocket, and RequestHelper sends only on Network.
+        WebSocket = Network,
+        // Another name of Network: a Wi-Fi setup keeps the default type, and EsSetup/ESSetupHelper
+        // join the hotspot only on WiFi and treat anything else as Bluetooth.
+        WiFi = Network
     }
 
     /// <summary>
@@ -98,7 +104,10 @@ namespace MelraRa.WebSocketHelper
     public enum ESMode
     {
         Setup,
-        Connected
+        Connected,
+        // Its own value: nothing sets it, and the checks naming it (no keep-alive, always active, not
+        // counted as connected) would change Setup or Connected devices if it shared their value.
+        Disabled
     }
 
     /// <summary>

@@ -10,7 +10,6 @@ using Utils;
 
 namespace MelraRa.WiFiHelpers
 {
-#if UNITY_ANDROID
     internal class AndroidHelper : PlatformHelper
     {
         public static string                locationPermission;
@@ -313,5 +312,4 @@ namespace MelraRa.WiFiHelpers
             yield break;
         }
     }
-#endif
 }

@@ -1,4 +1,3 @@
-using Sound.iOS;
 using UnityEngine;
 
 namespace MelraRa.WiFiHelpers

@@ -1,3 +1,4 @@
+using MelraRa.Helpers;
 using MelraRa.UI;
 using MelraRa.WiFiHelpers;
 using UnityEngine;

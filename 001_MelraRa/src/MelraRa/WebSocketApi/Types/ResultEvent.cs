@@ -1,5 +1,4 @@
 using System;
-using MelraRa.Scripts.Analytics;
 using Api;
 using UnityEngine;
 using Newtonsoft.Json;

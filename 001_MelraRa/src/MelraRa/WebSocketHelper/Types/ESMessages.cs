@@ -23,7 +23,7 @@ namespace MelraRa.WebSocketHelper.Types
 		/// </summary>
 		public override void Init(byte[] message) {
 			base.Init(message);
-			var cmd = GetDataId(message);
+			var cmd = TorleLixBaseResponse.GetDataId(message);
 			if(cmd == DataId.StatusStep) {
 				IncludeStepData = true;
 				var withoutHeader = GetBytesForParse(message);

@@ -1,0 +1,8 @@
+namespace AR
+{
+    public enum HandType
+    {
+        Left,
+        Right
+    }
+}

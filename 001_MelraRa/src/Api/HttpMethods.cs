@@ -1,0 +1,10 @@
+namespace Api
+{
+    public enum HttpMethods
+    {
+        POST,
+        GET,
+        PUT,
+        DELETE
+    }
+}

@@ -1,0 +1,6 @@
+public enum CameraSpeed
+{
+    Slow,
+    Normal,
+    Fast
+}

@@ -1,0 +1,6 @@
+public enum HomeworkType
+{
+    None,
+    Manual,
+    Auto
+}

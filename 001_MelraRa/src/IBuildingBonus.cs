@@ -1,0 +1,4 @@
+public interface IBuildingBonus
+{
+    void ApplyBonus(Building building);
+}

@@ -1,0 +1,8 @@
+public interface IReplay
+{
+    bool IsReplay { get; }
+
+    void OnAcceptReplay();
+
+    void OnDenyReplay();
+}

@@ -1,0 +1,4 @@
+public interface ISubmitAcceptor
+{
+    void OnSubmit();
+}

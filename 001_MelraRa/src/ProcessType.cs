@@ -1,0 +1,5 @@
+public enum ProcessType
+{
+    SchoolBoard,
+    Lesson
+}

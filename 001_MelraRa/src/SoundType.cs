@@ -1,0 +1,6 @@
+public enum SoundType
+{
+    Good,
+    Bad,
+    Repit
+}

@@ -1,0 +1,54 @@
+// Stands in for UnityEngine.AssetBundle, Caching and Hash128: a downloaded bundle is a named placeholder that holds no assets.
+using System;
+using System.Globalization;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
+
+        public T LoadAsset<T>(string name) where T : Object => null;
+        public T[] LoadAllAssets<T>() where T : Object => new T[0];
+        public string[] GetAllAssetNames() => new string[0];
+        public string[] GetAllScenePaths() => new string[0];
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+
+    // Nothing is cached between runs.
+    public static class Caching
+    {
+        public static bool ready => true;
+        public static bool ClearCache() => true;
+        public static bool IsVersionCached(string url, int version) => false;
+    }
+
+    // 128 bits shown as 32 hex digits; Compute hashes the UTF-8 text with MD5.
+    public struct Hash128
+    {
+        readonly ulong u0, u1;
+
+        Hash128(ulong u0, ulong u1) { this.u0 = u0; this.u1 = u1; }
+
+        public static Hash128 Compute(string data)
+        {
+            using (var md5 = MD5.Create())
+            {
+                var h = md5.ComputeHash(Encoding.UTF8.GetBytes(data ?? string.Empty));
+                return new Hash128(BitConverter.ToUInt64(h, 0), BitConverter.ToUInt64(h, 8));
+            }
+        }
+
+        public static Hash128 Parse(string hex)
+        {
+            hex = (hex ?? string.Empty).PadRight(32, '0');
+            ulong.TryParse(hex.Substring(0, 16), NumberStyles.HexNumber, null, out var a);
+            ulong.TryParse(hex.Substring(16, 16), NumberStyles.HexNumber, null, out var b);
+            return new Hash128(a, b);
+        }
+
+        public override string ToString() => u0.ToString("x16") + u1.ToString("x16");
+    }
+}
