@@ -163,7 +163,7 @@ public class ESMonitorItem : MonoBehaviour
         
         logs.Add(message);
 
-        if (!(bool)Singleton<ESMonitor>.I.allLogsToggle)
+        if (!Singleton<ESMonitor>.I.allLogsToggle.isOn)
             Singleton<ESMonitor>.I.torlelixSelectedView.AddLog(this.torlelix, message);
     }
 

@@ -329,7 +329,7 @@ public class LessonCache : Singleton<LessonCache>
         }
         
         if(!error)
-        callback?.Invoke(lessonClips,Utils.Singleton<LessonsController>.I.states);
+        callback?.Invoke(lessonClips,Singleton<LessonsController>.I.states);
     }
     /// <summary>
     /// Requests every file in the folder but only decodes .mp3 ones. The clips are counted in the

@@ -33,10 +33,10 @@ public class LessonDownloader : Singleton<LessonDownloader>
     private SystemLanguage _language;
     void Awake()
     {
-        if(Utils.Singleton<UIPrimeController>.CheckInstance())
-            loader = Utils.Singleton<UIPrimeController>.I.lessonPanel.loader;
+        if(Singleton<UIPrimeController>.CheckInstance())
+            loader = Singleton<UIPrimeController>.I.lessonPanel.loader;
         else
-            loader = Utils.Singleton<UILessonPanel>.I?.loader;
+            loader = Singleton<UILessonPanel>.I?.loader;
         _language = Session.Language;
         // Unsubscribes on scene unload, so the static event does not keep this object alive.
         Session.OnLanguageChange += ResetLanguage;
@@ -108,7 +108,7 @@ public class LessonDownloader : Singleton<LessonDownloader>
                 result = !string.Equals(version, localVersion);
             }
 
-            Utils.Singleton<LessonCache>.I.data.version = version;
+            Singleton<LessonCache>.I.data.version = version;
         }
         else
         {

@@ -148,7 +148,7 @@ public class LessonsController : Singleton<LessonsController>
 
             if (value != 0)
             {
-                UILessonPanel.SetNullifyWindowText();
+                UILessonPanel.I.SetNullifyWindowText();
                 UILessonPanel.I.nullifyLeanWindow.TurnOn();
             }
             else

@@ -61,7 +61,7 @@ public class MapItem : MonoBehaviour
         else
         {
             uiPrime.GoSoroban(false);
-            Game game = new SorobanStandardGame();
+            PlusMinusGame game = new SorobanStandardGame();
             uiPrime.sorobanPanel.OnStartGame(gameType, game, uiPrime.numpadPanel, OnEndSolving);
         }
     }

@@ -73,7 +73,8 @@ public class Singleton<T> : UnityEngine.MonoBehaviour where T : UnityEngine.Obje
     /// </summary>
     public virtual void Awake()
     {
-        if (_instance == null)
+        // I may have found this very object before it woke.
+        if (_instance == null || _instance == this as T)
         {
             _instance = this as T;
         }
