@@ -150,7 +150,7 @@ public class Session : Singleton<Session>
     public static bool IS_QUAVIVEX_AR => true;
     public static bool NO_LESSON => !IS_SCHOOL_APP;
 
-    public static bool IS_TEACHER_APP => false;
+    public static bool IS_TEACHER_APP { get; } = ApplicationEx.HasCmdArg("teacher");
 
     public static bool IsLessonActive => School.NewRoomController.mode == School.Mode.Lesson;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Authentication;
+using System.Threading.Tasks;
 using WebSocketSharp;
 
 
@@ -13,8 +14,9 @@ namespace MelraRa.WebSocketApi {
         public Uri Url => webSocket.Url;
 
         public SslProtocols EnabledSslProtocols {
-            get { return webSocket.SslConfiguration.EnabledSslProtocols; }
-            set { webSocket.SslConfiguration.EnabledSslProtocols = value; }
+            // websocket-sharp-netstandard throws on SslConfiguration for a ws:// address.
+            get { return webSocket.IsSecure ? webSocket.SslConfiguration.EnabledSslProtocols : SslProtocols.None; }
+            set { if (webSocket.IsSecure) webSocket.SslConfiguration.EnabledSslProtocols = value; }
         }
         public LogLevel LogLevel { get => webSocket.Log.Level; set => webSocket.Log.Level = value; }
         public Action<LogData, string> LogOutput { get => webSocket.Log.Output; set => webSocket.Log.Output = value; }
@@ -55,17 +57,19 @@ namespace MelraRa.WebSocketApi {
             };
         }
 
-        public void ConnectAsync() => webSocket.ConnectAsync();
+        // The package's own ...Async methods use delegate BeginInvoke, which .NET does not support,
+        // so the blocking calls run on the thread pool instead.
+        public void ConnectAsync() => Task.Run(webSocket.Connect);
 
         public void SendAsync(byte[] rawData, Action<bool> callback) =>
-            webSocket.SendAsync(rawData, callback);
+            Task.Run(() => { webSocket.Send(rawData); callback?.Invoke(IsConnected); });
 
         public void SendAsync(string data, Action<bool> callback) =>
-            webSocket.SendAsync(data, callback);
+            Task.Run(() => { webSocket.Send(data); callback?.Invoke(IsConnected); });
 
         public void Close(CloseStatusCode code) => webSocket.Close(code);
-        public void CloseAsync() => webSocket.CloseAsync();
-        public void CloseAsync(CloseStatusCode code) => webSocket.CloseAsync(code);
+        public void CloseAsync() => Task.Run(() => webSocket.Close());
+        public void CloseAsync(CloseStatusCode code) => Task.Run(() => webSocket.Close(code));
 
         // The package keeps its retry limit private and fixed (10) and clears its counter itself
         // after a failed series, so these two are without effect.
