@@ -1,7 +1,6 @@
 // The player's start: the scenes with the root classes each holds, the first scene, and the loop with the typed commands.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using AR;
 using MelraRa;
@@ -49,9 +48,6 @@ static class Program
             typeof(ESManager), typeof(ESScanner), typeof(ESMonitor), typeof(ErrorReporting), typeof(LessonManager), typeof(ESInput),
             typeof(QuavivexAnimationHelper), typeof(TProUIManager));
 
-        // The build's StreamingAssets (the bundled database), as an installed player has them.
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
-            File.Copy(file, Path.Combine(Application.streamingAssetsPath, Path.GetFileName(file)), true);
         if (Session.IS_TEACHER_APP)
             EngineHost.ProductName = "Quavivex Teacher Pro";
         EngineHost.Boot(Session.IS_TEACHER_APP ? "TeacherPro" : "Boot");
@@ -60,7 +56,7 @@ static class Program
 }
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
-// its Awake runs while the other roots are still inactive.
+// its Awake runs before the other roots wake.
 sealed class SceneValues : MonoBehaviour
 {
     void Awake()

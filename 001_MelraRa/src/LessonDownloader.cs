@@ -130,7 +130,7 @@ public class LessonDownloader : Singleton<LessonDownloader>
     /// </summary>
     IEnumerator CheckInternetConnectionCoroutine(Action callback = null)
     {
-        string uri = "https://www.google.com/";
+        string uri = ApplicationEx.TryGetCmdArg("onlinecheck", out var url) ? url : "https://www.google.com/";
         using (UnityWebRequest webRequest = UnityWebRequest.Get(uri))
         {
             yield return webRequest.SendWebRequest();

@@ -75,7 +75,7 @@ public static class SorobanUtility
 
 	public static IEnumerator GetIP(Action<string> callback)
 	{
-		UnityWebRequest request = UnityWebRequest.Get("http://icanhazip.com");
+		UnityWebRequest request = UnityWebRequest.Get(ApplicationEx.TryGetCmdArg("ipUrl", out var url) ? url : "http://icanhazip.com");
 		yield return request.SendWebRequest();
 		string text = request.downloadHandler.text;
 		if (text.Count((char c) => c == '.') != 3)

@@ -21,6 +21,7 @@ namespace Server
         public string Scheme;
         public string Token;
         public string Host;
+        public string Client;
         public int Length;
 
         public string Arg(string key)
@@ -198,7 +199,8 @@ namespace Server
                 Method = ctx.Request.HttpMethod,
                 Path = string.Join("/", path.Split('/', StringSplitOptions.RemoveEmptyEntries)),
                 Query = HttpUtility.ParseQueryString(q < 0 ? "" : raw.Substring(q + 1)),
-                Host = ctx.Request.UserHostName ?? $"127.0.0.1:{Port}"
+                Host = ctx.Request.UserHostName ?? $"127.0.0.1:{Port}",
+                Client = ctx.Request.RemoteEndPoint?.Address.ToString()
             };
 
             var auth = ctx.Request.Headers["authorization"];
@@ -264,6 +266,9 @@ namespace Server
                 return new Reply { Status = 202, Bytes = Encoding.UTF8.GetBytes("{\"accepted\":true}") };
             }
 
+            // The address lookup that SorobanUtility.GetIP makes (its /ipUrl setting): the caller's own address.
+            if (path == "ip")
+                return new Reply { ContentType = "text/plain", Bytes = Encoding.ASCII.GetBytes(req.Client + "\n") };
             if (path.EndsWith(".png"))
                 return new Reply { ContentType = "image/png", Bytes = Png };
             if (path.StartsWith("files/") || path.StartsWith("ar-card/"))

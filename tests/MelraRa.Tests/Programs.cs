@@ -117,7 +117,7 @@ namespace MelraRa.Tests
         public string Settings =>
             $"/serverUrl=http://127.0.0.1:{Port}/ /oldServerUrl=http://127.0.0.1:{Port}/ /server2Url=http://127.0.0.1:{Port}/ " +
             $"/bankUrl=http://127.0.0.1:{Port}/ /chatUrl=http://127.0.0.1:{Port} /wsUrl=ws://127.0.0.1:{Port}/socket.io/ " +
-            $"/lookupUrl=ws://127.0.0.1:{Port}/ /smtpHost=127.0.0.1 /smtpPort={Port} /setupAddress=ws://127.0.0.1:8081/ /scanIps=127.0.0.1";
+            $"/lookupUrl=ws://127.0.0.1:{Port}/ /smtpHost=127.0.0.1 /smtpPort={Port} /setupAddress=ws://127.0.0.1:8081/ /scanIps=127.0.0.1 /ipUrl=http://127.0.0.1:{Port}/ip /onlinecheck=http://127.0.0.1:{Port}/ip";
 
         public void Dispose() => Programs.Stop(process);
     }

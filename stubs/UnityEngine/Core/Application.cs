@@ -1,4 +1,4 @@
-// Stands in for Unity's UnityEngine.Application: paths under the host's data folder, platform, product facts, log events and Quit.
+// Stands in for Unity's UnityEngine.Application: paths under the host's data folder (StreamingAssets beside the build), platform, product facts, log events and Quit.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public static string dataPath => Dir("");
         public static string persistentDataPath => Dir("persistent");
-        public static string streamingAssetsPath => Dir("StreamingAssets");
+        public static string streamingAssetsPath => EngineHost.StreamingAssetsPath;
         public static string temporaryCachePath => Dir("cache");
         public static string productName => EngineHost.ProductName;
         public static string version => EngineHost.Version;
@@ -51,7 +51,7 @@ namespace UnityEngine
             if (EngineHost.quitCode != null) return;
             EngineHost.quitCode = exitCode;
             World.Broadcast("OnApplicationQuit");
-            quitting?.Invoke();
+            Messages.Safe(quitting);
         }
 
         static string Dir(string sub)
@@ -69,8 +69,8 @@ namespace UnityEngine
             _inLog = true;
             try
             {
-                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-                if (EngineHost.IsMainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
+                Messages.Safe(logMessageReceivedThreaded, condition, stackTrace, type);
+                if (EngineHost.IsMainThread) Messages.Safe(logMessageReceived, condition, stackTrace, type);
             }
             finally { _inLog = false; }
         }

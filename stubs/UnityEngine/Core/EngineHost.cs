@@ -37,6 +37,7 @@ namespace UnityEngine
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == _mainThread;
         public static string DataPath { get; set; } = "data";
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+        public static string StreamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         // Application.productName / version / identifier; by default the entry assembly's Product, Version and name.
         public static string ProductName { get; set; } = Entry?.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? "";
         public static string Version { get; set; } = Entry?.GetName().Version?.ToString(3) ?? "1.0.0";
@@ -84,12 +85,8 @@ namespace UnityEngine
         {
             _mainThread = Thread.CurrentThread.ManagedThreadId;
             Time.NextFrame();
-            FrameStarted?.Invoke();
-            for (int n = Posted.Count; n > 0 && Posted.TryDequeue(out var a); n--)
-            {
-                try { a(); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
+            Messages.Safe(FrameStarted);
+            for (int n = Posted.Count; n > 0 && Posted.TryDequeue(out var a); n--) Messages.Safe(a);
             Input.NextFrame();
             SceneManager.ProcessPending();
             World.StartPending();

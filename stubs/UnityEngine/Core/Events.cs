@@ -21,7 +21,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void Invoke() { foreach (UnityAction l in listeners.ToArray()) l(); }
+        public void Invoke() { foreach (var l in listeners.ToArray()) Messages.Safe(l); }
     }
 
     [Serializable]
@@ -29,7 +29,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> l in listeners.ToArray()) l(arg0); }
+        public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) Messages.Safe(l, arg0); }
     }
 
     [Serializable]
@@ -37,6 +37,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> l in listeners.ToArray()) l(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (var l in listeners.ToArray()) Messages.Safe(l, arg0, arg1); }
     }
 }

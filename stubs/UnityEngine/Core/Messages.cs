@@ -38,5 +38,13 @@ namespace UnityEngine
                 return null;
             }
         }
+
+        // Unity logs what a script's callback throws and goes on with the next one; the player loop never dies.
+        internal static void Safe(Delegate handlers, params object[] args)
+        {
+            foreach (var d in handlers?.GetInvocationList() ?? new Delegate[0])
+                try { d.DynamicInvoke(args); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+        }
     }
 }

@@ -112,7 +112,7 @@ namespace UnityEngine.SceneManagement
             if (info == null) return;
             Loaded.Remove(info);
             if (activeHandle == handle) activeHandle = Loaded.FirstOrDefault()?.handle ?? 0;
-            sceneUnloaded?.Invoke(new Scene(handle));
+            Messages.Safe(sceneUnloaded, new Scene(handle));
         }
 
         internal static void Load(int index, LoadSceneMode mode)
@@ -124,29 +124,22 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single || activeHandle == 0) activeHandle = info.handle;
             foreach (var g in World.objects.Where(g => g._scene == 0)) g._scene = info.handle;
 
-            var roots = new List<GameObject>();
-            World.deferredFill = new List<Component>();
-            try
+            World.Build(() =>
             {
-                foreach (var t in Registered[index].roots)
+                World.deferredFill = new List<Component>();
+                try
                 {
-                    var go = new GameObject(t.Name) { _active = false, _scene = info.handle };
-                    go.AddComponent(t);
-                    roots.Add(go);
+                    foreach (var t in Registered[index].roots)
+                        new GameObject(t.Name) { _scene = info.handle }.AddComponent(t);
                 }
-            }
-            finally
-            {
-                var fill = World.deferredFill;
-                World.deferredFill = null;
-                foreach (var c in fill) Serialized.Fill(c, c.transform);
-            }
-            foreach (var go in roots)
-            {
-                go._active = true;
-                World.ActiveChanged(go, true);
-            }
-            sceneLoaded?.Invoke(new Scene(info.handle), mode);
+                finally
+                {
+                    var fill = World.deferredFill;
+                    World.deferredFill = null;
+                    foreach (var c in fill) Serialized.Fill(c, c.transform);
+                }
+            });
+            Messages.Safe(sceneLoaded, new Scene(info.handle), mode);
         }
     }
 

@@ -13,6 +13,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<Component> deferredFill;
+        static List<MonoBehaviour> waking;
         static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
 
         internal static IEnumerable<GameObject> Roots() => objects.Where(g => g.transform.parent == null).ToArray();
@@ -35,10 +36,25 @@ namespace UnityEngine
             go.components.Add(c);
             if (!(c is MonoBehaviour mb)) return c;
             behaviours.Add(mb);
-            if (deferredFill != null) deferredFill.Add(c);
-            else Serialized.Fill(c, go.transform);
-            if (go.activeInHierarchy && !mb.destroyed) Activate(mb);
+            Build(() =>
+            {
+                waking.Add(mb);
+                if (deferredFill != null) deferredFill.Add(c);
+                else Serialized.Fill(c, go.transform);
+            });
             return c;
+        }
+
+        // Unity wakes a scene, a cloned tree or a component with its filled fields once all of it exists:
+        // Awake and OnEnable of each active behaviour in creation order.
+        internal static void Build(Action create)
+        {
+            if (waking != null) { create(); return; }
+            var created = waking = new List<MonoBehaviour>();
+            try { create(); }
+            finally { waking = null; }
+            foreach (var mb in created)
+                if (!mb.awoken && !mb.destroyed && mb.gameObject.activeInHierarchy) Activate(mb);
         }
 
         static void Activate(MonoBehaviour mb)

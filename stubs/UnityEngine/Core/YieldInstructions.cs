@@ -61,7 +61,7 @@ namespace UnityEngine
         internal void Finish()
         {
             done = true;
-            _completed?.Invoke(this);
+            Messages.Safe(_completed, this);
         }
     }
 }
