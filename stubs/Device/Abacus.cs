@@ -423,11 +423,12 @@ namespace Device
         public void PowerOff()
         {
             Off = true;
-            foreach (var c in Conns)
-            {
+            var conns = Conns.ToList();
+            foreach (var c in conns)
                 Send(c, DataId.Status, Status(false));
-                c.Close();
-            }
+            // The sockets drop a moment after the last status, as the power fades: websocket-sharp loses a frame
+            // that a close follows at once.
+            _ = Task.Delay(300).ContinueWith(_ => conns.ForEach(c => c.Close()));
 
             Restart();
             Program.Log("powered off");

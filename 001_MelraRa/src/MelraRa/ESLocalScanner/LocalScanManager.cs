@@ -90,7 +90,8 @@ namespace MelraRa.ESLocalScanner
       // /scanIps=a,b on the command line probes just these addresses instead of the local subnets.
       var ips = ApplicationEx.TryGetCmdArg("scanIps", out var scanIps) ? scanIps.Split(',').ToList() : WiFiEx.GetIPs();
 
-      if (!string.IsNullOrEmpty(firstScanIp) && !manualIpList.Contains(firstScanIp))
+      // With /scanIps a last known address outside them is not probed either.
+      if (!string.IsNullOrEmpty(firstScanIp) && !manualIpList.Contains(firstScanIp) && (scanIps == null || ips.Contains(firstScanIp)))
       {
         AddIpToManualScan(firstScanIp);
       }

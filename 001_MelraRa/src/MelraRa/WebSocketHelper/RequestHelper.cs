@@ -125,9 +125,11 @@ namespace MelraRa.WebSocketHelper
                     if (ConnectionType == EsConnectionType.Network || ConnectionType == EsConnectionType.Bluetooth)
                     {
                         await WaitResponseAsync(DataId.MyState, 3f);
-                        if (torlelix.webSocket == null || !torlelix.webSocket.IsConnected)
+                        // A disconnect (power-off) meanwhile unlinks the device: the request is dropped as canceled.
+                        if (torlelix?.webSocket == null || !torlelix.webSocket.IsConnected)
                         {
                             isError = true;
+                            canceled = torlelix == null;
                         }
                     }
                 }
