@@ -67,5 +67,68 @@ namespace MelraRa.Tests
             Assert.Contains("UNASSIGN: WS_SETMODE_RESP_OK", abacus.Log);
             Assert.DoesNotContain("at MelraRa.WebSocketHelper.RequestHelper", output);
         }
+
+        [Fact]
+        public void J30_TimedTaskIsCheckedOnTheAbacusAndItsSummaryAndStatsAcknowledged()
+        {
+            using var backend = new Backend();
+            using var abacus = new Abacus($"--lookup ws://127.0.0.1:{backend.Port}/");
+            // The debug entry of the timed task: running sums 1, 3, 6, each checked for 2 s, starting 3 s after it is sent.
+            var app = Task.Run(() => App.Run(backend, OpenAbacusPanel + "wait 8\ncall ESManager SendTestTask [1,2,3]\nwait 14"));
+
+            WaitFor(() => abacus.Log, "WS_ACK_TESTCLASS_OK");
+            foreach (var digits in new[] { 1, 4, 6 })
+            {
+                Thread.Sleep(digits == 1 ? 3500 : 2000);
+                abacus.Type("digits " + digits);
+            }
+            var output = app.Result;
+
+            Assert.Contains("3 steps [1 3 6]", abacus.Log);
+            Assert.Contains("finished: 2 of 3 correct", abacus.Log);
+            Assert.Matches("TestClass1Summary .*\"okNum\":2", output);
+            Assert.Contains("SERVER_COMMAND_SUMMARY_RECEIVED", output);
+            Assert.Contains("SERVER_COMMAND_STOP_SENDING_STATISTICS", output);
+        }
+
+        [Theory]
+        [InlineData(false, false, new[] { 1, 3, 2 }, 7500)]
+        [InlineData(false, true, new[] { 1, 3, 2 }, 6000)]
+        [InlineData(true, false, new[] { 2 }, 7500)]
+        public void TimedTaskSendsRunningSumsOrTheAnswerOnlyWithHintTimeOutsideStringMode(bool inMind, bool inString, int[] sent, int durationMs)
+        {
+            var game = new TaskGame(0f) { sequence = new[] { "+1", "+2", "-1" }, timeoutCheck = 2000, timeoutHint = 500, timeoutsMultipliers = new[] { 1 }, inMind = inMind, inString = inString };
+
+            Manager().SendEATask(game);
+
+            Assert.Equal(sent, Options(game).sequence);
+            // Start and end each read the clock: they may lie a millisecond closer.
+            Assert.InRange(Options(game).endTime - Options(game).startTime, (ulong)durationMs - 2, (ulong)durationMs);
+            Assert.Equal(inMind ? durationMs : 2000, Options(game).timeoutCheck);
+        }
+
+        [Fact]
+        public void MultiplicationTaskSendsTheProductOfEachPair()
+        {
+            var sequence = new Api.Types.GameSequence { operations = new[] { "3", "4", "2", "5" }.Select(o => new Api.Types.Operation(o)).ToArray() };
+            var game = new TaskGame(sequence, 0f) { gameType = GameType.Mult, timeoutCheck = 1000, timeoutsMultipliers = new[] { 2, 1 } };
+
+            Manager().SendEATask(game);
+
+            Assert.Equal(new[] { 12, 10 }, Options(game).sequence);
+            Assert.Equal(new[] { "+12", "+10" }, game.sequence);
+            Assert.InRange(Options(game).endTime - Options(game).startTime, 2998ul, 3000ul);
+        }
+
+        static MelraRa.WebSocketHelper.TestTaskOptions Options(TaskGame game) =>
+            (MelraRa.WebSocketHelper.TestTaskOptions)typeof(TaskGame).GetField("options", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(game);
+
+        // An inactive object's components wait for their Awake: no database is opened.
+        static ESManager Manager()
+        {
+            var go = new UnityEngine.GameObject();
+            go.SetActive(false);
+            return go.AddComponent<ESManager>();
+        }
     }
 }
