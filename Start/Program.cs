@@ -29,7 +29,7 @@ static class Program
             typeof(AudioController), typeof(UIPrimeController), typeof(DBManager), typeof(SocialManager), typeof(ESManager), typeof(ESScanner),
             typeof(ESMonitor), typeof(ErrorReporting), typeof(InAppReviewManager), typeof(FirebaseHelper), typeof(SystemInfoLogger));
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
-        EngineHost.RegisterScene("Soroban", typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
+        EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
             typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
             typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger));
         EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
@@ -82,6 +82,25 @@ sealed class SceneValues : MonoBehaviour
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                // The profile list: a scroll view whose content lays out the toggles made from the prefab.
+                var auth = prime.authorizationPanel;
+                ((ScrollRect)Child(Get<RectTransform>(auth, "userSelectionPanel"), typeof(ScrollRect))).content.gameObject.AddComponent<VerticalLayoutGroup>();
+                var toggle = Get<Transform>(auth, "userTogglePrefab").gameObject;
+                toggle.AddComponent<Toggle>();
+                toggle.AddComponent<UIUserAuthToggle>();
+                toggle.AddComponent<ProfileToggleWiring>();
+                break;
+            case "Soroban":
+                // The camera's places: one per SceneCameraPlace, each a child transform.
+                var camera = Find<SceneCamera>();
+                Set(camera, "cameraPlaces", Enum.GetNames(typeof(SceneCameraPlace)).Select(n =>
+                {
+                    var pair = new RatioPlacePair();
+                    Set(pair, "place", new GameObject(n).transform);
+                    var places = new CameraPlaces();
+                    Get<List<RatioPlacePair>>(places, "ratio2places").Add(pair);
+                    return places;
+                }).ToArray());
                 break;
             case "TeacherPro":
                 AppObjects();
@@ -121,6 +140,15 @@ sealed class SceneValues : MonoBehaviour
         return go.AddComponent(type);
     }
 
+    static T Get<T>(object target, string field) =>
+        (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+}
+
+// The profile toggle prefab's persistent listener, in each copy: onValueChanged calls UIUserAuthToggle.OnToggle.
+sealed class ProfileToggleWiring : MonoBehaviour
+{
+    void Awake() => GetComponent<Toggle>().onValueChanged.AddListener(_ => GetComponent<UIUserAuthToggle>().OnToggle());
 }

@@ -111,6 +111,7 @@ namespace UnityEngine.Networking
             var ok = t.Status == TaskStatus.RanToCompletion;
             if (!ok)
             {
+                _ = t.Exception;
                 isNetworkError = true;
                 error = t.IsCanceled ? (disposed ? "Request aborted" : "Request timeout") : "Cannot connect to destination host";
             }
