@@ -85,6 +85,8 @@ sealed class SceneValues : MonoBehaviour
                 toggle.AddComponent<Toggle>();
                 toggle.AddComponent<UIUserAuthToggle>();
                 toggle.AddComponent<ProfileToggleWiring>();
+                SettingsOverlay(Find<UIPublicPanel>());
+                prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -97,6 +99,16 @@ sealed class SceneValues : MonoBehaviour
                     Get<List<RatioPlacePair>>(places, "ratio2places").Add(pair);
                     return places;
                 }).ToArray());
+                // The game items, in the order ToggleStandard gates them (index 3 from topic 53, index 5 the olympiad).
+                var games = Find<GameSelection>();
+                games.standardGames = new[] { GameType.PlusMinus, GameType.Plus, GameType.Minus, GameType.Multiply, GameType.GuessNumber, GameType.Olympic }
+                    .Select(t =>
+                    {
+                        var item = Child(games.transform, typeof(GameSelectionItem));
+                        item.name = t.ToString();
+                        Set(item, "type", t);
+                        return (GameSelectionItem)item;
+                    }).ToArray();
                 break;
             case "TeacherPro":
                 AppObjects();
@@ -110,6 +122,29 @@ sealed class SceneValues : MonoBehaviour
                     typeof(LessonContinueWind), typeof(SetAbacusToStudWind), typeof(ErrorReportingWindow));
                 break;
         }
+    }
+
+    // The settings overlay: the audio type toggles (told apart by name), the language codes of the panel's own map,
+    // and each control's handler.
+    static void SettingsOverlay(UIPublicPanel panel)
+    {
+        var group = Get<ToggleGroup>(panel, "audioTypeToggle");
+        foreach (var name in new[] { "ToneToggle", "TextToggle" })
+        {
+            var toggle = (Toggle)Child(group.transform, typeof(Toggle));
+            toggle.name = name;
+            toggle.group = group;
+            toggle.onValueChanged.AddListener(panel.OnAudioTypeChange);
+        }
+        var language = Get<TMPro.TMP_Dropdown>(panel, "languageDropdown");
+        language.AddOptions(Get<Dictionary<string, SystemLanguage>>(panel, "languageDict").Keys.ToList());
+        language.onValueChanged.AddListener(_ => panel.OnLanguageChange(language));
+        Get<Slider>(panel, "soundSlider").onValueChanged.AddListener(panel.OnSoundSliderChange);
+        Get<Toggle>(panel, "hintToggle").onValueChanged.AddListener(panel.OnHintToggle);
+        Get<Toggle>(panel, "animationToggle").onValueChanged.AddListener(_ => panel.OnShowAnimation());
+        Get<Toggle>(panel, "voicesToggle").onValueChanged.AddListener(_ => panel.OnEnableVoices());
+        Get<Toggle>(panel, "vsyncToggle").onValueChanged.AddListener(_ => panel.OnVSync());
+        Get<Toggle>(panel, "fullScreenToggle").onValueChanged.AddListener(_ => panel.OnFullScreen());
     }
 
     // Both programs' first scene.

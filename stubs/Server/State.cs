@@ -176,6 +176,10 @@ namespace Server
             student.Cards.AddRange(new[] { 1, 2 });
             var teacher = AddAccount(9002, "teacher@example.com", "teacher").Add(new User { Id = 2001, First = "Olena", Last = "Koval", Role = "teach", RoleId = 4 });
             teacher.Customer = NewCustomer(teacher, 1000);
+            // One sign-in, several profiles: the app lists them and the pupil picks one.
+            var family = AddAccount(9003, "family@example.com", "family");
+            family.Add(new User { Id = 1002, First = "Bohdan", Last = "Melnyk", Role = "student", RoleId = 5, GroupId = 501 });
+            family.Add(new User { Id = 1003, First = "Iryna", Last = "Shevchuk", Role = "student", RoleId = 5, GroupId = 501 });
 
             Groups.Add(new Group { id = 501, title = "Soroban A", teacher_id = 2001, school_id = 31, geo_id = 31, lesson_day = 4, Message = "Lesson on Friday at 17:00. Practise topic S4 every day." });
             Groups.Add(new Group { id = 502, title = "Soroban B", teacher_id = 2001, digit = "2", topic = "B2", school_id = 32, geo_id = 32, lesson_day = 1, lesson_time = "16:30", Message = "Bring your abacus on Tuesday." });
@@ -233,7 +237,8 @@ namespace Server
             Console.WriteLine("Seeded accounts:");
             Console.WriteLine("  student@example.com / student  -> profile 1001 Anna Petrenko (student, role_id 5, group 501, topic S4)");
             Console.WriteLine("  teacher@example.com / teacher  -> profile 2001 Olena Koval (teacher, role_id 4, groups 501 and 502, bank card " + Users[2001].Customer.acc + ")");
-            Console.WriteLine("  pupils without an account: 1002, 1003 (group 501), 1004, 1005 (group 502)");
+            Console.WriteLine("  family@example.com / family    -> profiles 1002 Bohdan Melnyk and 1003 Iryna Shevchuk (students, group 501)");
+            Console.WriteLine("  pupils without an account: 1004, 1005 (group 502)");
             foreach (var d in Devices.Values)
                 Console.WriteLine($"  device {d.mac} at {d.lIP}");
         }

@@ -61,7 +61,10 @@ namespace UnityEngine
                 if (m != null)
                 {
                     var ps = m.GetParameters();
-                    var r = m.Invoke(h is Type ? null : h, ps.Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+                    object r;
+                    // As Unity's event system does, what the handler throws is logged.
+                    try { r = m.Invoke(h is Type ? null : h, ps.Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray()); }
+                    catch (TargetInvocationException x) { Debug.LogException(x.InnerException); return; }
                     if (r is IEnumerator e && h is MonoBehaviour mb) mb.StartCoroutine(e);
                     else if (m.ReturnType != typeof(void)) Console.WriteLine("= " + Show(r));
                     return;
