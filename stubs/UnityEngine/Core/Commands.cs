@@ -132,7 +132,7 @@ namespace UnityEngine
         {
             if (t == typeof(string)) return s;
             if (t.IsEnum) return Enum.Parse(t, s, true);
-            if (typeof(Object).IsAssignableFrom(t)) return Target(s);
+            if (typeof(Object).IsAssignableFrom(t)) return Target(s) is GameObject g && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : Target(s);
             if (typeof(IConvertible).IsAssignableFrom(t)) return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
             return JsonConvert.DeserializeObject(s, t);
         }

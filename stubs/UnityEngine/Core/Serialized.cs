@@ -25,31 +25,32 @@ namespace UnityEngine
         internal static void Fill(object target, Transform owner)
         {
             var type = target.GetType();
-            if (Own(type) || Path.Count >= 3 || !Path.Add(type)) return;
+            if (Own(type) || !Path.Add(type)) return;
             try
             {
                 foreach (var f in Fields(type))
                 {
                     if (f.GetValue(target) != null) continue;
-                    var v = Make(f.FieldType, f.Name, owner);
+                    var v = Make(f.FieldType, f.Name, owner, Path.Count > 3);
                     if (v != null) f.SetValue(target, v);
                 }
             }
             finally { Path.Remove(type); }
         }
 
-        static object Make(Type ft, string name, Transform owner)
+        // Past the depth limit (deep) only plain values and live singletons are given, nothing new is made.
+        static object Make(Type ft, string name, Transform owner, bool deep)
         {
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
-            if (ft.IsAbstract || ft.IsInterface || Path.Contains(ft)) return null;
+            for (var b = ft; owner != null && b != null; b = b.BaseType)
+                if (b.IsGenericType && b.Name == "Singleton`1" && Object.FindObjectOfType(ft, true) is Object live) return live;
+            if (deep || ft.IsAbstract || ft.IsInterface || Path.Contains(ft)) return null;
             if (typeof(ScriptableObject).IsAssignableFrom(ft)) return ScriptableObject.CreateInstance(ft);
             if (typeof(Object).IsAssignableFrom(ft))
             {
                 if (owner == null || !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return null;
-                for (var b = ft; b != null; b = b.BaseType)
-                    if (b.IsGenericType && b.Name == "Singleton`1" && Object.FindObjectOfType(ft, true) is Object live) return live;
                 var go = new GameObject(name);
                 go.transform.SetParent(owner, false);
                 return ft == typeof(GameObject) ? go : (object)go.GetComponent(ft) ?? go.AddComponent(ft);
