@@ -157,7 +157,10 @@ sealed class SceneValues : MonoBehaviour
         audio.AddComponent<AudioListener>();
         audio.AddComponent<AudioSource>();
         // The monitor's event icons: one sprite per event type, named after it.
-        Find<ESMonitor>().eventSprites = Enum.GetNames(typeof(MonitorEventType)).Select(n => new EventIcon { icon = new Sprite { name = n.ToLower() } }).ToArray();
+        var monitor = Find<ESMonitor>();
+        monitor.eventSprites = Enum.GetNames(typeof(MonitorEventType)).Select(n => new EventIcon { icon = new Sprite { name = n.ToLower() } }).ToArray();
+        // The monitor's all-logs toggle is saved on: a device's log line goes to the log view, which has no row to match until one is opened.
+        monitor.allLogsToggle.isOn = true;
     }
 
     static T Find<T>() where T : Object => FindObjectOfType<T>(true);

@@ -91,6 +91,36 @@ namespace MelraRa.Tests
             Assert.Contains("SERVER_COMMAND_STOP_SENDING_STATISTICS", output);
         }
 
+        [Fact]
+        public void J33_MonitorRowShowsTheAbacusAndItsLogLines()
+        {
+            using var backend = new Backend();
+            using var abacus = new Abacus($"--lookup ws://127.0.0.1:{backend.Port}/");
+
+            // The monitor's debug UI is a developer's switch; a row opens that device's log, a log line its full text.
+            var output = App.Run(backend, "wait 3\ncall UIUserTypePanel OnGuest\nwait 2\ncall ESMonitor.debugUI SetActive true\ncall ESButton ShowSettings\nwait 7\n" +
+                "print ESMonitor/content/itemPrefab(Clone)/abacusNumberText.text\nprint ESMonitor/content/itemPrefab(Clone)/pingText.text\n" +
+                "call ESMonitor/content/itemPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.title.text\n" +
+                "call ESMonitor/torlelixSelectedView/logsRect/Content/logItemViewPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.selectedLogText.text");
+
+            Assert.Contains($"abacusNumberText.text = v3.120\n{Mac}\n127.0.0.1", output);
+            Assert.Matches(@"pingText.text = Ping: \d+\.\dms", output);
+            Assert.Contains($"title.text = {Mac} 127.0.0.1", output);
+            Assert.Contains("selectedLogText.text = Connecting: ", output);
+        }
+
+        [Fact]
+        public void QrCodeTextureReadsBackAsItsText()
+        {
+            const string text = "WIFI:S:Class 5;P:abacus-123;;";
+            var texture = new UnityEngine.GameObject().AddComponent<QrCodeGenerate>().GenerateQrCode(text, 200, 200);
+
+            var pixels = texture.GetPixels(0, 0, texture.width, texture.height).Select(c => (UnityEngine.Color32)c).ToArray();
+            var result = new ZXing.BarcodeReader { AutoRotate = false, Options = { TryHarder = false } }.Decode(pixels, texture.width, texture.height);
+
+            Assert.Equal(text, result?.Text);
+        }
+
         [Theory]
         [InlineData(false, false, new[] { 1, 3, 2 }, 7500)]
         [InlineData(false, true, new[] { 1, 3, 2 }, 6000)]

@@ -80,7 +80,7 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
-        // One frame, in Unity's order: posted work, input, scene loads, Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end of frame, Destroy.
+        // One frame, in Unity's order: posted work, input, scene loads, Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, Destroy.
         public static void Step()
         {
             _mainThread = Thread.CurrentThread.ManagedThreadId;
@@ -102,6 +102,7 @@ namespace UnityEngine
             Invokes.Tick();
             Coroutines.Tick(Coroutines.Phase.Update);
             World.Update("LateUpdate");
+            World.Update("OnGUI");
             Coroutines.Tick(Coroutines.Phase.EndOfFrame);
             World.FlushDestroyed();
         }
