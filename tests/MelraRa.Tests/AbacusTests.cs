@@ -122,6 +122,34 @@ namespace MelraRa.Tests
         }
 
         [Theory]
+        [InlineData("127.0.0.5", "ws://127.0.0.5:8081/")]
+        [InlineData("ws://127.0.0.5:8160/", "ws://127.0.0.5:8160/")]
+        [InlineData("http://127.0.0.5/setup", "ws://127.0.0.5:8081/setup")]
+        public void ProbeGoesToTheAbacusPortUnlessOneIsGiven(string address, string url)
+        {
+            Assert.Equal(url, new MelraRa.ESLocalScanner.LocalScanner(address).Url);
+        }
+
+        [Fact]
+        public void SweepRangeSkipsKnownAddressesStopsAt255AndRunsDownOnA88Subnet()
+        {
+            var range = MelraRa.ESLocalScanner.LocalScanner.CreateLocalRange("127.0.88.9", 250, 10, new() { "127.0.88.252" });
+
+            Assert.Equal(new[] { "127.0.88.255", "127.0.88.254", "127.0.88.253", "127.0.88.251", "127.0.88.250" }, range);
+        }
+
+        [Fact]
+        public void ScannedResultIsFreshButASavedDeviceNeverIs()
+        {
+            var scanned = new ScanResult(new MelraRa.ESLocalScanner.LocalScanner("127.0.0.5") { MAC = Mac });
+            var saved = new ScanResult(new TorleLixStore { mac = Mac, ip = "127.0.0.5" });
+
+            Assert.True(scanned.CheckTime(out _));
+            Assert.False(saved.CheckTime(out _));
+            Assert.Single(new[] { scanned }.Union(new[] { saved }, new DefaultScanResultComparer()));
+        }
+
+        [Theory]
         [InlineData(false, false, new[] { 1, 3, 2 }, 7500)]
         [InlineData(false, true, new[] { 1, 3, 2 }, 6000)]
         [InlineData(true, false, new[] { 2 }, 7500)]
