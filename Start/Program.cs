@@ -41,8 +41,8 @@ static class Program
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
             typeof(TeacherApp), typeof(StatRequest));
         EngineHost.RegisterScene("AR", typeof(PuzzleManager), typeof(ScreenshotHelper), typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
-        EngineHost.RegisterScene("SchoolWifi", typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
-        EngineHost.RegisterScene("TeacherWiFi", typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
+        EngineHost.RegisterScene("SchoolWifi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
+        EngineHost.RegisterScene("TeacherWiFi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         // The teacher program's own scene.
         EngineHost.RegisterScene("TeacherPro", typeof(SceneValues), typeof(Session), typeof(PopupController), typeof(UIConfirmPanel), typeof(AudioController),
             typeof(ESManager), typeof(ESScanner), typeof(ESMonitor), typeof(ErrorReporting), typeof(LessonManager), typeof(ESInput),
@@ -90,6 +90,10 @@ sealed class SceneValues : MonoBehaviour
                 Children<Window>(ui.windowsParent, typeof(StartWind), typeof(SettingsWind), typeof(GroupWind), typeof(AddGuestWind), typeof(EndLessonWind),
                     typeof(LessonContinueWind), typeof(SetAbacusToStudWind), typeof(ErrorReportingWindow));
                 break;
+            case "SchoolWifi":
+            case "TeacherWiFi":
+                SetupWizardPages();
+                break;
         }
     }
 
@@ -106,6 +110,31 @@ sealed class SceneValues : MonoBehaviour
         Find<ESMonitor>().eventSprites = Enum.GetNames(typeof(MonitorEventType)).Select(n => new EventIcon { icon = new Sprite { name = n.ToLower() } }).ToArray();
     }
 
+    // The Wi-Fi setup wizard's pages under SetupPages (most are internal to the project, so named here), linked as
+    // the hotspot (Blue) setup walks them; the pages that fetch their content when shown refresh.
+    static void SetupWizardPages()
+    {
+        var pages = Find<SetupPages>();
+        var p = new[] { "StartPage", "CheckWIFIPage", "ESSelectPage", "WiFiSelectPage", "PasswordPage", "WifiCheck", "FinishPage", "FinishReport" }
+            .ToDictionary(n => n, n =>
+            {
+                // Saved hidden, as is the password page's QR scanner.
+                var go = new GameObject(n);
+                go.SetActive(false);
+                go.transform.SetParent(pages.transform, false);
+                return go.AddComponent(typeof(SetupPages).Assembly.GetType("MelraRa.UI." + n));
+            });
+        ((Component)p["PasswordPage"].GetType().GetField("qrScanner").GetValue(p["PasswordPage"])).gameObject.SetActive(false);
+        Set(pages, "startPage", p["StartPage"]);
+        Set(p["CheckWIFIPage"], "nextPageContainer", p["ESSelectPage"]);
+        Set(p["ESSelectPage"], "altNextPage", p["WiFiSelectPage"]);
+        Set(p["PasswordPage"], "nextPage", p["WifiCheck"]);
+        Set(p["WifiCheck"], "previousPage", p["PasswordPage"]);
+        Set(p["WifiCheck"], "successPage", p["FinishPage"]);
+        foreach (var n in new[] { "ESSelectPage", "WiFiSelectPage", "PasswordPage", "WifiCheck", "FinishPage" })
+            Set(p[n], "isRefresh", true);
+    }
+
     static T Find<T>() where T : Object => FindObjectOfType<T>(true);
 
     static List<T> Children<T>(Transform parent, params Type[] types) where T : Component => types.Select(t => (T)Child(parent, t)).ToList();
@@ -118,5 +147,5 @@ sealed class SceneValues : MonoBehaviour
     }
 
     static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
 }

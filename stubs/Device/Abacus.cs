@@ -31,6 +31,9 @@ namespace Device
         public bool BadCrc;
         public readonly List<Conn> Conns = new List<Conn>();
         public readonly List<(string Ssid, string Password)> Slots = new List<(string, string)>();
+        /// <summary>Its address on the home network (--lan), where it answers on 8081 once a Wi-Fi setup has ended.</summary>
+        public string LanIp;
+        bool onLan;
 
         bool timeSet;
         long clockOffset;
@@ -138,8 +141,14 @@ namespace Device
                     break;
                 case 0x04:
                     // Followed by 0xF1 it ends the Wi-Fi setup: the abacus restarts and joins the saved network.
-                    Program.Log($"#{conn.Id} RESET{(r.BaseStream.Position < r.BaseStream.Length && r.ReadByte() == 0xF1 ? " after Wi-Fi setup" : "")}");
+                    var setupEnd = r.BaseStream.Position < r.BaseStream.Length && r.ReadByte() == 0xF1;
+                    Program.Log($"#{conn.Id} RESET{(setupEnd ? " after Wi-Fi setup" : "")}");
                     Reset();
+                    if (setupEnd && Slots.Count > 0 && LanIp != null && !onLan)
+                    {
+                        onLan = true;
+                        _ = Link.Listen(LanIp, 8081, this).ContinueWith(t => Program.Log($"not on the home network: {t.Exception?.GetBaseException().Message}"), TaskContinuationOptions.OnlyOnFaulted);
+                    }
                     break;
                 case 0x08:
                     var idx = r.ReadByte();

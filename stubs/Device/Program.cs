@@ -8,7 +8,7 @@ namespace Device
 {
     static class Program
     {
-        const string Usage = "usage: Device [--port 8081] [--ip 127.0.0.1] [--mac AA-BB-CC-DD-EE-01] [--fw 3.120] [--digits N] [--battery N] [--lookup ws://127.0.0.1:5080/]";
+        const string Usage = "usage: Device [--port 8081] [--ip 127.0.0.1] [--mac AA-BB-CC-DD-EE-01] [--fw 3.120] [--digits N] [--battery N] [--lookup ws://127.0.0.1:5080/] [--lan 127.0.0.2]";
 
         const string Help = @"commands:
   digits N           the beads show N (0..999999)
@@ -61,14 +61,18 @@ namespace Device
                         case "--lookup":
                             lookup = args[++i];
                             break;
+                        case "--lan":
+                            abacus.LanIp = args[++i];
+                            break;
                         default:
                             throw new FormatException(args[i]);
                     }
                 }
 
                 // Runs talk to this machine only.
-                if (!IPAddress.IsLoopback(IPAddress.Parse(ip)) || lookup != null && !IPAddress.IsLoopback(IPAddress.Parse(new Uri(lookup).Host)))
-                    throw new FormatException("--ip and --lookup must be loopback addresses (127.x.x.x)");
+                if (!IPAddress.IsLoopback(IPAddress.Parse(ip)) || lookup != null && !IPAddress.IsLoopback(IPAddress.Parse(new Uri(lookup).Host))
+                    || abacus.LanIp != null && !IPAddress.IsLoopback(IPAddress.Parse(abacus.LanIp)))
+                    throw new FormatException("--ip, --lookup and --lan must be loopback addresses (127.x.x.x)");
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is OverflowException)
             {

@@ -35,7 +35,9 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
 
-        public static RuntimePlatform platform =>
+        // The host's own OS, or the player that "/platform=WindowsPlayer" names (the Wi-Fi setup runs on the Windows player's helper).
+        public static RuntimePlatform platform { get; } =
+            Array.Find(Environment.GetCommandLineArgs(), a => a.StartsWith("/platform=")) is string a ? (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), a.Substring(10)) :
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
             RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 

@@ -91,6 +91,10 @@ namespace MelraRa.WiFiHelpers
 
 		public override bool GetWiFiState()
 		{
+			// /wifi=ssid,... on the command line is the OS Wi-Fi that the host's interface list does not show: it is on.
+			if (ApplicationEx.HasCmdArg("wifi"))
+				return true;
+
 			var nicType = new List<string>();
 
 			
