@@ -211,10 +211,11 @@ namespace Server
                 req.Token = sp < 0 ? "" : auth.Substring(sp + 1).Trim();
             }
 
-            string body;
-            using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-            req.Length = body.Length;
+            // Counted in bytes: the telemetry batch is gzip, not text.
+            var bytes = new MemoryStream();
+            ctx.Request.InputStream.CopyTo(bytes);
+            var body = Encoding.UTF8.GetString(bytes.ToArray());
+            req.Length = (int)bytes.Length;
             var trimmed = body.TrimStart();
             // The app marks both bodies as JSON at times, so the body itself decides.
             if (trimmed.StartsWith("{") || trimmed.StartsWith("["))
