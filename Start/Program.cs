@@ -28,7 +28,7 @@ static class Program
             typeof(AudioController), typeof(UIPrimeController), typeof(DBManager), typeof(SocialManager), typeof(ESManager), typeof(ESScanner),
             typeof(ESMonitor), typeof(ErrorReporting), typeof(InAppReviewManager), typeof(FirebaseHelper), typeof(SystemInfoLogger));
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
-        EngineHost.RegisterScene("Soroban", typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
+        EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
             typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
             typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger));
         EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
@@ -78,6 +78,37 @@ sealed class SceneValues : MonoBehaviour
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                // The profile list: a scroll view whose content lays out the toggles made from the prefab.
+                var auth = prime.authorizationPanel;
+                ((ScrollRect)Child(Get<RectTransform>(auth, "userSelectionPanel"), typeof(ScrollRect))).content.gameObject.AddComponent<VerticalLayoutGroup>();
+                var toggle = Get<Transform>(auth, "userTogglePrefab").gameObject;
+                toggle.AddComponent<Toggle>();
+                toggle.AddComponent<UIUserAuthToggle>();
+                toggle.AddComponent<ProfileToggleWiring>();
+                SettingsOverlay(Find<UIPublicPanel>());
+                prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
+                break;
+            case "Soroban":
+                // The camera's places: one per SceneCameraPlace, each a child transform.
+                var camera = Find<SceneCamera>();
+                Set(camera, "cameraPlaces", Enum.GetNames(typeof(SceneCameraPlace)).Select(n =>
+                {
+                    var pair = new RatioPlacePair();
+                    Set(pair, "place", new GameObject(n).transform);
+                    var places = new CameraPlaces();
+                    Get<List<RatioPlacePair>>(places, "ratio2places").Add(pair);
+                    return places;
+                }).ToArray());
+                // The game items, in the order ToggleStandard gates them (index 3 from topic 53, index 5 the olympiad).
+                var games = Find<GameSelection>();
+                games.standardGames = new[] { GameType.PlusMinus, GameType.Plus, GameType.Minus, GameType.Multiply, GameType.GuessNumber, GameType.Olympic }
+                    .Select(t =>
+                    {
+                        var item = Child(games.transform, typeof(GameSelectionItem));
+                        item.name = t.ToString();
+                        Set(item, "type", t);
+                        return (GameSelectionItem)item;
+                    }).ToArray();
                 break;
             case "TeacherPro":
                 AppObjects();
@@ -95,6 +126,29 @@ sealed class SceneValues : MonoBehaviour
                 SetupWizardPages();
                 break;
         }
+    }
+
+    // The settings overlay: the audio type toggles (told apart by name), the language codes of the panel's own map,
+    // and each control's handler.
+    static void SettingsOverlay(UIPublicPanel panel)
+    {
+        var group = Get<ToggleGroup>(panel, "audioTypeToggle");
+        foreach (var name in new[] { "ToneToggle", "TextToggle" })
+        {
+            var toggle = (Toggle)Child(group.transform, typeof(Toggle));
+            toggle.name = name;
+            toggle.group = group;
+            toggle.onValueChanged.AddListener(panel.OnAudioTypeChange);
+        }
+        var language = Get<TMPro.TMP_Dropdown>(panel, "languageDropdown");
+        language.AddOptions(Get<Dictionary<string, SystemLanguage>>(panel, "languageDict").Keys.ToList());
+        language.onValueChanged.AddListener(_ => panel.OnLanguageChange(language));
+        Get<Slider>(panel, "soundSlider").onValueChanged.AddListener(panel.OnSoundSliderChange);
+        Get<Toggle>(panel, "hintToggle").onValueChanged.AddListener(panel.OnHintToggle);
+        Get<Toggle>(panel, "animationToggle").onValueChanged.AddListener(_ => panel.OnShowAnimation());
+        Get<Toggle>(panel, "voicesToggle").onValueChanged.AddListener(_ => panel.OnEnableVoices());
+        Get<Toggle>(panel, "vsyncToggle").onValueChanged.AddListener(_ => panel.OnVSync());
+        Get<Toggle>(panel, "fullScreenToggle").onValueChanged.AddListener(_ => panel.OnFullScreen());
     }
 
     // Both programs' first scene.
@@ -146,6 +200,15 @@ sealed class SceneValues : MonoBehaviour
         return go.AddComponent(type);
     }
 
+    static T Get<T>(object target, string field) =>
+        (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+}
+
+// The profile toggle prefab's persistent listener, in each copy: onValueChanged calls UIUserAuthToggle.OnToggle.
+sealed class ProfileToggleWiring : MonoBehaviour
+{
+    void Awake() => GetComponent<Toggle>().onValueChanged.AddListener(_ => GetComponent<UIUserAuthToggle>().OnToggle());
 }
