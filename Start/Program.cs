@@ -78,6 +78,8 @@ sealed class SceneValues : MonoBehaviour
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                // The lesson's "clear the abacus" window shows its prompt in a text.
+                Child(prime.lessonPanel.nullifyLeanWindow.transform, typeof(TMPro.TextMeshProUGUI));
                 // The profile list: a scroll view whose content lays out the toggles made from the prefab.
                 var auth = prime.authorizationPanel;
                 ((ScrollRect)Child(Get<RectTransform>(auth, "userSelectionPanel"), typeof(ScrollRect))).content.gameObject.AddComponent<VerticalLayoutGroup>();
