@@ -144,11 +144,8 @@ namespace Device
                     var setupEnd = r.BaseStream.Position < r.BaseStream.Length && r.ReadByte() == 0xF1;
                     Program.Log($"#{conn.Id} RESET{(setupEnd ? " after Wi-Fi setup" : "")}");
                     Reset();
-                    if (setupEnd && Slots.Count > 0 && LanIp != null && !onLan)
-                    {
-                        onLan = true;
-                        _ = Link.Listen(LanIp, 8081, this).ContinueWith(t => Program.Log($"not on the home network: {t.Exception?.GetBaseException().Message}"), TaskContinuationOptions.OnlyOnFaulted);
-                    }
+                    if (setupEnd)
+                        JoinLan();
                     break;
                 case 0x08:
                     var idx = r.ReadByte();
@@ -233,6 +230,15 @@ namespace Device
                 Free();
             Program.Log($"#{conn.Id} UNASSIGN: {code}");
             Ack(conn, code);
+        }
+
+        /// <summary>With a saved network and a home address (--lan) the abacus answers there on 8081.</summary>
+        public void JoinLan()
+        {
+            if (Slots.Count == 0 || LanIp == null || onLan)
+                return;
+            onLan = true;
+            _ = Link.Listen(LanIp, 8081, this).ContinueWith(t => Program.Log($"not on the home network: {t.Exception?.GetBaseException().Message}"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void Free()

@@ -8,7 +8,7 @@ namespace Device
 {
     static class Program
     {
-        const string Usage = "usage: Device [--port 8081] [--ip 127.0.0.1] [--mac AA-BB-CC-DD-EE-01] [--fw 3.120] [--digits N] [--battery N] [--lookup ws://127.0.0.1:5080/] [--lan 127.0.0.2]";
+        const string Usage = "usage: Device [--port 8081] [--ip 127.0.0.1] [--mac AA-BB-CC-DD-EE-01] [--fw 3.120] [--digits N] [--battery N] [--lookup ws://127.0.0.1:5080/] [--lan 127.0.0.2] [--wifi SSID[:PASSWORD]]";
 
         const string Help = @"commands:
   digits N           the beads show N (0..999999)
@@ -64,6 +64,11 @@ namespace Device
                         case "--lan":
                             abacus.LanIp = args[++i];
                             break;
+                        case "--wifi":
+                            // A network saved at an earlier setup: with --lan the abacus is on it from the start.
+                            var net = args[++i].Split(':', 2);
+                            abacus.Slots.Add((net[0], net.Length > 1 ? net[1] : ""));
+                            break;
                         default:
                             throw new FormatException(args[i]);
                     }
@@ -90,13 +95,22 @@ namespace Device
             {
                 while (true)
                 {
-                    lock (abacus.Gate)
-                        abacus.Tick();
+                    try
+                    {
+                        lock (abacus.Gate)
+                            abacus.Tick();
+                    }
+                    catch (Exception e)
+                    {
+                        Log("tick failed: " + e);
+                    }
+
                     await Task.Delay(50);
                 }
             });
+            abacus.JoinLan();
             if (lookup != null)
-                Register(lookup, abacus, ip).Wait();
+                Register(lookup, abacus, abacus.LanIp != null && abacus.Slots.Count > 0 ? abacus.LanIp : ip).Wait();
             Log(abacus.Describe());
 
             string line;

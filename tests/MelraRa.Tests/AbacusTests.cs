@@ -15,6 +15,15 @@ namespace MelraRa.Tests
         // A guest opens the abacus settings (the lesson menu's abacus panel): its list is filled from the sweep.
         const string OpenAbacusPanel = "wait 3\ncall UIUserTypePanel OnGuest\nwait 2\ncall ESButton ShowSettings\n";
 
+        // An abacus set up earlier sits on the home network at an address of its own (port 8081 there), which the sweep probes.
+        static string Lan() => $"127.0.1.{Programs.FreePort() % 250 + 1}";
+
+        static Abacus HomeAbacus(Backend backend, string lan) =>
+            new Abacus($"--lan {lan} --wifi HomeNet --lookup ws://127.0.0.1:{backend.Port}/", Programs.FreePort());
+
+        static string Run(Backend backend, string lan, string commands) =>
+            App.Run(null, commands, backend.Settings.Replace("/scanIps=127.0.0.1", "/scanIps=" + lan));
+
         static void WaitFor(Func<string> log, string text, int count = 1, int seconds = 30)
         {
             var watch = Stopwatch.StartNew();
@@ -30,11 +39,12 @@ namespace MelraRa.Tests
         public void J28_SweepFindsTheAbacusAndTheLookupConnectsItFromTheCache()
         {
             using var backend = new Backend();
-            using var abacus = new Abacus($"--lookup ws://127.0.0.1:{backend.Port}/");
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
 
-            var output = App.Run(backend, OpenAbacusPanel + "wait 6\nprint ESConfig.LastMAC\nprint ESManager.IsSelectedConnected");
+            var output = Run(backend, lan, OpenAbacusPanel + "wait 6\nprint ESConfig.LastMAC\nprint ESManager.IsSelectedConnected");
 
-            Assert.Contains("Found from scanner: 127.0.0.1", output);
+            Assert.Contains("Found from scanner: " + lan, output);
             Assert.Contains("ESConfig.LastMAC = " + Mac, output);
             Assert.Contains($"lookup <- {{\"cmd\":\"status\",\"mac\":\"{Mac}\"}}", backend.Log);
             Assert.Contains("Return from cache", output);
@@ -46,8 +56,9 @@ namespace MelraRa.Tests
         public void J29_AssignedWithTheClassTokenKeptThroughResetAndPowerOffThenUnassigned()
         {
             using var backend = new Backend();
-            using var abacus = new Abacus($"--lookup ws://127.0.0.1:{backend.Port}/");
-            var app = Task.Run(() => App.Run(backend, OpenAbacusPanel +
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
+            var app = Task.Run(() => Run(backend, lan, OpenAbacusPanel +
                 "wait 40\ncall SchoolAbacusPanel.abacusOnOffToggle TurnOff\ncall SchoolAbacusPanel AbacusOnOffToggle\nwait 2"));
 
             WaitFor(() => abacus.Log, "TIME: clock set");
@@ -72,9 +83,10 @@ namespace MelraRa.Tests
         public void J30_TimedTaskIsCheckedOnTheAbacusAndItsSummaryAndStatsAcknowledged()
         {
             using var backend = new Backend();
-            using var abacus = new Abacus($"--lookup ws://127.0.0.1:{backend.Port}/");
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
             // The debug entry of the timed task: running sums 1, 3, 6, each checked for 2 s, starting 3 s after it is sent.
-            var app = Task.Run(() => App.Run(backend, OpenAbacusPanel + "wait 8\ncall ESManager SendTestTask [1,2,3]\nwait 14"));
+            var app = Task.Run(() => Run(backend, lan, OpenAbacusPanel + "wait 8\ncall ESManager SendTestTask [1,2,3]\nwait 14"));
 
             WaitFor(() => abacus.Log, "WS_ACK_TESTCLASS_OK");
             foreach (var digits in new[] { 1, 4, 6 })
@@ -95,17 +107,18 @@ namespace MelraRa.Tests
         public void J33_MonitorRowShowsTheAbacusAndItsLogLines()
         {
             using var backend = new Backend();
-            using var abacus = new Abacus($"--lookup ws://127.0.0.1:{backend.Port}/");
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
 
             // The monitor's debug UI is a developer's switch; a row opens that device's log, a log line its full text.
-            var output = App.Run(backend, "wait 3\ncall UIUserTypePanel OnGuest\nwait 2\ncall ESMonitor.debugUI SetActive true\ncall ESButton ShowSettings\nwait 7\n" +
+            var output = Run(backend, lan, "wait 3\ncall UIUserTypePanel OnGuest\nwait 2\ncall ESMonitor.debugUI SetActive true\ncall ESButton ShowSettings\nwait 7\n" +
                 "print ESMonitor/content/itemPrefab(Clone)/abacusNumberText.text\nprint ESMonitor/content/itemPrefab(Clone)/pingText.text\n" +
                 "call ESMonitor/content/itemPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.title.text\n" +
                 "call ESMonitor/torlelixSelectedView/logsRect/Content/logItemViewPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.selectedLogText.text");
 
-            Assert.Contains($"abacusNumberText.text = v3.120\n{Mac}\n127.0.0.1", output);
+            Assert.Contains($"abacusNumberText.text = v3.120\n{Mac}\n{lan}", output);
             Assert.Matches(@"pingText.text = Ping: \d+\.\dms", output);
-            Assert.Contains($"title.text = {Mac} 127.0.0.1", output);
+            Assert.Contains($"title.text = {Mac} {lan}", output);
             Assert.Contains("selectedLogText.text = Connecting: ", output);
         }
 
