@@ -138,12 +138,16 @@ namespace MelraRa.Tests
             var output = Run(backend, lan, "wait 3\ncall UIUserTypePanel OnGuest\nwait 2\ncall ESMonitor.debugUI SetActive true\ncall ESButton ShowSettings\nwait 7\n" +
                 "print ESMonitor/content/itemPrefab(Clone)/abacusNumberText.text\nprint ESMonitor/content/itemPrefab(Clone)/pingText.text\n" +
                 "call ESMonitor/content/itemPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.title.text\n" +
-                "call ESMonitor/torlelixSelectedView/logsRect/Content/logItemViewPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.selectedLogText.text");
+                "call ESMonitor/torlelixSelectedView/logsRect/Content/logItemViewPrefab(Clone) OnClick\nprint ESMonitor.torlelixSelectedView.selectedLogText.text\n" +
+                "call ESMonitor ShareLogs");
 
             Assert.Contains($"abacusNumberText.text = v3.120\n{Mac}\n{lan}", output);
             Assert.Matches(@"pingText.text = Ping: \d+\.\dms", output);
             Assert.Contains($"title.text = {Mac} {lan}", output);
             Assert.Contains("selectedLogText.text = Connecting: ", output);
+            // The shared log file holds the device's lines.
+            var shared = Regex.Match(output, @"\[NativeShare\] Send Logs\.\.\.: Log file\. \[(.*)\]").Groups[1].Value;
+            Assert.Contains("Found from scanner: " + lan, System.IO.File.ReadAllText(shared));
         }
 
         [Fact]
