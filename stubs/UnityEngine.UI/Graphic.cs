@@ -4,7 +4,9 @@ namespace UnityEngine.UI
     public class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
-        public Material material { get; set; }
+        Material _material;
+        // As Unity's, a graphic without a material of its own reports the default one.
+        public Material material { get => _material ??= new Material(); set => _material = value; }
     }
 
     public class Image : Graphic

@@ -151,15 +151,23 @@ namespace MelraRa.Tests
         }
 
         [Fact]
-        public void QrCodeTextureReadsBackAsItsText()
+        public void QrCodeShownToTheCameraIsReadOnTheSetupsPasswordPage()
         {
-            const string text = "WIFI:S:Class 5;P:abacus-123;;";
-            var texture = new UnityEngine.GameObject().AddComponent<QrCodeGenerate>().GenerateQrCode(text, 200, 200);
+            const string text = "WIFI:S:HomeNet;T:WPA;P:secret123;;";
+            var picture = System.IO.Path.Combine(Programs.NewFolder(), "qr.pgm");
+            var texture = new UnityEngine.GameObject().AddComponent<QrCodeGenerate>().GenerateQrCode(text, 120, 120);
+            var grey = texture.GetPixels(0, 0, 120, 120).Select(c => (byte)(c.r * 255)).ToArray();
+            System.IO.File.WriteAllBytes(picture, System.Text.Encoding.ASCII.GetBytes("P5\n120 120\n255\n").Concat(grey).ToArray());
+            using var backend = new Backend();
+            using var abacus = new Abacus("", Programs.FreePort());
+            var settings = backend.Settings.Replace("/setupAddress=ws://127.0.0.1:8081/", $"/setupAddress=ws://127.0.0.1:{abacus.Port}/");
 
-            var pixels = texture.GetPixels(0, 0, texture.width, texture.height).Select(c => (UnityEngine.Color32)c).ToArray();
-            var result = new ZXing.BarcodeReader { AutoRotate = false, Options = { TryHarder = false } }.Decode(pixels, texture.width, texture.height);
+            var output = App.Run(null, "wait 4\ncall ESMonitor ShowSetup\nwait 1\ncall StartPage OnBlueLed\nwait 12\ncall SetupPages NextPage\nwait 6\n" +
+                "call SetupPages/WiFiSelectPage/content/eabacusItemPrefab(Clone) OnSelect\nwait 1\nprint PasswordPage.qrScannerButton.activeSelf\n" +
+                "call PasswordPage ScanQRCode\nwait 3", settings + $" /platform=WindowsPlayer /wifi=HomeNet:secret123,e-soroban-01 /camera={picture}");
 
-            Assert.Equal(text, result?.Text);
+            Assert.Contains("qrScannerButton.activeSelf = True", output);
+            Assert.Contains(text, output.Substring(output.IndexOf("> call PasswordPage ScanQRCode")));
         }
 
         [Theory]

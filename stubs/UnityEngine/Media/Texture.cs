@@ -78,18 +78,45 @@ namespace UnityEngine
         public string name;
     }
 
-    // No camera is attached: devices is empty and a texture shows no frames.
+    // A camera is attached only with /camera=<picture.pgm> (binary grey PGM, top row first): every frame shows that picture.
     public class WebCamTexture : Texture
     {
-        public static WebCamDevice[] devices => new WebCamDevice[0];
+        static readonly string Picture = Array.Find(Environment.GetCommandLineArgs(), a => a.StartsWith("/camera="))?.Substring(8);
+        Color32[] frame;
+
+        public static WebCamDevice[] devices => Picture == null ? new WebCamDevice[0] : new[] { new WebCamDevice { name = "camera" } };
 
         public WebCamTexture(string deviceName) { width = height = 16; }
 
         public int requestedWidth { get; set; }
         public int requestedHeight { get; set; }
-        public void Play() { }
+
+        public void Play()
+        {
+            if (Picture == null || frame != null)
+                return;
+            var data = System.IO.File.ReadAllBytes(Picture);
+            var pos = 0;
+            string Token()
+            {
+                while (char.IsWhiteSpace((char)data[pos])) pos++;
+                var start = pos;
+                while (!char.IsWhiteSpace((char)data[pos])) pos++;
+                return System.Text.Encoding.ASCII.GetString(data, start, pos - start);
+            }
+            if (Token() != "P5")
+                throw new FormatException(Picture + " is not a binary PGM");
+            width = int.Parse(Token());
+            height = int.Parse(Token());
+            Token();
+            pos++;
+            frame = new Color32[width * height];
+            for (int i = 0; i < frame.Length; i++)
+                frame[i] = new Color32(data[pos + i], data[pos + i], data[pos + i], 255);
+        }
+
         public void Pause() { }
         public void Stop() { }
-        public Color32[] GetPixels32() => new Color32[width * height];
+        public Color32[] GetPixels32() => frame ?? new Color32[width * height];
     }
 }
