@@ -198,6 +198,28 @@ namespace MelraRa.Tests
             Assert.Single(new[] { scanned }.Union(new[] { saved }, new DefaultScanResultComparer()));
         }
 
+        // A step is matched on as many low digits as its target has; a hint keeps the beads above them.
+        [Theory]
+        [InlineData(34u, 12334u, 34u, 12334u)]
+        [InlineData(34u, 12345u, 45u, 12334u)]
+        [InlineData(0u, 2034u, 4u, 2030u)]
+        public void StepIsMatchedOnTheTargetsDigitsAndAHintKeepsTheHigherBeads(uint target, uint beads, uint matched, uint hint)
+        {
+            Assert.Equal(matched, MelraRa.Utils.ESUtils.GetWithoutHigh(target, beads));
+            Assert.Equal(hint, MelraRa.Utils.ESUtils.GetWithHigh(target, beads));
+        }
+
+        [Theory]
+        [InlineData(6000, 2f)]
+        [InlineData(3000, 0f)]
+        [InlineData(-5000, 0f)]
+        public void LedCountdownLeavesTheSecondsBeforeItsLastFour(int startsInMs, float delay)
+        {
+            var start = (ulong)((long)MelraRa.Utils.ESUtils.GetNowUnixTime() + startsInMs);
+
+            Assert.InRange(MelraRa.TestGame.TestStepGameManager.GetLedFirstDelay(start), delay - 0.1f, delay);
+        }
+
         [Theory]
         [InlineData(false, false, new[] { 1, 3, 2 }, 7500)]
         [InlineData(false, true, new[] { 1, 3, 2 }, 6000)]
