@@ -53,6 +53,22 @@ namespace MelraRa.Tests
         }
 
         [Fact]
+        public void FrameWithABrokenCrcIsRefusedByTheSweep()
+        {
+            using var backend = new Backend();
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
+            abacus.Type("badcrc");
+
+            var output = Run(backend, lan, OpenAbacusPanel + "wait 6\nprint ESConfig.LastMAC");
+
+            Assert.Contains("MyState sent with a wrong CRC", abacus.Log);
+            Assert.Contains($"Scanner ws://{lan}:8081/: Wrong CRC", output);
+            Assert.Contains("ESConfig.LastMAC = null", output);
+            Assert.DoesNotContain("ASSIGN", abacus.Log);
+        }
+
+        [Fact]
         public void AbacusSetUpEarlierIsFoundAgainAtSignInFromItsSavedRecord()
         {
             var lan = Lan();
