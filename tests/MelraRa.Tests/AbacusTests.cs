@@ -78,14 +78,15 @@ namespace MelraRa.Tests
             var workDir = Programs.NewFolder();
 
             // The Wi-Fi wizard sets the abacus up on the home network and saves it.
-            App.Run(null, "wait 4\ncall ESMonitor ShowSetup\nwait 1\ncall StartPage OnBlueLed\nwait 12\ncall SetupPages NextPage\nwait 6\n" +
+            var setup = App.Run(null, "wait 4\ncall ESMonitor ShowSetup\nwait 1\ncall StartPage OnBlueLed\nwait 12\ncall SetupPages NextPage\nwait 6\n" +
                 "call SetupPages/WiFiSelectPage/content/eabacusItemPrefab(Clone) OnSelect\nwait 1\nset PasswordPage.passwordInputField.text secret123\n" +
-                "call SetupPages NextPage\nwait 35", settings + " /platform=WindowsPlayer /wifi=HomeNet:secret123,e-soroban-01", workDir);
+                "call SetupPages NextPage\nwait 40\ndump SetupPages", settings + " /platform=WindowsPlayer /wifi=HomeNet:secret123,e-soroban-01", workDir);
             // At the next start the signed-in student's scanner looks it up by its saved MAC.
             var output = App.Run(null, "wait 3\ncall UIGreetings OnStartBtn\ncall UIUserTypePanel OnUser\nset UIAuthorizationPanel.login.text student@example.com\n" +
                 "set UIAuthorizationPanel.password.text student\ncall UIAuthorizationPanel OnStartButton\nwait 20\nprint ESConfig.LastEANumber\nprint ESManager.IsSelectedConnected",
                 settings, workDir);
 
+            Assert.Contains("countText text=\"Abacuses set up: 1\"", setup);
             Assert.Contains("ESConfig.LastEANumber = 1", output);
             Assert.Matches($"Db update: .*\"lIP\":\"{Regex.Escape(lan)}\"", output);
             Assert.Contains("Found from scanner: " + lan, output);
