@@ -145,6 +145,33 @@ namespace MelraRa.Tests
         }
 
         [Fact]
+        public void J31_HomeworkStepsGoToTheAbacusAndAnUnansweredStepGetsItsHint()
+        {
+            using var backend = new Backend();
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
+            // The student signs in (landing in the homework, animations off), picks the abacus, and starts the homework.
+            var app = Task.Run(() => Run(backend, lan,
+                "wait 3\ncall UIGreetings OnStartBtn\ncall UIUserTypePanel OnUser\nset UIAuthorizationPanel.login.text student@example.com\n" +
+                "set UIAuthorizationPanel.password.text student\ncall UIAuthorizationPanel OnStartButton\nwait 4\n" +
+                "call UIPublicPanel ToggleSettings true\nset UIPublicPanel.animationToggle.isOn false\ncall UIPublicPanel ToggleSettings false\n" +
+                "call ESButton ShowSettings\nwait 7\ncall UILessonPanel.menuLeanWindow TurnOff\ncall HomeworkController OnSubmit\nwait 25"));
+
+            // The first running sum is set on the beads; the second is left unanswered.
+            WaitFor(() => abacus.Log, "TESTSTEP Step step 0 target ", seconds: 60);
+            var first = Regex.Match(abacus.Log, @"TESTSTEP Step step 0 target (\d+)").Groups[1].Value;
+            abacus.Type("digits " + first);
+            var output = app.Result;
+
+            var sums = Regex.Match(output, "\"operations\":\\[(.*?)\\]").Groups[1].Value;
+            var second = Regex.Matches(sums, @"""operation"":""([-+]\d+)""").Take(2).Sum(m => int.Parse(m.Groups[1].Value));
+            Assert.Contains($"step 0: {first} is correct", abacus.Log);
+            Assert.DoesNotContain("TESTSTEP Hint step 0 ", abacus.Log);
+            Assert.Contains($"TESTSTEP Hint step 1 target {second}: HintShow", abacus.Log);
+            Assert.Contains("Подсказка на шаг 1", output);
+        }
+
+        [Fact]
         public void J33_MonitorRowShowsTheAbacusAndItsLogLines()
         {
             using var backend = new Backend();
