@@ -28,9 +28,9 @@ static class Program
             typeof(AudioController), typeof(UIPrimeController), typeof(DBManager), typeof(SocialManager), typeof(ESManager), typeof(ESScanner),
             typeof(ESMonitor), typeof(ErrorReporting), typeof(InAppReviewManager), typeof(FirebaseHelper), typeof(SystemInfoLogger));
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
-        EngineHost.RegisterScene("Soroban", typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
+        EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
             typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
-            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger));
+            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation));
         EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
             typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
@@ -57,7 +57,7 @@ static class Program
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
 // its Awake runs before the other roots wake.
-sealed class SceneValues : MonoBehaviour
+sealed partial class SceneValues : MonoBehaviour
 {
     void Awake()
     {
@@ -78,6 +78,29 @@ sealed class SceneValues : MonoBehaviour
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                break;
+            case "Soroban":
+                // The camera's places: one per SceneCameraPlace, each a child transform.
+                var camera = Find<SceneCamera>();
+                Set(camera, "cameraPlaces", Enum.GetNames(typeof(SceneCameraPlace)).Select(n =>
+                {
+                    var pair = new RatioPlacePair();
+                    Set(pair, "place", new GameObject(n).transform);
+                    var places = new CameraPlaces();
+                    Get<List<RatioPlacePair>>(places, "ratio2places").Add(pair);
+                    return places;
+                }).ToArray());
+                // The game items, in the order ToggleStandard gates them (index 3 from topic 53, index 5 the olympiad).
+                var games = Find<GameSelection>();
+                games.standardGames = new[] { GameType.PlusMinus, GameType.Plus, GameType.Minus, GameType.Multiply, GameType.GuessNumber, GameType.Olympic }
+                    .Select(t =>
+                    {
+                        var item = Child(games.transform, typeof(GameSelectionItem));
+                        item.name = t.ToString();
+                        Set(item, "type", t);
+                        return (GameSelectionItem)item;
+                    }).ToArray();
+                DrillTable(games);
                 break;
             case "TeacherPro":
                 AppObjects();
@@ -116,6 +139,9 @@ sealed class SceneValues : MonoBehaviour
         go.transform.SetParent(parent, false);
         return go.AddComponent(type);
     }
+
+    static T Get<T>(object target, string field) =>
+        (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);

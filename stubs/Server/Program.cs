@@ -257,7 +257,7 @@ namespace Server
 
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
 
-        /// <summary>Blank placeholders for bundles, icons and product images; the anomaly telemetry ingest takes its batch and answers 202.</summary>
+        /// <summary>The character's bundle, blank placeholders for the other bundles, icons and product images; the anomaly telemetry ingest takes its batch and answers 202.</summary>
         static Reply Files(Req req, string path)
         {
             if (path == "ea-telemetry/v1/eabacus-telemetry" && req.Method == "POST")
@@ -271,6 +271,10 @@ namespace Server
                 return new Reply { ContentType = "text/plain", Bytes = Encoding.ASCII.GetBytes(req.Client + "\n") };
             if (path.EndsWith(".png"))
                 return new Reply { ContentType = "image/png", Bytes = Png };
+            // The character's bundle lists its animation clips with their lengths in seconds (the names SorobanAnimator plays).
+            if (path == "files/ded.bundle")
+                return new Reply { ContentType = "application/octet-stream", Bytes = Encoding.ASCII.GetBytes(string.Concat(
+                    new[] { "Idle", "Wave", "EatSushi" }.Concat(Enumerable.Range(0, 4).SelectMany(i => new[] { "Happy" + i, "Angry" + i })).Select(n => $"AnimationClip {n} 1.5\n"))) };
             if (path.StartsWith("files/") || path.StartsWith("ar-card/"))
                 return new Reply { ContentType = "application/octet-stream", Bytes = Encoding.ASCII.GetBytes("placeholder bundle\n") };
             return null;

@@ -1,6 +1,8 @@
-// Stands in for UnityEngine.AssetBundle, Caching and Hash128: a downloaded bundle is a named placeholder that holds no assets.
+// Stands in for UnityEngine.AssetBundle, Caching and Hash128: a downloaded bundle is named after its file and holds only the animation
+// clips that the file lists, one a line: "AnimationClip <name> <length>".
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -11,7 +13,11 @@ namespace UnityEngine
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
 
         public T LoadAsset<T>(string name) where T : Object => null;
-        public T[] LoadAllAssets<T>() where T : Object => new T[0];
+        internal string text = "";
+
+        public T[] LoadAllAssets<T>() where T : Object =>
+            text.Split('\n').Select(l => l.Trim().Split(' ')).Where(w => w.Length == 3 && w[0] == nameof(AnimationClip) && typeof(T).IsAssignableFrom(typeof(AnimationClip)))
+                .Select(w => (T)(Object)new AnimationClip { name = w[1], length = float.Parse(w[2], CultureInfo.InvariantCulture) }).ToArray();
         public string[] GetAllAssetNames() => new string[0];
         public string[] GetAllScenePaths() => new string[0];
         public void Unload(bool unloadAllLoadedObjects) { }

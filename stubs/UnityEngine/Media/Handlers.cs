@@ -82,7 +82,7 @@ namespace UnityEngine.Networking
             var h = www.downloadHandler as DownloadHandlerAssetBundle;
             if (h == null || www.error != null || h.data.Length == 0)
                 return null;
-            return h.bundle ?? (h.bundle = new AssetBundle { name = Path.GetFileNameWithoutExtension(new System.Uri(h.uri).AbsolutePath) });
+            return h.bundle ?? (h.bundle = new AssetBundle { name = Path.GetFileNameWithoutExtension(new System.Uri(h.uri).AbsolutePath), text = Encoding.UTF8.GetString(h.data) });
         }
     }
 }
