@@ -109,28 +109,6 @@ sealed partial class SceneValues : MonoBehaviour
                         Set(item, "type", t);
                         return (GameSelectionItem)item;
                     }).ToArray();
-                break;
-            case "Soroban":
-                // The camera's places: one per SceneCameraPlace, each a child transform.
-                var camera = Find<SceneCamera>();
-                Set(camera, "cameraPlaces", Enum.GetNames(typeof(SceneCameraPlace)).Select(n =>
-                {
-                    var pair = new RatioPlacePair();
-                    Set(pair, "place", new GameObject(n).transform);
-                    var places = new CameraPlaces();
-                    Get<List<RatioPlacePair>>(places, "ratio2places").Add(pair);
-                    return places;
-                }).ToArray());
-                // The game items, in the order ToggleStandard gates them (index 3 from topic 53, index 5 the olympiad).
-                var games = Find<GameSelection>();
-                games.standardGames = new[] { GameType.PlusMinus, GameType.Plus, GameType.Minus, GameType.Multiply, GameType.GuessNumber, GameType.Olympic }
-                    .Select(t =>
-                    {
-                        var item = Child(games.transform, typeof(GameSelectionItem));
-                        item.name = t.ToString();
-                        Set(item, "type", t);
-                        return (GameSelectionItem)item;
-                    }).ToArray();
                 DrillTable(games);
                 break;
             case "TeacherPro":
