@@ -30,7 +30,7 @@ static class Program
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
         EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
             typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
-            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation));
+            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation), typeof(CatBehaviorManager));
         EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
             typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
@@ -87,6 +87,7 @@ sealed partial class SceneValues : MonoBehaviour
                 toggle.AddComponent<ProfileToggleWiring>();
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
+                DrillPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.

@@ -98,6 +98,9 @@ namespace Server
             {
                 switch (args[i])
                 {
+                    case "--topic":
+                        State.StudentTopic = args[++i];
+                        break;
                     case "--device":
                         State.AddDevice(args[++i]);
                         break;
@@ -110,7 +113,7 @@ namespace Server
                     default:
                         if (!int.TryParse(args[i].Replace("--port=", ""), out Port))
                         {
-                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z]");
+                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z] [--topic T]");
                             return;
                         }
                         break;

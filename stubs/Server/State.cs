@@ -163,6 +163,8 @@ namespace Server
         public static readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>(StringComparer.OrdinalIgnoreCase);
         public static readonly Random Rnd = Random.Shared;
         public static int NextId = 5000;
+        /// <summary>The seeded student's last topic (S4 unless --topic gives another).</summary>
+        public static string StudentTopic = "S4";
 
         public static readonly object[] Offices =
         {
@@ -172,7 +174,7 @@ namespace Server
 
         public static void Seed()
         {
-            var student = AddAccount(9001, "student@example.com", "student").Add(new User { Id = 1001, First = "Anna", Last = "Petrenko", Role = "student", RoleId = 5, GroupId = 501 });
+            var student = AddAccount(9001, "student@example.com", "student").Add(new User { Id = 1001, First = "Anna", Last = "Petrenko", Role = "student", RoleId = 5, GroupId = 501, Topic = StudentTopic });
             student.Cards.AddRange(new[] { 1, 2 });
             var teacher = AddAccount(9002, "teacher@example.com", "teacher").Add(new User { Id = 2001, First = "Olena", Last = "Koval", Role = "teach", RoleId = 4 });
             teacher.Customer = NewCustomer(teacher, 1000);
@@ -235,7 +237,7 @@ namespace Server
         public static void Print()
         {
             Console.WriteLine("Seeded accounts:");
-            Console.WriteLine("  student@example.com / student  -> profile 1001 Anna Petrenko (student, role_id 5, group 501, topic S4)");
+            Console.WriteLine($"  student@example.com / student  -> profile 1001 Anna Petrenko (student, role_id 5, group 501, topic {StudentTopic})");
             Console.WriteLine("  teacher@example.com / teacher  -> profile 2001 Olena Koval (teacher, role_id 4, groups 501 and 502, bank card " + Users[2001].Customer.acc + ")");
             Console.WriteLine("  family@example.com / family    -> profiles 1002 Bohdan Melnyk and 1003 Iryna Shevchuk (students, group 501)");
             Console.WriteLine("  pupils without an account: 1004, 1005 (group 502)");
