@@ -97,6 +97,11 @@ sealed partial class SceneValues
         }
         var row = Get<GameObject>(prime.olympicLadder, "ladderItemPrefab").AddComponent<UILadderItem>();
         Named<Image>(Get<TextMeshProUGUI>(row, "playerNumber").transform, "Badge");
+        // The day view's row: its label and simulator mark.
+        var result = prime.sorobanNewStatPanel._uIDisplayData.itemViewPrefab;
+        result.label = Named<TextMeshProUGUI>(result.transform, "label");
+        result.simulatorIcon = new GameObject("simulatorIcon");
+        result.simulatorIcon.transform.SetParent(result.transform, false);
         // Every fifth right answer in a row earns the dance and the streak bonus.
         Set(Find<Session>(), "winStreakNumber", 5);
     }
