@@ -57,11 +57,14 @@ namespace UnityEngine
             foreach (var h in holders)
             {
                 var t = h as Type ?? h.GetType();
-                var m = Members(t, w[1]).OfType<MethodInfo>().FirstOrDefault(x => x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length);
-                if (m != null)
+                // Of overloads with as many parameters, the first whose parameters the words convert to, plain values before objects.
+                foreach (var m in Members(t, w[1]).OfType<MethodInfo>().Where(x => x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
+                    .OrderBy(x => x.GetParameters().Count(p => !typeof(IConvertible).IsAssignableFrom(p.ParameterType))))
                 {
-                    var ps = m.GetParameters();
-                    var r = m.Invoke(h is Type ? null : h, ps.Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+                    object[] values;
+                    try { values = m.GetParameters().Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray(); }
+                    catch (Exception) { continue; }
+                    var r = m.Invoke(h is Type ? null : h, values);
                     if (r is IEnumerator e && h is MonoBehaviour mb) mb.StartCoroutine(e);
                     else if (m.ReturnType != typeof(void)) Console.WriteLine("= " + Show(r));
                     return;
