@@ -46,7 +46,7 @@ static class Program
         // The teacher program's own scene.
         EngineHost.RegisterScene("TeacherPro", typeof(SceneValues), typeof(Session), typeof(PopupController), typeof(UIConfirmPanel), typeof(AudioController),
             typeof(ESManager), typeof(ESScanner), typeof(ESMonitor), typeof(ErrorReporting), typeof(LessonManager), typeof(ESInput),
-            typeof(QuavivexAnimationHelper), typeof(SkinManager), typeof(SceneCamera), typeof(TProUIManager));
+            typeof(QuavivexAnimationHelper), typeof(SkinManager), typeof(SceneCamera), typeof(UISkipAnimation), typeof(TProUIManager));
 
         if (Session.IS_TEACHER_APP)
             EngineHost.ProductName = "Quavivex Teacher Pro";
@@ -57,7 +57,7 @@ static class Program
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
 // its Awake runs before the other roots wake.
-sealed class SceneValues : MonoBehaviour
+sealed partial class SceneValues : MonoBehaviour
 {
     void Awake()
     {
@@ -120,47 +120,9 @@ sealed class SceneValues : MonoBehaviour
                     typeof(HelpPanel), typeof(SettingsPanel), typeof(StatPanel), typeof(GameSettingsPanel), typeof(PreGamePanel), typeof(GamePanel), typeof(StatGamePanel)));
                 Children<Window>(ui.windowsParent, typeof(StartWind), typeof(SettingsWind), typeof(GroupWind), typeof(AddGuestWind), typeof(EndLessonWind),
                     typeof(LessonContinueWind), typeof(SetAbacusToStudWind), typeof(ErrorReportingWindow));
-                // The scene's one AssetLoader: the helper switches it to the built-in character, whose animation lengths Session reads
-                // from it; the character's one skin (a prefab: under an inactive holder) holds the animator.
-                Find<QuavivexAnimationHelper>().assetLoader = Find<Session>().AssetLoader;
-                var prefabs = new GameObject("Prefabs");
-                prefabs.SetActive(false);
-                Set(Find<SkinManager>(), "skinPrefabs", new List<GameObject> { Child(prefabs.transform, typeof(SorobanAnimator)).gameObject });
-                // The camera's place lists, one per SceneCameraPlace, hold no place: the camera stays.
-                Set(Find<SceneCamera>(), "cameraPlaces", Enum.GetValues(typeof(SceneCameraPlace)).Cast<object>().Select(_ => new CameraPlaces()).ToArray());
-                GameSettings(Find<GameSettingsPanel>());
+                TeacherScene(ui);
                 break;
         }
-    }
-
-    // The teacher's exercise settings: a panel per game that it builds a sequence for, the simple topics (a button's grandparent
-    // and own name make its topic, "S4"), and the hint times and number limits offered.
-    static void GameSettings(GameSettingsPanel panel)
-    {
-        var type = typeof(GameSettingsPanel).Assembly.GetType("TeacherPro.GamePanelType");
-        var games = Array.CreateInstance(type, 4);
-        var gameTypes = new[] { GameType.Ded, GameType.Add, GameType.Sub, GameType.Mult };
-        for (var i = 0; i < gameTypes.Length; i++)
-        {
-            var game = Activator.CreateInstance(type, true);
-            type.GetField("gameType").SetValue(game, gameTypes[i]);
-            type.GetField("panels").SetValue(game, new GameObject[0]);
-            type.GetField("settings").SetValue(game, new GameObject[0]);
-            games.SetValue(game, i);
-        }
-        Set(panel, "games", games);
-        var group = new GameObject("S");
-        group.transform.SetParent(panel.transform, false);
-        var levels = new GameObject("levels");
-        levels.transform.SetParent(group.transform, false);
-        foreach (var level in new[] { "2", "3", "4", "5" })
-            new GameObject(level).transform.SetParent(levels.transform, false);
-        foreach (Transform level in levels.transform)
-            level.gameObject.AddComponent<Panels.GameSettingsPanel.TopicButton>();
-        panel._themeButtonsGroups = new[] { group.AddComponent<Panels.GameSettingsPanel.ThemeButtonGroup>() };
-        panel._themeButtonsGroups[0].themeType = ThemeType.Simple;
-        panel.hintDropdown.AddOptions(new List<string> { "0", "0.5", "1", "2", "3" });
-        panel.opnumDropdown.AddOptions(new List<string> { "0", "50", "100" });
     }
 
     // The settings overlay: the audio type toggles (told apart by name), the language codes of the panel's own map,

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Security.Authentication;
 using System.Threading.Tasks;
 using WebSocketSharp;
@@ -6,6 +8,8 @@ using WebSocketSharp;
 
 namespace MelraRa.WebSocketApi {
     public class WebSocketSharpEx : IWebsocket {
+        private static readonly FieldInfo QueueField = typeof(WebSocket).GetField("_messageEventQueue", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo QueueLockField = typeof(WebSocket).GetField("_forMessageEventQueue", BindingFlags.Instance | BindingFlags.NonPublic);
         private WebSocket webSocket;
 
         public WebSocketSharpEx() {
@@ -42,6 +46,19 @@ namespace MelraRa.WebSocketApi {
             webSocket = new WebSocket(url);
             webSocket.OnOpen += (sender, e) => {
                 OnOpen?.Invoke();
+                // The package's open() hands a frame that came in before OnOpen returned to
+                // BeginInvoke, which .NET does not support (the frame is lost and no later one is
+                // dispatched): such frames are handed on here, in order, before open() looks.
+                var queue = (Queue<MessageEventArgs>)QueueField.GetValue(webSocket);
+                while (true) {
+                    MessageEventArgs queued;
+                    lock (QueueLockField.GetValue(webSocket)) {
+                        if (queue.Count == 0)
+                            break;
+                        queued = queue.Dequeue();
+                    }
+                    OnMessage?.Invoke(new MessageData(queued));
+                }
             };
             // Each event is wrapped in a MessageData, ErrorData or CloseData so callers never
             // handle websocket-sharp event args directly.
