@@ -20,9 +20,9 @@ sealed partial class SceneValues
         var skin = Child(prefabs.transform, typeof(SorobanAnimator)).gameObject;
         skin.AddComponent<Animator>();
         Set(Find<SkinManager>(), "skinPrefabs", new List<GameObject> { skin });
-        // The camera's place lists, one per SceneCameraPlace, hold no place: the camera stays.
         // The helper's abacus view has no exercise settings (its AbacusController allows none).
         DestroyImmediate(Get<AbacusController>(Find<QuavivexAnimationHelper>(), "abacus").settings.gameObject);
+        // The camera's place lists, one per SceneCameraPlace, hold no place: the camera stays.
         Set(Find<SceneCamera>(), "cameraPlaces", Enum.GetValues(typeof(SceneCameraPlace)).Cast<object>().Select(_ => new CameraPlaces()).ToArray());
         // The lesson page shows the panel of the panel list, and that panel opens the window of the window list.
         var lesson = Find<LessonPage>();

@@ -69,6 +69,22 @@ namespace MelraRa.Tests
             Assert.Equal(("Evening", 2, "18:30", 31, 2001), (created.dbName, created.lesson_day, created.lesson_time, created.school_id, created.dbTeacherId));
         }
 
+        [Fact]
+        public void J34_OfflineAGroupsPupilsComeFromTheCache()
+        {
+            var backend = new Backend();
+            var app = Task.Run(() => Teacher(backend, SignIn + "wait 4\ncall TProUIManager OpenGroup 502\nwait 2\ncall TProUIManager OpenGroup 502\n" +
+                "wait 2\nprint Session.TestVar3\ndump PreGamePanel.content"));
+            for (var i = 0; i < 600 && !backend.Log.Contains("GET /panel/groups -> 200"); i++)
+                Thread.Sleep(100);
+            backend.Dispose();
+
+            var output = app.Result;
+
+            Assert.Contains("Session.TestVar3 = True", output);
+            Assert.Contains("nameText text=\"Taras Bondar\"", output.Substring(output.LastIndexOf("> dump")));
+        }
+
         [Theory]
         [InlineData("teacher@example.com", "wrong", "Placeholder text=\"Wrong login or password\"")]
         [InlineData("student@example.com", "student", "message text=\"A teacher's account is needed\"")]
