@@ -46,7 +46,7 @@ static class Program
         // The teacher program's own scene.
         EngineHost.RegisterScene("TeacherPro", typeof(SceneValues), typeof(Session), typeof(PopupController), typeof(UIConfirmPanel), typeof(AudioController),
             typeof(ESManager), typeof(ESScanner), typeof(ESMonitor), typeof(ErrorReporting), typeof(LessonManager), typeof(ESInput),
-            typeof(QuavivexAnimationHelper), typeof(TProUIManager));
+            typeof(QuavivexAnimationHelper), typeof(SkinManager), typeof(SceneCamera), typeof(UISkipAnimation), typeof(TProUIManager));
 
         if (Session.IS_TEACHER_APP)
             EngineHost.ProductName = "Quavivex Teacher Pro";
@@ -122,6 +122,7 @@ sealed partial class SceneValues : MonoBehaviour
                     typeof(HelpPanel), typeof(SettingsPanel), typeof(StatPanel), typeof(GameSettingsPanel), typeof(PreGamePanel), typeof(GamePanel), typeof(StatGamePanel)));
                 Children<Window>(ui.windowsParent, typeof(StartWind), typeof(SettingsWind), typeof(GroupWind), typeof(AddGuestWind), typeof(EndLessonWind),
                     typeof(LessonContinueWind), typeof(SetAbacusToStudWind), typeof(ErrorReportingWindow));
+                TeacherScene(ui);
                 break;
             case "SchoolWifi":
             case "TeacherWiFi":

@@ -57,13 +57,16 @@ namespace UnityEngine
             foreach (var h in holders)
             {
                 var t = h as Type ?? h.GetType();
-                var m = Members(t, w[1]).OfType<MethodInfo>().FirstOrDefault(x => x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length);
-                if (m != null)
+                // Of overloads with as many parameters, the first whose parameters the words convert to, plain values before objects.
+                foreach (var m in Members(t, w[1]).OfType<MethodInfo>().Where(x => x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
+                    .OrderBy(x => x.GetParameters().Count(p => !typeof(IConvertible).IsAssignableFrom(p.ParameterType))))
                 {
-                    var ps = m.GetParameters();
+                    object[] values;
+                    try { values = m.GetParameters().Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray(); }
+                    catch (Exception) { continue; }
                     object r;
                     // As Unity's event system does, what the handler throws is logged.
-                    try { r = m.Invoke(h is Type ? null : h, ps.Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray()); }
+                    try { r = m.Invoke(h is Type ? null : h, values); }
                     catch (TargetInvocationException x) { Debug.LogException(x.InnerException); return; }
                     if (r is IEnumerator e && h is MonoBehaviour mb) mb.StartCoroutine(e);
                     else if (m.ReturnType != typeof(void)) Console.WriteLine("= " + Show(r));
