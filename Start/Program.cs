@@ -30,7 +30,7 @@ static class Program
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
         EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
             typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
-            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger));
+            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(NewRoomController));
         EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
             typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
@@ -57,7 +57,7 @@ static class Program
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
 // its Awake runs before the other roots wake.
-sealed class SceneValues : MonoBehaviour
+sealed partial class SceneValues : MonoBehaviour
 {
     void Awake()
     {
@@ -87,6 +87,7 @@ sealed class SceneValues : MonoBehaviour
                 toggle.AddComponent<ProfileToggleWiring>();
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
+                HomeworkPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -109,6 +110,7 @@ sealed class SceneValues : MonoBehaviour
                         Set(item, "type", t);
                         return (GameSelectionItem)item;
                     }).ToArray();
+                HomeworkRoom(camera);
                 break;
             case "TeacherPro":
                 AppObjects();

@@ -43,7 +43,8 @@ namespace Server
 
             if (Program.Match(path, "homeworks/student/*/exist", out var v))
             {
-                var hw = u.Homework.FirstOrDefault(h => h.id.ToString() == v[0]);
+                // A homework whose results are written is closed: it no longer exists for the pupil.
+                var hw = u.Homework.FirstOrDefault(h => h.id.ToString() == v[0] && !h.Done);
                 return hw == null ? Reply.Nest("Homework not found", 404) : Reply.Json(hw);
             }
 

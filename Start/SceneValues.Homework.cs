@@ -1,0 +1,73 @@
+// The values the first and the Soroban scenes' files give the homework room and panels, which the homework jobs cannot run without.
+using System.Linq;
+using School;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+sealed partial class SceneValues
+{
+    // The first scene: the homework timer's background; the answer counters' loader and saver work on the statistics object,
+    // the saver with a slot for each value it saves.
+    static void HomeworkPanels(UIPrimeController prime)
+    {
+        prime.timerPanel.gameObject.AddComponent<Image>();
+        var stat = Find<Session>()._newStat;
+        stat._loadData._newStat = stat._saveData._newStat = stat;
+        stat._saveData._listInGameFloat.AddRange(new float[4]);
+        stat._saveData._listDayFloat.AddRange(new float[2]);
+    }
+
+    // The Soroban scene: the homework room works with the scene's camera and its one abacus; the homework panels' rows.
+    static void HomeworkRoom(SceneCamera camera)
+    {
+        var room = Find<NewRoomController>();
+        DestroyImmediate(room.sceneCamera.gameObject);
+        room.sceneCamera = camera;
+        var abacus = Find<DisplayController>().abacus;
+        DestroyImmediate(room.abacus.gameObject);
+        room.abacus = abacus;
+        // Five columns, each with its upper bead, two hidden slots and four lower beads, top to bottom; a column wakes once its beads exist.
+        abacus.abacusColumns = Enumerable.Range(0, 5).Select(c =>
+        {
+            var go = new GameObject("Column " + c);
+            go.SetActive(false);
+            go.transform.SetParent(abacus.transform, false);
+            var column = go.AddComponent<AbacusColumn>();
+            column.top2bottomItems = Enumerable.Range(0, 7).Select(k =>
+            {
+                var bead = (AbacusKnuckle)Child(go.transform, typeof(AbacusKnuckle));
+                bead.transform.localPosition = new Vector3(0, -k, 0);
+                return bead;
+            }).ToArray();
+            go.SetActive(true);
+            return column;
+        }).ToArray();
+
+        // The panels' date, days and cycles lines, each in a row of its own that the panels hide and show; the next-set panels'
+        // header and rows, each row a caption and a value; the calculation types' icons.
+        var homework = Find<HomeworkController>();
+        var manual = homework.GetComponentInChildren<UIHomework>(true);
+        foreach (var line in new[] { Get<TextMeshProUGUI>(manual, "dateText"), Get<TextMeshProUGUI>(manual, "daysText"), homework.autoHomeworkPanel.cyclesTxt })
+        {
+            var row = new GameObject(line.name + "Row");
+            row.transform.SetParent(line.transform.parent, false);
+            line.transform.SetParent(row.transform, false);
+        }
+        foreach (var panel in homework.GetComponentsInChildren<UINextSetPanel>(true))
+        {
+            panel.header = (TextMeshProUGUI)Child(panel.transform, typeof(TextMeshProUGUI));
+            panel.fields = Enumerable.Range(0, 10).Select(i =>
+            {
+                var row = new GameObject("Row " + i);
+                row.transform.SetParent(panel.transform, false);
+                var field = new GameObject("Field " + i);
+                field.transform.SetParent(row.transform, false);
+                Child(field.transform, typeof(TextMeshProUGUI));
+                Child(field.transform, typeof(TextMeshProUGUI));
+                return field;
+            }).ToArray();
+        }
+        Set(homework, "calculateTypes", Enumerable.Range(0, 3).Select(i => new Sprite { name = "Calculate " + i }).ToArray());
+    }
+}

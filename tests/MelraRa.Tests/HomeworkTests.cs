@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Api.Types;
+using Xunit;
+
+namespace MelraRa.Tests
+{
+    public class HomeworkTests
+    {
+        // The seeded student signs in (a student lands in the homework) and turns the character's animations off in the
+        // settings: the backend's bundles hold no animation clips.
+        internal const string SignIn =
+            "wait 3\ncall UIGreetings OnStartBtn\ncall UIUserTypePanel OnUser\nset UIAuthorizationPanel.login.text student@example.com\n" +
+            "set UIAuthorizationPanel.password.text student\ncall UIAuthorizationPanel OnStartButton\nwait 4\n" +
+            "call UIPublicPanel ToggleSettings true\nset UIPublicPanel.animationToggle.isOn false\ncall UIPublicPanel ToggleSettings false\n";
+
+        // The sequence is shown, a wrong answer is typed, and the second try is skipped.
+        const string AnswerWrong = "wait 13\nset NewRoomController.displayInput.text 9999\nkey Return\nwait 2\ncall NewRoomController Skip\nwait 2\n";
+
+        static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
+
+        [Fact]
+        public void J09_ManualHomeworkIsPlayedBackedUpResumedAndWritten()
+        {
+            using var backend = new Backend();
+            var workDir = Programs.NewFolder();
+
+            var first = App.Run(backend, SignIn + "dump HomeworkController\ncall HomeworkController OnSubmit\n" + AnswerWrong, workDir: workDir);
+            // Signed in again from the saved credentials; the homework's time is ended (as the debug panel does) before the answer.
+            var second = App.Run(backend, "wait 7\ncall HomeworkController OnSubmit\ncall NewRoomController EndHomework\n" + AnswerWrong + "dump HomeworkController",
+                workDir: workDir);
+
+            Assert.Contains("GET /panel/student/cycleinfo -> 200", backend.Log);
+            Assert.Contains("text=\"Plus and minus\"", first);
+            Assert.Contains("No saved homework", first);
+            Assert.Contains("POST /panel/homework/getSequance -> 200", backend.Log);
+            Assert.Equal(2, Count(backend.Log, "POST /panel/homework/commit-seq -> 200"));
+            Assert.Contains("Found saved homework", second);
+            // The answer kept in the save file and the new one are written together.
+            var results = Regex.Match(second, @"homework_id=\d+\s*&results=(\[.*\])").Groups[1].Value;
+            Assert.Equal(2, Count(results, "\"answer\":\"9999\""));
+            Assert.Contains("POST /panel/homework/student -> 200", backend.Log);
+            // The written homework is closed, and the next one is offered.
+            Assert.Contains("Saved homework not found", second);
+            Assert.Contains("text=\"Multiplication\"", second);
+        }
+
+        [Theory]
+        [InlineData("+4 -3 +2", 3)]
+        [InlineData("-5 +12", 7)]
+        [InlineData("41x3", 123)]
+        public void AnswerIsTheSumOrForMultiplicationTheProduct(string sequence, int answer)
+        {
+            var seq = sequence.Contains("x")
+                ? new GameSequence(sequence)
+                : new GameSequence { operations = sequence.Split(' ').Select(o => new Operation { operation = o }).ToArray() };
+
+            Assert.Equal(answer, seq.GetResult());
+        }
+
+        [Theory]
+        [InlineData(1.5f, 5, 10f)]
+        [InlineData(0.55f, 10, 25f)]
+        [InlineData(0.45f, 10, 26f)]
+        [InlineData(0.35f, 10, 25f)]
+        [InlineData(0.2f, 10, 20f)]
+        public void RightAnswerAddsBonusTimeByTheSequenceSpeed(float delay, int length, float seconds)
+        {
+            Assert.Equal(seconds, SorobanUtility.GetBonusTime(delay, length), 3);
+        }
+    }
+}
