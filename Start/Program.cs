@@ -87,7 +87,7 @@ sealed partial class SceneValues : MonoBehaviour
                 toggle.AddComponent<ProfileToggleWiring>();
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
-                HomeworkPanels(prime);
+                PupilPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.

@@ -1,4 +1,5 @@
-// The values the first and the Soroban scenes' files give the homework room and panels, which the homework jobs cannot run without.
+// The values the first and the Soroban scenes' files give the homework room and the pupil's panels, which the homework, message and
+// chat jobs cannot run without.
 using System.Linq;
 using School;
 using TMPro;
@@ -8,14 +9,26 @@ using UnityEngine.UI;
 sealed partial class SceneValues
 {
     // The first scene: the homework timer's background; the answer counters' loader and saver work on the statistics object,
-    // the saver with a slot for each value it saves.
-    static void HomeworkPanels(UIPrimeController prime)
+    // the saver with a slot for each value it saves; the new-message marks on the two messages buttons; the chat's loader is the
+    // last line of its content, below the messages; both are saved hidden.
+    static void PupilPanels(UIPrimeController prime)
     {
         prime.timerPanel.gameObject.AddComponent<Image>();
         var stat = Find<Session>()._newStat;
         stat._loadData._newStat = stat._saveData._newStat = stat;
         stat._saveData._listInGameFloat.AddRange(new float[4]);
         stat._saveData._listDayFloat.AddRange(new float[2]);
+        var panel = Find<UIPublicPanel>();
+        Set(panel, "newMessageMarks", new[] { "socialButton", "socialButton1" }.Select(b =>
+        {
+            var mark = new GameObject("NewMessageMark");
+            mark.transform.SetParent(Get<Button>(panel, b).transform, false);
+            mark.SetActive(false);
+            return mark;
+        }).ToArray());
+        var loader = Get<GameObject>(prime.chatPanel, "loader");
+        loader.transform.SetParent(Get<Transform>(prime.chatPanel, "chatContent"), false);
+        loader.SetActive(false);
     }
 
     // The Soroban scene: the homework room works with the scene's camera and its one abacus; the homework panels' rows.

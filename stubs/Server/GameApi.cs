@@ -160,6 +160,9 @@ namespace Server
                     u.ChatId = Guid.NewGuid().ToString();
                     return Reply.Json(new { message = $"Hello, {u.First}! Ask me anything, or send me an example such as 25+17-8.", uuid = u.ChatId });
                 case "message":
+                    // A message goes on the conversation that initial-message started.
+                    if (u.ChatId == null || req.Arg("uuid") != u.ChatId)
+                        return Reply.Nest("Chat not found", 404);
                     return Reply.Json(new { response = Chat(req.Arg("message") ?? "") });
             }
 
