@@ -59,6 +59,25 @@ namespace MelraRa.Tests
         }
 
         [Theory]
+        [InlineData("3/10", "4/10", 10)]
+        [InlineData("0/7", "1/7", 7)]
+        [InlineData("done", "done", 0)]
+        public void AutoHomeworkCyclesCountUpToTheirTotal(string cycles, string next, int all)
+        {
+            Assert.Equal(next, SorobanUtility.GetNextCyclesDone(cycles));
+            Assert.Equal(all, new AutoHomeworkMap { cycles_done = cycles }.AllCyclesCount);
+        }
+
+        [Theory]
+        [InlineData(600f, "10:00")]
+        [InlineData(599.9f, "09:59")]
+        [InlineData(3661f, "61:01")]
+        public void AutoHomeworkTimerShowsWholeMinutesAndSeconds(float seconds, string shown)
+        {
+            Assert.Equal(shown, SorobanUtility.TimeFormatter(seconds));
+        }
+
+        [Theory]
         [InlineData(1.5f, 5, 10f)]
         [InlineData(0.55f, 10, 25f)]
         [InlineData(0.45f, 10, 26f)]
