@@ -30,7 +30,7 @@ static class Program
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
         EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
             typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
-            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation), typeof(CatBehaviorManager));
+            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation), typeof(CatBehaviorManager), typeof(NewRoomController));
         EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
             typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
@@ -88,6 +88,7 @@ sealed partial class SceneValues : MonoBehaviour
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
                 DrillPanels(prime);
+                PupilPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -111,6 +112,7 @@ sealed partial class SceneValues : MonoBehaviour
                         return (GameSelectionItem)item;
                     }).ToArray();
                 DrillTable(games);
+                HomeworkRoom(camera);
                 break;
             case "TeacherPro":
                 AppObjects();
