@@ -29,12 +29,13 @@ static class Program
             typeof(ESMonitor), typeof(ErrorReporting), typeof(InAppReviewManager), typeof(FirebaseHelper), typeof(SystemInfoLogger));
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
         EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
-            typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
+            typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(TutorialManager),
             typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger));
-        EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
+        EngineHost.RegisterScene(Village, typeof(SceneValues), typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
-            typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
-        EngineHost.RegisterScene("HouseInterior", typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
+            typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign), typeof(CatBehaviorManager),
+            typeof(Billiard.Bounds));
+        EngineHost.RegisterScene("HouseInterior", typeof(SceneValues), typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
         EngineHost.RegisterScene("SorobanSchool", typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
@@ -57,7 +58,7 @@ static class Program
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
 // its Awake runs before the other roots wake.
-sealed class SceneValues : MonoBehaviour
+sealed partial class SceneValues : MonoBehaviour
 {
     void Awake()
     {
@@ -87,6 +88,7 @@ sealed class SceneValues : MonoBehaviour
                 toggle.AddComponent<ProfileToggleWiring>();
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
+                VillagePanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -109,6 +111,15 @@ sealed class SceneValues : MonoBehaviour
                         Set(item, "type", t);
                         return (GameSelectionItem)item;
                     }).ToArray();
+                // The scene's camera; the display that a quest looks up by name.
+                camera.gameObject.AddComponent<Camera>().tag = "MainCamera";
+                Find<DisplayController>().name = "Display";
+                break;
+            case Program.Village:
+                Village();
+                break;
+            case "HouseInterior":
+                HouseInterior();
                 break;
             case "TeacherPro":
                 AppObjects();

@@ -54,9 +54,7 @@ public class BuildingInteriorController : Singleton<BuildingInteriorController>
                     if (interior.SecondFloorInteriorItems[i].Id == config[j].id)
                     {
                         interior.SecondFloorInteriorItems[i].Price = config[j].price;
-                        // Every second-floor item found in the config is marked as built whatever
-                        // its bought flag says, unlike the first floor.
-                        interior.SecondFloorInteriorItems[i].IsBuild = true;
+                        interior.SecondFloorInteriorItems[i].IsBuild = config[j].isBuy;
                     }
                 }
             }

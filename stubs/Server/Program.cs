@@ -107,10 +107,13 @@ namespace Server
                     case "--min-version":
                         MinVersion = ParseVersion(args[++i]);
                         break;
+                    case "--beads":
+                        State.StartBeads = int.Parse(args[++i]);
+                        break;
                     default:
                         if (!int.TryParse(args[i].Replace("--port=", ""), out Port))
                         {
-                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z]");
+                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z] [--beads N]");
                             return;
                         }
                         break;

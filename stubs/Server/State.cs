@@ -28,7 +28,7 @@ namespace Server
         public string Topic = "S4";
         public int Digits = 1;
 
-        public int Beads = 300;
+        public int Beads = State.StartBeads;
         public int Chest;
         public HashSet<int> Built = new HashSet<int>();
         public Dictionary<int, HashSet<int>> Furniture = new Dictionary<int, HashSet<int>>();
@@ -163,6 +163,8 @@ namespace Server
         public static readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>(StringComparer.OrdinalIgnoreCase);
         public static readonly Random Rnd = Random.Shared;
         public static int NextId = 5000;
+        /// <summary>The village bead balance each profile starts with.</summary>
+        public static int StartBeads = 300;
 
         public static readonly object[] Offices =
         {

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace MelraRa.Tests
+{
+    public class VillageTests
+    {
+        internal const string Student = @"wait 3
+call UIGreetings OnStartBtn
+wait 1
+call UIUserTypePanel OnUser
+set UIAuthorizationPanel.login.text student@example.com
+set UIAuthorizationPanel.password.text student
+call UIAuthorizationPanel OnStartButton
+wait 6
+";
+
+        const string Guest = @"wait 3
+call UIGreetings OnStartBtn
+wait 1
+call UIUserTypePanel OnGuest
+wait 6
+";
+
+        // The village panel, a building's description and its construct button.
+        const string Village = "call UIGameTypePanel GoBuildingConstructPanel\nwait 2\n";
+
+        static string Construct(string building) => $"call UIBuildingConstructPanel OpenDescription \"{building}\"\nwait 1\ncall ButtonsPopup OnYesButtonClick\nwait 7\n";
+
+        // The walker's start prints this.
+        const string Walking = "ismobinput = False";
+
+        /// <summary>
+        /// Today's homework handed in through the backend's own API, as an earlier session would: the student may walk.
+        /// </summary>
+        static void HomeworkDone(Backend backend)
+        {
+            using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{backend.Port}/") };
+            JsonNode Send(HttpMethod method, string path, string token, params (string, string)[] form)
+            {
+                var request = new HttpRequestMessage(method, path) { Content = form.Length == 0 ? null : new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))) };
+                if (token != null)
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Basic", token);
+                return JsonNode.Parse(http.Send(request).Content.ReadAsStringAsync().Result)["payload"];
+            }
+
+            var account = Send(HttpMethod.Post, "panel/auth/login", null, ("email", "student@example.com"), ("passwordHash", Convert.ToBase64String(Encoding.UTF8.GetBytes("student"))))["transactionKey"];
+            var token = (string)Send(HttpMethod.Post, "panel/auth/profile-selection", null, ("id", "1001"), ("transactionKey", (string)account))["transactionKey"];
+            foreach (var homework in Send(HttpMethod.Get, "panel/homework/student", token)["results"]["results"].AsArray())
+                Send(HttpMethod.Post, "panel/homework/student", token, ("homework_id", homework["id"].ToString()), ("results", "[]"));
+        }
+
+        [Fact]
+        public void J16_StudentBuildsTheSchoolFromTheBackendsBeadsAndMayNotWalkBeforeHomework()
+        {
+            using var backend = new Backend();
+
+            var output = App.Run(backend, Student + Village + Construct("School") + "dump UIBuildingConstructPanel\ncall UIBuildingConstructPanel OnWalk\nwait 1");
+
+            Assert.Contains("game/buildings/construct -> 200", backend.Log);
+            Assert.Contains("{\"building_id\":1}", output);
+            Assert.Contains("beadsText text=\"Balance: 200\"", output);
+            Assert.Contains("buildingPriceText text=\"100\"\n      constructed isOn=True", output.Replace("\r", ""));
+            Assert.Contains("\"homework_complited\":false", output);
+            Assert.DoesNotContain(Walking, output);
+        }
+
+        [Fact]
+        public void J16_GuestWalksForTheOfflineWalkTimeUntilEscape()
+        {
+            using var backend = new Backend();
+
+            var output = App.Run(backend, Guest + Village + "call UIBuildingConstructPanel OnWalk\nwait 3\nprint SaveManager.currentSave.walkTimeRemaining\nkey Escape\nwait 1\ndump walkingGrandpaPrefab(Clone)\ndump UIPrimeController");
+
+            Assert.Contains(Walking, output);
+            var left = float.Parse(output.Split("walkTimeRemaining = ")[1].Split('\n')[0], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(left, 170f, 179f);
+            Assert.Contains("no target walkingGrandpaPrefab(Clone)", output);
+            Assert.Contains("buildingConstructPanel", output.Split("> dump UIPrimeController")[1]);
+        }
+
+        [Fact]
+        public void J17_StudentFurnishesBothFloorsOfAFarmerHouse()
+        {
+            using var backend = new Backend("--beads 1000");
+            HomeworkDone(backend);
+
+            var output = App.Run(backend, Student + Village + Construct("School") + Construct("FarmerHouse (4)") + @"call UIBuildingConstructPanel OnWalk
+wait 2
+call ""FarmerHouse (4)/Door"" OnTriggerEnter walkingGrandpaPrefab(Clone)/player
+wait 3
+call firstFloorContainer/interiorItemPrefab(Clone)/constructButton onClick
+wait 1
+call ButtonsPopup OnYesButtonClick
+wait 2
+call UIBuildingInteriorPanel ChangeFloor 2
+call secondFloorContainer/interiorItemPrefab(Clone)/constructButton onClick
+wait 1
+call ButtonsPopup OnYesButtonClick
+wait 2
+print BuildingInteriorController.CurrentFloor
+dump UIBuildingInteriorPanel");
+
+            Assert.Contains("game/furniture/showcase/5", output);
+            Assert.Contains("{\"furniture_id\":1}", output);
+            Assert.Contains("{\"furniture_id\":6}", output);
+            Assert.Contains("BuildingInteriorController.CurrentFloor = 2", output);
+            var panel = output.Split("> dump UIBuildingInteriorPanel")[1].Replace("\r", "");
+            Assert.Contains("beadsText text=\"Balance: 200\"", panel);
+            Assert.Equal(2, panel.Split("constructed isOn=True").Length - 1);
+        }
+
+        [Fact]
+        public void J18_StudentOpensTheGiftChestOnAWalk()
+        {
+            using var backend = new Backend();
+            HomeworkDone(backend);
+
+            var output = App.Run(backend, Student + "call UIPublicPanel OnGiftButton\nwait 1\n" + Village + @"call UIBuildingConstructPanel OnWalk
+wait 2
+call chestPrefab(Clone) OnTriggerEnter walkingGrandpaPrefab(Clone)/player
+wait 1
+dump ChestBeadsDisplay
+key Escape
+wait 3
+dump UIBuildingConstructPanel");
+
+            Assert.Contains("game/chest/open -> 200", backend.Log);
+            Assert.Contains("chestBeadsText text=\"+50\"", output);
+            Assert.Contains("beadsText text=\"Balance: 350\"", output.Split("> dump UIBuildingConstructPanel")[1]);
+        }
+
+        [Fact]
+        public void J20_GuestsSkinAndWeatherAreKeptForTheNextStart()
+        {
+            using var backend = new Backend();
+            var dir = Programs.NewFolder();
+            var first = App.Run(backend, Guest + Village + @"call UISkinSelectionPanel Init
+call UISkinSelectionPanel Select 3
+print SkinManager.dedGO
+call UIWeatherSelectionPanel Init
+call UIWeatherSelectionPanel Select 1
+print RainEffect.activeSelf", workDir: dir);
+            var second = App.Run(backend, Guest + Village + "print WeatherController.SelectedWeatherId\nprint RainEffect.activeSelf\nprint SaveManager.currentSave.offlineConfig.selectedSkinId", workDir: dir);
+
+            Assert.Contains("SkinManager.dedGO = Samurai", first);
+            Assert.Contains("RainEffect.activeSelf = True", first);
+            Assert.Contains("WeatherController.SelectedWeatherId = Rain", second);
+            Assert.Contains("RainEffect.activeSelf = True", second);
+            Assert.Contains("selectedSkinId = 3", second);
+        }
+
+        [Theory]
+        [InlineData("Village", "Summer")]
+        [InlineData("VillageSnow", "Snow")]
+        [InlineData("SpringVillage", "Spring")]
+        [InlineData("Village_Snow_Autumn", "Autumn")]
+        public void TheVillagesSceneNameGivesItsSeason(string scene, string season)
+        {
+            var getSeason = typeof(AssetLoader).GetMethod("GetSeasonId", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Equal(season, getSeason.Invoke(null, new object[] { scene }));
+        }
+    }
+}
