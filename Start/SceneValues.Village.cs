@@ -53,9 +53,10 @@ sealed partial class SceneValues
         walker.cinemachineBrain.gameObject.AddComponent<Camera>();
 
         // The quests about the village, by the ids the backend counts.
-        Set(Find<QuestController>(), "quests", Enumerable.Range(1, 8).Select(id =>
+        var quests = Find<QuestController>();
+        Set(quests, "quests", Enumerable.Range(1, 8).Select(id =>
         {
-            var quest = (Quest)Named(construct.transform, "Quest " + id, typeof(Quest));
+            var quest = (Quest)Named(quests.transform, "Quest" + id, typeof(Quest));
             quest.id = id;
             return quest;
         }).ToList());

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace MelraRa.Tests
@@ -155,6 +158,47 @@ print RainEffect.activeSelf", workDir: dir);
             Assert.Contains("WeatherController.SelectedWeatherId = Rain", second);
             Assert.Contains("RainEffect.activeSelf = True", second);
             Assert.Contains("selectedSkinId = 3", second);
+        }
+
+        /// <summary>
+        /// Runs the app up to an exercise, then types its answer (the sum of the sequence the backend sent) once the
+        /// numbers have been shown, then the rest.
+        /// </summary>
+        static string RunAnswering(Backend backend, string workDir, string before, string after)
+        {
+            var output = new StringBuilder();
+            var process = Programs.Start(Programs.Dll("Start", "Start"), backend.Settings, workDir, output);
+            process.StandardInput.WriteLine(before.Replace("\r", ""));
+            Match sequence = null;
+            for (var clock = Stopwatch.StartNew(); sequence?.Success != true && clock.Elapsed.TotalSeconds < 90; Thread.Sleep(200))
+                lock (output)
+                    sequence = Regex.Match(output.ToString(), "\"operations\":(\\[[^\\]]*\\])");
+            var answer = JsonNode.Parse(sequence.Groups[1].Value).AsArray().Sum(o => int.Parse((string)o["operation"]));
+            process.StandardInput.WriteLine("wait 12\n" + string.Concat(answer.ToString().Select(d => $"call UINumpadInput OnEnterSymbol {d}\n")) +
+                "call UINumpadInput OnSubmit\nwait 4\n" + after.Replace("\r", "") + "\nquit");
+            if (!process.WaitForExit(120000))
+                Programs.Stop(process);
+            process.WaitForExit();
+            lock (output)
+                return output.ToString();
+        }
+
+        [Fact]
+        public void J19_StudentCompletesAQuestWithAnExerciseAndTheQuestStaysCompleted()
+        {
+            using var backend = new Backend();
+            HomeworkDone(backend);
+            var dir = Programs.NewFolder();
+
+            var output = RunAnswering(backend, dir, Student + Village + "call UIBuildingConstructPanel OnWalk\nwait 2\ncall Quest3 ActivateCompleteQuestButton\nkey F",
+                "dump walkingGrandpaPrefab(Clone)/questsCompletedTodayTextPC");
+            var next = App.Run(backend, Student + "print Quest3.Quest.IsCompleted\nprint Quest3.Quest.IsActive", workDir: dir);
+
+            Assert.Contains("{\"quest_id\":3}", output);
+            Assert.Contains("game/quests/complete -> 200", backend.Log);
+            Assert.Contains("questsCompletedTodayTextPC text=\"1/5\"", output);
+            Assert.Contains("Quest3.Quest.IsCompleted = True", next);
+            Assert.Contains("Quest3.Quest.IsActive = False", next);
         }
 
         [Theory]
