@@ -29,12 +29,12 @@ static class Program
             typeof(ESMonitor), typeof(ErrorReporting), typeof(InAppReviewManager), typeof(FirebaseHelper), typeof(SystemInfoLogger));
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
         EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
-            typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
+            typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(TutorialManager),
             typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation), typeof(CatBehaviorManager), typeof(NewRoomController));
-        EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
+        EngineHost.RegisterScene(Village, typeof(SceneValues), typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
-            typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
-        EngineHost.RegisterScene("HouseInterior", typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
+            typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign), typeof(Billiard.Bounds));
+        EngineHost.RegisterScene("HouseInterior", typeof(SceneValues), typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
         EngineHost.RegisterScene("SorobanSchool", typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
@@ -89,6 +89,7 @@ sealed partial class SceneValues : MonoBehaviour
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
                 DrillPanels(prime);
                 PupilPanels(prime);
+                VillagePanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -113,6 +114,15 @@ sealed partial class SceneValues : MonoBehaviour
                     }).ToArray();
                 DrillTable(games);
                 HomeworkRoom(camera);
+                // The scene's camera; the display that a quest looks up by name.
+                camera.gameObject.AddComponent<Camera>().tag = "MainCamera";
+                Find<DisplayController>().name = "Display";
+                break;
+            case Program.Village:
+                Village();
+                break;
+            case "HouseInterior":
+                HouseInterior();
                 break;
             case "TeacherPro":
                 AppObjects();

@@ -28,7 +28,7 @@ namespace Server
         public string Topic = "S4";
         public int Digits = 1;
 
-        public int Beads = 300;
+        public int Beads = State.StartBeads;
         public int Chest;
         public HashSet<int> Built = new HashSet<int>();
         public Dictionary<int, HashSet<int>> Furniture = new Dictionary<int, HashSet<int>>();
@@ -165,6 +165,8 @@ namespace Server
         public static int NextId = 5000;
         /// <summary>The seeded student's last topic (S4 unless --topic gives another).</summary>
         public static string StudentTopic = "S4";
+        /// <summary>The village bead balance each profile starts with.</summary>
+        public static int StartBeads = 300;
 
         public static readonly object[] Offices =
         {
