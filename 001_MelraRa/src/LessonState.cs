@@ -20,7 +20,7 @@ public class LessonState
     public bool eabacus;
     public bool inline;
     public int errorOrder;
-    public string audioStr;
+    public string audioStr = "false";
     public bool setFirst;
     public bool nullify;
     public bool hide;

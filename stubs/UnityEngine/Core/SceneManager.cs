@@ -139,6 +139,7 @@ namespace UnityEngine.SceneManagement
                     foreach (var c in fill) Serialized.Fill(c, c.transform);
                 }
             });
+            World.Broadcast("OnLevelWasLoaded", index);
             Messages.Safe(sceneLoaded, new Scene(info.handle), mode);
         }
     }
