@@ -61,7 +61,10 @@ namespace UnityEngine
                 if (m != null)
                 {
                     var ps = m.GetParameters();
-                    var r = m.Invoke(h is Type ? null : h, ps.Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+                    object r;
+                    // As Unity's event system does, what the handler throws is logged.
+                    try { r = m.Invoke(h is Type ? null : h, ps.Select((p, i) => i < args.Length ? To(args[i], p.ParameterType) : p.DefaultValue).ToArray()); }
+                    catch (TargetInvocationException x) { Debug.LogException(x.InnerException); return; }
                     if (r is IEnumerator e && h is MonoBehaviour mb) mb.StartCoroutine(e);
                     else if (m.ReturnType != typeof(void)) Console.WriteLine("= " + Show(r));
                     return;
@@ -132,7 +135,7 @@ namespace UnityEngine
         {
             if (t == typeof(string)) return s;
             if (t.IsEnum) return Enum.Parse(t, s, true);
-            if (typeof(Object).IsAssignableFrom(t)) return Target(s);
+            if (typeof(Object).IsAssignableFrom(t)) return Target(s) is GameObject g && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : Target(s);
             if (typeof(IConvertible).IsAssignableFrom(t)) return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
             return JsonConvert.DeserializeObject(s, t);
         }
