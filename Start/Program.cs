@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AR;
-using Lean.Gui;
 using MelraRa;
 using MelraRa.ObnoLio;
 using MelraRa.UI;
@@ -38,9 +37,10 @@ static class Program
         EngineHost.RegisterScene("HouseInterior", typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
+        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no asset.
         EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
-            typeof(TeacherApp), typeof(StatRequest));
+            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator));
         EngineHost.RegisterScene("AR", typeof(PuzzleManager), typeof(ScreenshotHelper), typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
         EngineHost.RegisterScene("SchoolWifi", typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         EngineHost.RegisterScene("TeacherWiFi", typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
@@ -60,7 +60,7 @@ static class Program
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
 // its Awake runs before the other roots wake.
-sealed class SceneValues : MonoBehaviour
+sealed partial class SceneValues : MonoBehaviour
 {
     void Awake()
     {
@@ -90,12 +90,7 @@ sealed class SceneValues : MonoBehaviour
                 toggle.AddComponent<ProfileToggleWiring>();
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
-                // The lesson picker sits in the lessons window; a lesson's item is a button with its name.
-                var picker = prime.lessonPanel.uIChooseLesson;
-                picker.transform.SetParent(Get<LeanWindow>(prime.lessonPanel, "lessonsLeanWindow").transform, false);
-                var lessonItem = Get<GameObject>(picker, "prefabLesson");
-                lessonItem.AddComponent<Text>();
-                lessonItem.AddComponent<Button>();
+                SchoolPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -120,38 +115,7 @@ sealed class SceneValues : MonoBehaviour
                     }).ToArray();
                 break;
             case "SorobanSchool":
-                // One on-screen abacus serves the room, the lesson, the board, the hands and the touch input.
-                var room = Find<NewRoomController>();
-                var abacus = room.abacus;
-                var lessons = Find<LessonsController>();
-                var classroom = Find<RoomController>();
-                var hands = classroom.abacusAnimator.hands;
-                var touch = Find<AbacusNew>();
-                foreach (var spare in new[] { lessons.abacus, classroom.schoolBoard.abacus, classroom.abacusAnimator.abacusController, hands.abacus, touch.abacusController })
-                    spare.gameObject.SetActive(false);
-                lessons.abacus = classroom.schoolBoard.abacus = classroom.abacusAnimator.abacusController = hands.abacus = touch.abacusController = abacus;
-                Beads(abacus, 5);
-                // The school abacus has no game settings; the swipe clears its first column.
-                abacus.settings.gameObject.SetActive(false);
-                abacus.settings = null;
-                var swipe = Get<NullifyArea>(touch, "col1");
-                swipe.abacusColumn.gameObject.SetActive(false);
-                swipe.abacusColumn = abacus.abacusColumns[0];
-                // The hands belong to the animator and each holds its animator and side.
-                hands.abacusAnimator = classroom.abacusAnimator;
-                foreach (var hand in new[] { hands.leftHand, hands.rightHand })
-                {
-                    hand.hands = hands;
-                    hand.gameObject.AddComponent<Animator>();
-                }
-                hands.rightHand.handType = HandType.Right;
-                Places(room.sceneCamera);
-                // The lesson voice plays through the source beside ControlAudio, which holds a praise, an error and a repeat sound.
-                lessons.controlAudio.gameObject.AddComponent<AudioSource>();
-                foreach (var sounds in new[] { "goodSounds", "badSounds", "repitSounds" })
-                    Set(lessons.controlAudio, sounds, new[] { AudioClip.Create(sounds, 0, 1, 44100, false) });
-                // This build's LessonDownloader serves no lesson ("Not school app."): the lessons come from the teacher-mode folder.
-                lessons.isTeacherMode = true;
+                School();
                 break;
             case "TeacherPro":
                 AppObjects();
@@ -204,43 +168,6 @@ sealed class SceneValues : MonoBehaviour
     }
 
     static T Find<T>() where T : Object => FindObjectOfType<T>(true);
-
-    // Columns of seven beads a bead's height apart: the upper bead, two slots it and the lower beads move to, four lower beads.
-    static void Beads(AbacusController abacus, int columns)
-    {
-        abacus.abacusColumns = Enumerable.Range(0, columns).Select(c =>
-        {
-            var go = new GameObject("column" + c);
-            go.SetActive(false);
-            go.transform.SetParent(abacus.transform, false);
-            go.transform.localPosition = new Vector3(c, 0f, 0f);
-            var column = go.AddComponent<AbacusColumn>();
-            column.animSpeed = 10f;
-            column.top2bottomItems = Enumerable.Range(0, 7).Select(k =>
-            {
-                var bead = (AbacusKnuckle)Child(go.transform, typeof(AbacusKnuckle));
-                bead.name = "bead" + k;
-                bead.transform.localPosition = new Vector3(0f, k * 0.1f, 0f);
-                return bead;
-            }).ToArray();
-            go.SetActive(true);
-            return column;
-        }).ToArray();
-    }
-
-    // One place, where the camera stands, for every SceneCameraPlace: each move ends at once.
-    static void Places(SceneCamera camera)
-    {
-        var places = Enum.GetValues(typeof(SceneCameraPlace)).Cast<object>().Select(_ =>
-        {
-            var pair = new RatioPlacePair();
-            Set(pair, "place", camera.transform);
-            var list = new CameraPlaces();
-            Set(list, "ratio2places", new List<RatioPlacePair> { pair });
-            return list;
-        }).ToArray();
-        Set(camera, "cameraPlaces", places);
-    }
 
     static List<T> Children<T>(Transform parent, params Type[] types) where T : Component => types.Select(t => (T)Child(parent, t)).ToList();
 

@@ -1,0 +1,99 @@
+// The school and AR scenes' values (SceneValues): the classroom abacus, camera, lesson voice and picker, popups.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AR;
+using Lean.Gui;
+using School;
+using UnityEngine;
+using UnityEngine.UI;
+
+sealed partial class SceneValues
+{
+    // The first scene's panels that the school uses.
+    static void SchoolPanels(UIPrimeController prime)
+    {
+        // A warning panel for each popup type.
+        var popups = Find<PopupController>();
+        popups.warningPanels = Enum.GetNames(typeof(PopupType)).Select(n => (Popup)Child(popups.transform, typeof(UIWarning))).ToArray();
+        // The lesson picker sits in the lessons window; a lesson's item is a button with its name.
+        var picker = prime.lessonPanel.uIChooseLesson;
+        picker.transform.SetParent(Get<LeanWindow>(prime.lessonPanel, "lessonsLeanWindow").transform, false);
+        var lessonItem = Get<GameObject>(picker, "prefabLesson");
+        lessonItem.AddComponent<Text>();
+        lessonItem.AddComponent<Button>();
+    }
+
+    static void School()
+    {
+        // One on-screen abacus serves the room, the lesson, the board, the hands and the touch input.
+        var room = Find<NewRoomController>();
+        var abacus = room.abacus;
+        var lessons = Find<LessonsController>();
+        var classroom = Find<RoomController>();
+        var hands = classroom.abacusAnimator.hands;
+        var touch = Find<AbacusNew>();
+        foreach (var spare in new[] { lessons.abacus, classroom.schoolBoard.abacus, classroom.abacusAnimator.abacusController, hands.abacus, touch.abacusController })
+            spare.gameObject.SetActive(false);
+        lessons.abacus = classroom.schoolBoard.abacus = classroom.abacusAnimator.abacusController = hands.abacus = touch.abacusController = abacus;
+        Beads(abacus, 5);
+        // The school abacus has no game settings; the swipe clears its first column.
+        abacus.settings.gameObject.SetActive(false);
+        abacus.settings = null;
+        var swipe = Get<NullifyArea>(touch, "col1");
+        swipe.abacusColumn.gameObject.SetActive(false);
+        swipe.abacusColumn = abacus.abacusColumns[0];
+        // The hands belong to the animator and each holds its animator and side.
+        hands.abacusAnimator = classroom.abacusAnimator;
+        foreach (var hand in new[] { hands.leftHand, hands.rightHand })
+        {
+            hand.hands = hands;
+            hand.gameObject.AddComponent<Animator>();
+        }
+        hands.rightHand.handType = HandType.Right;
+        Places(room.sceneCamera);
+        // The lesson voice plays through the source beside ControlAudio, which holds a praise, an error and a repeat sound.
+        lessons.controlAudio.gameObject.AddComponent<AudioSource>();
+        foreach (var sounds in new[] { "goodSounds", "badSounds", "repitSounds" })
+            Set(lessons.controlAudio, sounds, new[] { AudioClip.Create(sounds, 0, 1, 44100, false) });
+        // This build's LessonDownloader serves no lesson ("Not school app."): the lessons come from the teacher-mode folder.
+        lessons.isTeacherMode = true;
+    }
+
+    // Columns of seven beads a bead's height apart: the upper bead, two slots it and the lower beads move to, four lower beads.
+    static void Beads(AbacusController abacus, int columns)
+    {
+        abacus.abacusColumns = Enumerable.Range(0, columns).Select(c =>
+        {
+            var go = new GameObject("column" + c);
+            go.SetActive(false);
+            go.transform.SetParent(abacus.transform, false);
+            go.transform.localPosition = new Vector3(c, 0f, 0f);
+            var column = go.AddComponent<AbacusColumn>();
+            column.animSpeed = 10f;
+            column.top2bottomItems = Enumerable.Range(0, 7).Select(k =>
+            {
+                var bead = (AbacusKnuckle)Child(go.transform, typeof(AbacusKnuckle));
+                bead.name = "bead" + k;
+                bead.transform.localPosition = new Vector3(0f, k * 0.1f, 0f);
+                return bead;
+            }).ToArray();
+            go.SetActive(true);
+            return column;
+        }).ToArray();
+    }
+
+    // One place, where the camera stands, for every SceneCameraPlace: each move ends at once.
+    static void Places(SceneCamera camera)
+    {
+        var places = Enum.GetValues(typeof(SceneCameraPlace)).Cast<object>().Select(_ =>
+        {
+            var pair = new RatioPlacePair();
+            Set(pair, "place", camera.transform);
+            var list = new CameraPlaces();
+            Set(list, "ratio2places", new List<RatioPlacePair> { pair });
+            return list;
+        }).ToArray();
+        Set(camera, "cameraPlaces", places);
+    }
+}
