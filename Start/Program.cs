@@ -41,7 +41,8 @@ static class Program
         EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
             typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator));
-        EngineHost.RegisterScene("AR", typeof(PuzzleManager), typeof(ScreenshotHelper), typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
+        EngineHost.RegisterScene("AR", typeof(SceneValues), typeof(SceneCamera), typeof(PuzzleManager), typeof(UI.UICardStatPanel), typeof(ScreenshotHelper),
+            typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
         EngineHost.RegisterScene("SchoolWifi", typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         EngineHost.RegisterScene("TeacherWiFi", typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         // The teacher program's own scene.
@@ -116,6 +117,10 @@ sealed partial class SceneValues : MonoBehaviour
                 break;
             case "SorobanSchool":
                 School();
+                break;
+            case "AR":
+                Places(Find<SceneCamera>());
+                Jigsaw(Find<PuzzleManager>().jigsaw);
                 break;
             case "TeacherPro":
                 AppObjects();

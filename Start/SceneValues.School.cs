@@ -83,6 +83,21 @@ sealed partial class SceneValues
         }).ToArray();
     }
 
+    // The jigsaw's piece prefabs, one for each four-sided code (top, right, bottom, left: flat 0, convex 1, concave 2), each with its renderer.
+    static void Jigsaw(Jigsaw jigsaw)
+    {
+        var prefabs = new GameObject("jigsawPiecePrefabs");
+        prefabs.SetActive(false);
+        prefabs.transform.SetParent(jigsaw.transform.parent, false);
+        jigsaw.jigsawPiecePrefabs = Enumerable.Range(0, 81).Select(i =>
+        {
+            var piece = new GameObject($"{i / 27}{i / 9 % 3}{i / 3 % 3}{i % 3}");
+            piece.transform.SetParent(prefabs.transform, false);
+            piece.AddComponent<MeshRenderer>();
+            return piece.transform;
+        }).ToArray();
+    }
+
     // One place, where the camera stands, for every SceneCameraPlace: each move ends at once.
     static void Places(SceneCamera camera)
     {

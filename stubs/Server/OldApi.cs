@@ -170,18 +170,21 @@ namespace Server
             public string _id;
         }
 
-        /// <summary>The first card the pupil holds is whole; the next one gains a piece for every three successful sequences.</summary>
+        /// <summary>
+        /// The first card the pupil holds is whole; the next one, in progress, gains a piece of its 3 by 2 jigsaw (PuzzleManager) for every
+        /// three successful sequences.
+        /// </summary>
         public static List<Card> Cards(User u)
         {
             var successes = u.Commits.Count(c => c.Success);
             return CardCatalogue.Select((c, i) =>
             {
                 var owned = u.Cards.Contains(c.code);
-                var pieces = !owned ? 0 : u.Cards.IndexOf(c.code) == 0 ? 9 : Math.Min(9, successes / 3);
-                var puzzle = Enumerable.Range(0, 9).Select(p => p < pieces ? 1 : 0).ToArray();
+                var pieces = !owned ? 0 : u.Cards.IndexOf(c.code) == 0 ? 6 : Math.Min(6, successes / 3);
+                var puzzle = Enumerable.Range(0, 6).Select(p => p < pieces ? 1 : 0).ToArray();
                 return new Card
                 {
-                    ar_code = c.code, ar_card = c.code, url = c.url, title = c.title, name = c.title, puzzle = puzzle, puzzles = puzzle, issued = owned, isOpen = owned,
+                    ar_code = c.code, ar_card = c.code, url = c.url, title = c.title, name = c.title, puzzle = puzzle, puzzles = puzzle, issued = owned, isOpen = owned, processing = owned && pieces < 6,
                     data = owned ? Program.UnixMs(DateTime.UtcNow.Date) : 0, icons = $"ar-card/{c.url}/Android/icon.png", issued_teacher = owned ? "Olena Koval" : "", _id = c.code.ToString()
                 };
             }).ToList();
