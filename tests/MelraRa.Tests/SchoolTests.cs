@@ -1,0 +1,191 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using School;
+using UnityEngine;
+using Xunit;
+
+namespace MelraRa.Tests
+{
+    public class SchoolTests
+    {
+        public const string SignIn = "wait 3\ncall UIGreetings OnStartBtn\ncall UIUserTypePanel OnUser\n" +
+            "set UIAuthorizationPanel.login.text student@example.com\nset UIAuthorizationPanel.password.text student\n" +
+            "call UIAuthorizationPanel OnStartButton\nwait 6\n";
+
+        const string ToSchool = SignIn + "call Session LoadSchool\nwait 2\n";
+
+        [Fact]
+        public void J23_TeacherFolderLessonRunsItsStepsToTheEnd()
+        {
+            using var backend = new Backend();
+            var work = Programs.NewFolder();
+            // A lesson script in code page 1251 whose clip is named in Cyrillic: audio, abacus (2, 1), mind (3, -3), control.
+            var lesson = Path.Combine(work, "data", "Lessons", "урок1");
+            Directory.CreateDirectory(Path.Combine(lesson, "audio"));
+            File.WriteAllBytes(Path.Combine(lesson, "audio", "вступление.mp3"), new byte[1]);
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            File.WriteAllText(Path.Combine(lesson, "урок1.csv"), "Номер;Тип\r\n1;audio;вступление\r\n" +
+                "2;abacus;5;0;abacus;seq;false;plus;false;false;false;2;1\r\n" +
+                "3;mind;1;0;mind;seq;false;plusminus;false;false;вступление;3;-3\r\n" +
+                "4;control;3;s4;plusminus;mind;1\r\n", Encoding.GetEncoding(1251));
+
+            var output = App.Run(backend, ToSchool +
+                "call ESButton ShowSettings\nwait 1\ncall UILessonPanel.menuLeanWindow TurnOff\ncall UILessonPanel.lessonsBtn OnClick\nwait 1\n" +
+                "call prefabLesson(Clone) onClick\nwait 4\n" +
+                "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 2\n" +
+                "call NewRoomController OnSubmit\nwait 10\ncall NewRoomController OnSubmit\nwait 6\nprint UILessonPanel.endLeanWindow.On",
+                workDir: work);
+
+            Assert.Contains("Submit result: 3. True", output);
+            Assert.Contains("Submit result: 0. True", output);
+            Assert.Contains("POST /panel/homework/getSequance", backend.Log);
+            Assert.Contains("game_topic=s4", output);
+            Assert.Contains("UILessonPanel.endLeanWindow.On = True", output);
+        }
+
+        [Fact]
+        public void J24_BoardRejectsAnExampleBeyondTheTopicAndTeachesAnAllowedOne()
+        {
+            using var backend = new Backend();
+
+            var output = App.Run(backend, ToSchool +
+                "call Session.EventManager OnClick {} RoomController/schoolBoard\nwait 1\n" +
+                "set SchoolBoard.exampleField.text 12+3\ncall UISchoolPanel OnSubmit\nwait 1\nprint UIWarning.message.text\n" +
+                "set SchoolBoard.exampleField.text 12+2\ncall UISchoolPanel OnSubmit\nwait 8\nprint SchoolBoard.equalSignText.gameObject.activeSelf\n" +
+                "set SchoolBoard.resultField.text 14\ncall UISchoolPanel OnSubmit\nwait 3\nprint SchoolBoard.startText.gameObject.activeSelf");
+
+            Assert.Contains("12 + 3: S4 = False", output);
+            Assert.Contains("UIWarning.message.text = Wrong example", output);
+            Assert.Contains("SchoolBoard.equalSignText.gameObject.activeSelf = True", output);
+            Assert.Contains("SchoolBoard.startText.gameObject.activeSelf = True", output);
+        }
+
+        // Each click is column:bead on a five-column abacus; bead 0 is the upper bead, 3 to 6 the lower ones.
+        [Theory]
+        [InlineData("4:3", 1)]
+        [InlineData("4:3 4:5", 3)]
+        [InlineData("4:3 4:5 4:4", 1)]
+        [InlineData("4:0 4:6", 9)]
+        [InlineData("4:0 4:6 4:0", 4)]
+        [InlineData("3:4 4:0", 25)]
+        public void J25_BeadClicksSetTheNumber(string clicks, int number)
+        {
+            var root = new GameObject("school");
+            root.SetActive(false);
+            var abacus = Add<AbacusController>(root.transform, "abacus");
+            abacus.settings.gameObject.SetActive(false);
+            abacus.abacusColumns = Enumerable.Range(0, 5).Select(c =>
+            {
+                var column = Add<AbacusColumn>(abacus.transform, "column" + c);
+                column.animSpeed = 10f;
+                column.top2bottomItems = Enumerable.Range(0, 7).Select(k =>
+                {
+                    var bead = Add<AbacusKnuckle>(column.transform, "bead" + k);
+                    bead.transform.localPosition = new Vector3(0f, k * 0.1f, 0f);
+                    return bead;
+                }).ToArray();
+                return column;
+            }).ToArray();
+            // The touch input measures the beads' travel; its own abacus is the one above.
+            var touch = Add<AbacusNew>(root.transform, "touch");
+            touch.abacusController.gameObject.SetActive(false);
+            touch.abacusController = abacus;
+            root.SetActive(true);
+            Frames(2);
+            abacus.ToggleControllable(true);
+            Frames(2);
+
+            foreach (var click in clicks.Split(' ').Select(c => c.Split(':').Select(int.Parse).ToArray()))
+            {
+                abacus.abacusColumns[click[0]].top2bottomItems[click[1]].OnClick();
+                Frames(20);
+            }
+
+            Assert.Equal(number, abacus.currentNumber);
+            Object.Destroy(root);
+            Frames(1);
+        }
+
+        static T Add<T>(Transform parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
+
+        static void Frames(int count)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                Thread.Sleep(20);
+                EngineHost.Step();
+            }
+        }
+
+        // The abacus rules: each column's move must be a formula of the topic or an earlier one.
+        [Theory]
+        [InlineData(12, 2, "S4", true)]
+        [InlineData(12, 3, "S4", false)]
+        [InlineData(2, 3, "B3", true)]
+        [InlineData(7, -2, "S2", true)]
+        [InlineData(43, -21, "S1", false)]
+        [InlineData(9, 1, "F1", true)]
+        public void BoardExampleIsCheckedColumnByColumnAgainstTheTopic(int left, int right, string topic, bool allowed)
+        {
+            Assert.Equal(allowed, SorobanUtility.CheckExample(left, right, topic));
+        }
+
+        [Fact]
+        public void LessonScriptRowsBecomeStatesAndAControlRowNeedsNoClip()
+        {
+            var creator = new GameObject("creator").AddComponent<LessonCreator>();
+            var intro = AudioClip.Create("intro", 0, 1, 44100, false);
+
+            creator.CreateComplexLesson("order;type\r\n1;audio;intro\r\n" +
+                "2;abacus;4;2;abacus;string;s4;plus;false;false;false;set5;-3;error1;hide\r\n" +
+                "3;mind;2;0;mind;seq;false;minus;false;false;false;nullify\r\n" +
+                "4;control;3;S4;plusminus;mind;1;+1;+2\r\n", new[] { intro }.ToList(), out var states);
+
+            Assert.Equal(new[] { TypeAction.Audio, TypeAction.Abacus, TypeAction.Mind, TypeAction.Control }, states.Select(s => s.typeAction));
+            Assert.Same(intro, states[0].clip);
+            var abacus = states[1];
+            Assert.True(abacus.setFirst && abacus.inline && abacus.hide && abacus.eabacus);
+            Assert.Equal(new[] { "5", "-3" }, abacus.operations);
+            Assert.Equal(1, abacus.errorOrder);
+            Assert.Equal((4f, 2f, "s4", GameType.Plus), (abacus.checkTime, abacus.hintTime, abacus.topic, abacus.gameType));
+            Assert.True(states[2].nullify);
+            Assert.Equal(new[] { "0" }, states[2].operations);
+            var control = states[3];
+            Assert.Null(control.clip);
+            Assert.Equal(("s4", GameType.PlusMinus, false, 1), (control.topic, control.gameType, control.eabacus, control.width));
+            Assert.Equal(new[] { "+1", "+2" }, control.operations);
+        }
+
+        [Fact]
+        public void SavedLessonKeepsItsLastStateAndStaysFinished()
+        {
+            var dataPath = EngineHost.DataPath;
+            EngineHost.DataPath = Programs.NewFolder();
+            Lesson[] saved;
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Saves"));
+                var progress = new GameObject("progress").AddComponent<SaveLoadLessonsProgress>();
+
+                progress.SaveLesson(new Lesson("Lesson 1", "lesson1") { currState = 4, isOver = true });
+                progress.SaveLesson(new Lesson("Lesson 1", "lesson1") { currState = 2 });
+                progress.SaveLesson(new Lesson("Lesson 2", "lesson2") { currState = 1 });
+
+                saved = JsonConvert.DeserializeObject<Lesson[]>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Saves", "AllowedLessons.json")));
+            }
+            finally
+            {
+                EngineHost.DataPath = dataPath;
+            }
+            Assert.Equal(new[] { ("Lesson 1", 2, true), ("Lesson 2", 1, false) }, saved.Select(l => (l.name, l.currState, l.isOver)));
+        }
+    }
+}
