@@ -37,10 +37,12 @@ static class Program
         EngineHost.RegisterScene("HouseInterior", typeof(SceneValues), typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
-        EngineHost.RegisterScene("SorobanSchool", typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
+        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no asset.
+        EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
-            typeof(TeacherApp), typeof(StatRequest));
-        EngineHost.RegisterScene("AR", typeof(PuzzleManager), typeof(ScreenshotHelper), typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
+            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator));
+        EngineHost.RegisterScene("AR", typeof(SceneValues), typeof(SceneCamera), typeof(PuzzleManager), typeof(UI.UICardStatPanel), typeof(ScreenshotHelper),
+            typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
         EngineHost.RegisterScene("SchoolWifi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         EngineHost.RegisterScene("TeacherWiFi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         // The teacher program's own scene.
@@ -48,6 +50,8 @@ static class Program
             typeof(ESManager), typeof(ESScanner), typeof(ESMonitor), typeof(ErrorReporting), typeof(LessonManager), typeof(ESInput),
             typeof(QuavivexAnimationHelper), typeof(SkinManager), typeof(SceneCamera), typeof(UISkipAnimation), typeof(TProUIManager));
 
+        // The player's runtime holds the code pages: LessonCache reads lesson scripts in code page 1251.
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         if (Session.IS_TEACHER_APP)
             EngineHost.ProductName = "Quavivex Teacher Pro";
         EngineHost.Boot(Session.IS_TEACHER_APP ? "TeacherPro" : "Boot");
@@ -90,6 +94,7 @@ sealed partial class SceneValues : MonoBehaviour
                 DrillPanels(prime);
                 PupilPanels(prime);
                 VillagePanels(prime);
+                SchoolPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -123,6 +128,13 @@ sealed partial class SceneValues : MonoBehaviour
                 break;
             case "HouseInterior":
                 HouseInterior();
+                break;
+            case "SorobanSchool":
+                School();
+                break;
+            case "AR":
+                Places(Find<SceneCamera>());
+                Jigsaw(Find<PuzzleManager>().jigsaw);
                 break;
             case "TeacherPro":
                 AppObjects();
