@@ -1,4 +1,4 @@
-// The school and AR scenes' values (SceneValues): the classroom abacus, camera, lesson voice and picker, popups.
+// The school and AR scenes' values (SceneValues): the classroom abacus, camera, lesson voice and picker.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,9 +13,6 @@ sealed partial class SceneValues
     // The first scene's panels that the school uses.
     static void SchoolPanels(UIPrimeController prime)
     {
-        // A warning panel for each popup type.
-        var popups = Find<PopupController>();
-        popups.warningPanels = Enum.GetNames(typeof(PopupType)).Select(n => (Popup)Child(popups.transform, typeof(UIWarning))).ToArray();
         // The lesson picker sits in the lessons window; a lesson's item is a button with its name.
         var picker = prime.lessonPanel.uIChooseLesson;
         picker.transform.SetParent(Get<LeanWindow>(prime.lessonPanel, "lessonsLeanWindow").transform, false);
