@@ -60,9 +60,10 @@ namespace Server
                 case "api/getAutoHWSet":
                 {
                     var level = req.Int("brief_index");
+                    // The speed is one of the app's own (SorobanUtility.speedArray): a set with another speed keeps the pupil's last one.
                     return Reply.Json(new
                     {
-                        topic = TopicMask(u.Topic), calculate = 0, digits = u.Digits + level, speed = 1.5f - 0.3f * level, actions = 5 + level, game_time = 300f,
+                        topic = TopicMask(u.Topic), calculate = 0, digits = u.Digits + level, speed = new[] { 1.2f, 1f, 0.8f }[Math.Min(level, 2)], actions = 5 + level, game_time = 300f,
                         optype = "", opnum = "no", show_time = 4f, blocked = 0, game_type = 0, game_level = level + 1, card = (object)null
                     });
                 }

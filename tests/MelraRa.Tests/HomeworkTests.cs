@@ -30,7 +30,7 @@ namespace MelraRa.Tests
             var second = App.Run(backend, "wait 7\ncall HomeworkController OnSubmit\ncall NewRoomController EndHomework\n" + AnswerWrong + "dump HomeworkController",
                 workDir: workDir);
 
-            Assert.Contains("GET /panel/student/cycleinfo -> 200", backend.Log);
+            Assert.Contains("daysText text=\" (0/10)\"", first);
             Assert.Contains("text=\"Plus and minus\"", first);
             Assert.Contains("No saved homework", first);
             Assert.Contains("POST /panel/homework/getSequance -> 200", backend.Log);
