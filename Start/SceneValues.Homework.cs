@@ -8,9 +8,9 @@ using UnityEngine.UI;
 
 sealed partial class SceneValues
 {
-    // The first scene: the homework timer's background; the send button of the homework's keyboard answer; the answer counters' loader and saver work on the statistics object,
-    // the saver with a slot for each value it saves; the new-message marks on the two messages buttons; the chat's loader is the
-    // last line of its content, below the messages; both are saved hidden.
+    // The first scene: the homework timer's background; the send button of the homework's keyboard answer; the answer counters'
+    // loader and saver work on the statistics object, the saver with a slot for each value it saves; the new-message marks on the
+    // two messages buttons; the chat's loader is the last line of its content, below the messages; both are saved hidden.
     static void PupilPanels(UIPrimeController prime)
     {
         prime.timerPanel.gameObject.AddComponent<Image>();
