@@ -61,14 +61,16 @@ wait 6
         }
 
         [Fact]
-        public void J16_StudentBuildsTheSchoolFromTheBackendsBeadsAndMayNotWalkBeforeHomework()
+        public void J16_StudentBuildsWhatTheBackendsBeadsPayForAndMayNotWalkBeforeHomework()
         {
             using var backend = new Backend();
 
-            var output = App.Run(backend, Student + Village + Construct("School") + "dump UIBuildingConstructPanel\ncall UIBuildingConstructPanel OnWalk\nwait 1");
+            var output = App.Run(backend, Student + Village + Construct("School") + Construct("FarmerHouse (1)") +
+                "print DefaultPopup.UIWarning.message.text\ndump UIBuildingConstructPanel\ncall UIBuildingConstructPanel OnWalk\nwait 1");
 
-            Assert.Contains("game/buildings/construct -> 200", backend.Log);
+            Assert.Single(Regex.Matches(backend.Log, "game/buildings/construct -> 200"));
             Assert.Contains("{\"building_id\":1}", output);
+            Assert.Contains("DefaultPopup.UIWarning.message.text = Not enough beads", output);
             Assert.Contains("beadsText text=\"Balance: 200\"", output);
             Assert.Contains("buildingPriceText text=\"100\"\n      constructed isOn=True", output.Replace("\r", ""));
             Assert.Contains("\"homework_complited\":false", output);
@@ -173,6 +175,7 @@ print RainEffect.activeSelf", workDir: dir);
             for (var clock = Stopwatch.StartNew(); sequence?.Success != true && clock.Elapsed.TotalSeconds < 90; Thread.Sleep(200))
                 lock (output)
                     sequence = Regex.Match(output.ToString(), "\"operations\":(\\[[^\\]]*\\])");
+            Assert.True(sequence.Success, output.ToString());
             var answer = JsonNode.Parse(sequence.Groups[1].Value).AsArray().Sum(o => int.Parse((string)o["operation"]));
             process.StandardInput.WriteLine("wait 12\n" + string.Concat(answer.ToString().Select(d => $"call UINumpadInput OnEnterSymbol {d}\n")) +
                 "call UINumpadInput OnSubmit\nwait 4\n" + after.Replace("\r", "") + "\nquit");
