@@ -113,7 +113,7 @@ namespace Server
                     default:
                         if (!int.TryParse(args[i].Replace("--port=", ""), out Port))
                         {
-                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z]");
+                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z] [--beads N]");
                             return;
                         }
                         break;

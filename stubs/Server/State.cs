@@ -161,10 +161,10 @@ namespace Server
         public static readonly List<(DateTime at, string id, string desc, int length)> Errors = new List<(DateTime, string, string, int)>();
         public static readonly List<(int user, int level, int correct, double time, DateTime at)> Olympiad = new List<(int, int, int, double, DateTime)>();
         public static readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>(StringComparer.OrdinalIgnoreCase);
-        /// <summary>The village bead balance each profile starts with.</summary>
-        public static int StartBeads = 300;
         public static readonly Random Rnd = Random.Shared;
         public static int NextId = 5000;
+        /// <summary>The village bead balance each profile starts with.</summary>
+        public static int StartBeads = 300;
 
         public static readonly object[] Offices =
         {
