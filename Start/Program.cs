@@ -82,6 +82,8 @@ sealed partial class SceneValues : MonoBehaviour
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                // The lesson's "clear the abacus" window shows its prompt in a text.
+                Child(prime.lessonPanel.nullifyLeanWindow.transform, typeof(TMPro.TextMeshProUGUI));
                 // The profile list: a scroll view whose content lays out the toggles made from the prefab.
                 var auth = prime.authorizationPanel;
                 ((ScrollRect)Child(Get<RectTransform>(auth, "userSelectionPanel"), typeof(ScrollRect))).content.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -188,7 +190,10 @@ sealed partial class SceneValues : MonoBehaviour
         audio.AddComponent<AudioListener>();
         audio.AddComponent<AudioSource>();
         // The monitor's event icons: one sprite per event type, named after it.
-        Find<ESMonitor>().eventSprites = Enum.GetNames(typeof(MonitorEventType)).Select(n => new EventIcon { icon = new Sprite { name = n.ToLower() } }).ToArray();
+        var monitor = Find<ESMonitor>();
+        monitor.eventSprites = Enum.GetNames(typeof(MonitorEventType)).Select(n => new EventIcon { icon = new Sprite { name = n.ToLower() } }).ToArray();
+        // The monitor's all-logs toggle is saved on: a device's log line goes to the log view, which has no row to match until one is opened.
+        monitor.allLogsToggle.isOn = true;
     }
 
     // The Wi-Fi setup wizard's pages under SetupPages (most are internal to the project, so named here), linked as
