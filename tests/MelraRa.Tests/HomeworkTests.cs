@@ -45,6 +45,33 @@ namespace MelraRa.Tests
             Assert.Contains("text=\"Multiplication\"", second);
         }
 
+        [Fact]
+        public void J10_AutoHomeworkGoesFromTheMapToItsSetAndWritesEachAnswerWithTheTimerLeft()
+        {
+            using var backend = new Backend();
+
+            // No sign-in reaches the old API (Session.RequestLogin has no caller): the student is given the two values that an
+            // old-API sign-in with hw_type "auto" sets. A wrong answer is sent, and the second try declined.
+            var output = App.Run(backend, SignIn + "set Session.IsNewApi false\nset Session.HomeworkType Auto\ncall UIGameTypePanel OnHomeworkLoad\nwait 3\n" +
+                "dump HomeworkController\ncall HomeworkController OnSubmit\nwait 13\ndump UIPrimeController/timerPanel\nset UISorobanGamePanel.answerInput.text 9999\n" +
+                "set DisplayController.board.inputField.text 9999\ncall UIPrimeController/keyboardPanel/Button onClick\nwait 2\n" +
+                "call UISorobanGamePanel OnDenyReplay\nwait 3");
+
+            Assert.Contains("POST /api/getAutoHWMap -> 200", backend.Log);
+            Assert.Contains("cyclesTxt text=\"Cycles done: 0/10\"", output);
+            Assert.Matches("Speed\"\\s+TextMeshProUGUI text=\"1.2\"", output);
+            Assert.Contains("POST /api/getDedSeq -> 200", backend.Log);
+            // The countdown runs while the numbers are shown.
+            Assert.Matches("timerLabel text=\"09:[45]\\d\"", output);
+            Assert.Contains("POST /api/writeAutoHWStat -> 200", backend.Log);
+            var stat = Regex.Match(output, @"&result=(\d)\s*&brief_timer=(\d+)\s*&end_point=(\d)").Groups;
+            Assert.Equal(("0", "0"), (stat[1].Value, stat[3].Value));
+            Assert.InRange(int.Parse(stat[2].Value), 580, 599);
+            Assert.Contains("&input_answer=9999", output);
+            // The next set is loaded for the time left.
+            Assert.Equal(2, Count(backend.Log, "POST /api/getAutoHWSet -> 200"));
+        }
+
         [Theory]
         [InlineData("+4 -3 +2", 3)]
         [InlineData("-5 +12", 7)]
