@@ -29,25 +29,29 @@ static class Program
             typeof(ESMonitor), typeof(ErrorReporting), typeof(InAppReviewManager), typeof(FirebaseHelper), typeof(SystemInfoLogger));
         EngineHost.RegisterScene("main", typeof(BackgroundChanger));
         EngineHost.RegisterScene("Soroban", typeof(SceneValues), typeof(SceneCamera), typeof(DisplayController), typeof(GameSelection), typeof(GameTypeIndicator),
-            typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(SimpleGameManager), typeof(TutorialManager),
-            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger));
-        EngineHost.RegisterScene(Village, typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
+            typeof(GuessNumber), typeof(SorobanAnimator), typeof(TableManager), typeof(TutorialManager),
+            typeof(SceneLoader), typeof(SkinManager), typeof(UIThemesManager), typeof(ThemesGear), typeof(TreeTrigger), typeof(UISkipAnimation), typeof(CatBehaviorManager), typeof(NewRoomController));
+        EngineHost.RegisterScene(Village, typeof(SceneValues), typeof(BuildingConstructController), typeof(BuildingBonusProvider), typeof(ChestController),
             typeof(ChestBeadsDisplay), typeof(BuildingSigns), typeof(CameraManager), typeof(AtmLoader), typeof(IdleToWalker), typeof(QuestController),
-            typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign));
-        EngineHost.RegisterScene("HouseInterior", typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
+            typeof(VillagerTrajectoryManager), typeof(WeatherController), typeof(ExitBuildingSpawnPoint), typeof(SchoolSign), typeof(Billiard.Bounds));
+        EngineHost.RegisterScene("HouseInterior", typeof(SceneValues), typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
-        EngineHost.RegisterScene("SorobanSchool", typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
+        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no asset.
+        EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
-            typeof(TeacherApp), typeof(StatRequest));
-        EngineHost.RegisterScene("AR", typeof(PuzzleManager), typeof(ScreenshotHelper), typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
+            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator));
+        EngineHost.RegisterScene("AR", typeof(SceneValues), typeof(SceneCamera), typeof(PuzzleManager), typeof(UI.UICardStatPanel), typeof(ScreenshotHelper),
+            typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
         EngineHost.RegisterScene("SchoolWifi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         EngineHost.RegisterScene("TeacherWiFi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
         // The teacher program's own scene.
         EngineHost.RegisterScene("TeacherPro", typeof(SceneValues), typeof(Session), typeof(PopupController), typeof(UIConfirmPanel), typeof(AudioController),
             typeof(ESManager), typeof(ESScanner), typeof(ESMonitor), typeof(ErrorReporting), typeof(LessonManager), typeof(ESInput),
-            typeof(QuavivexAnimationHelper), typeof(TProUIManager));
+            typeof(QuavivexAnimationHelper), typeof(SkinManager), typeof(SceneCamera), typeof(UISkipAnimation), typeof(TProUIManager));
 
+        // The player's runtime holds the code pages: LessonCache reads lesson scripts in code page 1251.
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         if (Session.IS_TEACHER_APP)
             EngineHost.ProductName = "Quavivex Teacher Pro";
         EngineHost.Boot(Session.IS_TEACHER_APP ? "TeacherPro" : "Boot");
@@ -57,7 +61,7 @@ static class Program
 
 // The values a scene's file gives its objects and the jobs cannot run without. As the scene's first root,
 // its Awake runs before the other roots wake.
-sealed class SceneValues : MonoBehaviour
+sealed partial class SceneValues : MonoBehaviour
 {
     void Awake()
     {
@@ -89,6 +93,10 @@ sealed class SceneValues : MonoBehaviour
                 toggle.AddComponent<ProfileToggleWiring>();
                 SettingsOverlay(Find<UIPublicPanel>());
                 prime.buildingConstructPanel.gameObject.AddComponent<UISkinSelectionPanel>();
+                DrillPanels(prime);
+                PupilPanels(prime);
+                VillagePanels(prime);
+                SchoolPanels(prime);
                 break;
             case "Soroban":
                 // The camera's places: one per SceneCameraPlace, each a child transform.
@@ -111,6 +119,24 @@ sealed class SceneValues : MonoBehaviour
                         Set(item, "type", t);
                         return (GameSelectionItem)item;
                     }).ToArray();
+                DrillTable(games);
+                HomeworkRoom(camera);
+                // The scene's camera; the display that a quest looks up by name.
+                camera.gameObject.AddComponent<Camera>().tag = "MainCamera";
+                Find<DisplayController>().name = "Display";
+                break;
+            case Program.Village:
+                Village();
+                break;
+            case "HouseInterior":
+                HouseInterior();
+                break;
+            case "SorobanSchool":
+                School();
+                break;
+            case "AR":
+                Places(Find<SceneCamera>());
+                Jigsaw(Find<PuzzleManager>().jigsaw);
                 break;
             case "TeacherPro":
                 AppObjects();
@@ -122,6 +148,7 @@ sealed class SceneValues : MonoBehaviour
                     typeof(HelpPanel), typeof(SettingsPanel), typeof(StatPanel), typeof(GameSettingsPanel), typeof(PreGamePanel), typeof(GamePanel), typeof(StatGamePanel)));
                 Children<Window>(ui.windowsParent, typeof(StartWind), typeof(SettingsWind), typeof(GroupWind), typeof(AddGuestWind), typeof(EndLessonWind),
                     typeof(LessonContinueWind), typeof(SetAbacusToStudWind), typeof(ErrorReportingWindow));
+                TeacherScene(ui);
                 break;
             case "SchoolWifi":
             case "TeacherWiFi":

@@ -43,7 +43,8 @@ namespace Server
 
             if (Program.Match(path, "homeworks/student/*/exist", out var v))
             {
-                var hw = u.Homework.FirstOrDefault(h => h.id.ToString() == v[0]);
+                // A homework whose results are written is closed: it no longer exists for the pupil.
+                var hw = u.Homework.FirstOrDefault(h => h.id.ToString() == v[0] && !h.Done);
                 return hw == null ? Reply.Nest("Homework not found", 404) : Reply.Json(hw);
             }
 
@@ -159,6 +160,9 @@ namespace Server
                     u.ChatId = Guid.NewGuid().ToString();
                     return Reply.Json(new { message = $"Hello, {u.First}! Ask me anything, or send me an example such as 25+17-8.", uuid = u.ChatId });
                 case "message":
+                    // A message goes on the conversation that initial-message started.
+                    if (u.ChatId == null || req.Arg("uuid") != u.ChatId)
+                        return Reply.Nest("Chat not found", 404);
                     return Reply.Json(new { response = Chat(req.Arg("message") ?? "") });
             }
 
