@@ -32,6 +32,7 @@ public class QuestController : Singleton<QuestController>
         Quest.OnQuestCompleted += OnCompletedQuest;
 
         LoadQuestsFromSave();
+        ActivateNextQuest();
     }
 
     void OnDisable()
@@ -128,6 +129,23 @@ public class QuestController : Singleton<QuestController>
 
             saveFile.Save(); // Сохраняемся
             activeQuestId = -1; // Уст-ем id активного квеста на какое-нибудь число, которое не используется в коде. я использовал -1
+            // Not called at once: a guest's completion answers here inside Quest.Complete, which stops
+            // the completed quest (and hides the arrow) only after this.
+            Invoke(nameof(ActivateNextQuest), 0f);
+        });
+    }
+
+    /// <summary>
+    /// Hands the player the quest that the backend (for a guest, the offline store) names active,
+    /// unless one is active already.
+    /// </summary>
+    private void ActivateNextQuest()
+    {
+        VillageApi.GetQuests(list =>
+        {
+            QuestData next = list?.FirstOrDefault(x => x.isActive);
+            if (next != null && !IsActiveQuest())
+                SetActiveQuest(quests.First(x => x.id == next.id));
         });
     }
 
@@ -149,6 +167,9 @@ public class QuestController : Singleton<QuestController>
     {
         quests.First(x => x.id == quest.id).IsActive = true;
         saveFile.quests.First(x => x.id == quest.id).isActive = true;
+        // The backend counts only today's quests, so one completed on an earlier day comes back.
+        quests.First(x => x.id == quest.id).IsCompleted = false;
+        saveFile.quests.First(x => x.id == quest.id).isCompleted = false;
         saveFile.Save();
         activeQuestId = quest.id;
     }

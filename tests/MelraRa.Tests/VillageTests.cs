@@ -164,9 +164,9 @@ print RainEffect.activeSelf", workDir: dir);
 
         /// <summary>
         /// Runs the app up to an exercise, then types its answer (the sum of the sequence the backend sent) once the
-        /// numbers have been shown, then the rest.
+        /// numbers have been shown, then the rest; with afterWrong, a wrong answer and those commands come first.
         /// </summary>
-        static string RunAnswering(Backend backend, string workDir, string before, string after)
+        static string RunAnswering(Backend backend, string workDir, string before, string after, string afterWrong = null)
         {
             var output = new StringBuilder();
             var process = Programs.Start(Programs.Dll("Start", "Start"), backend.Settings, workDir, output);
@@ -177,8 +177,8 @@ print RainEffect.activeSelf", workDir: dir);
                     sequence = Regex.Match(output.ToString(), "\"operations\":(\\[[^\\]]*\\])");
             Assert.True(sequence.Success, output.ToString());
             var answer = JsonNode.Parse(sequence.Groups[1].Value).AsArray().Sum(o => int.Parse((string)o["operation"]));
-            process.StandardInput.WriteLine("wait 12\n" + string.Concat(answer.ToString().Select(d => $"call UINumpadInput OnEnterSymbol {d}\n")) +
-                "call UINumpadInput OnSubmit\nwait 4\n" + after.Replace("\r", "") + "\nquit");
+            string Type(int number) => "wait 12\n" + string.Concat(number.ToString().Select(d => $"call UINumpadInput OnEnterSymbol {d}\n")) + "call UINumpadInput OnSubmit\nwait 4\n";
+            process.StandardInput.WriteLine((afterWrong == null ? "" : Type(answer + 1) + afterWrong.Replace("\r", "") + "\n") + Type(answer) + after.Replace("\r", "") + "\nquit");
             if (!process.WaitForExit(120000))
                 Programs.Stop(process);
             process.WaitForExit();
@@ -187,21 +187,25 @@ print RainEffect.activeSelf", workDir: dir);
         }
 
         [Fact]
-        public void J19_StudentCompletesAQuestWithAnExerciseAndTheQuestStaysCompleted()
+        public void J19_StudentCompletesTheBackendsActiveQuestWithAnExerciseAndGetsTheNext()
         {
             using var backend = new Backend();
             HomeworkDone(backend);
             var dir = Programs.NewFolder();
 
-            var output = RunAnswering(backend, dir, Student + Village + "call UIBuildingConstructPanel OnWalk\nwait 2\ncall Quest3 ActivateCompleteQuestButton\nkey F",
-                "dump walkingGrandpaPrefab(Clone)/questsCompletedTodayTextPC");
-            var next = App.Run(backend, Student + "print Quest3.Quest.IsCompleted\nprint Quest3.Quest.IsActive", workDir: dir);
+            // The backend hands out the first quest not done today.
+            var output = RunAnswering(backend, dir, Student + Village + "call UIBuildingConstructPanel OnWalk\nwait 2\ncall Quest1 OnTriggerEnter walkingGrandpaPrefab(Clone)/player\nkey F",
+                "dump walkingGrandpaPrefab(Clone)/questsCompletedTodayTextPC\nprint Quest2.Quest.IsActive", "print Quest1.Quest.IsCompleted");
+            var next = App.Run(backend, Student + "print Quest1.Quest.IsCompleted\nprint Quest1.Quest.IsActive\nprint Quest2.Quest.IsActive", workDir: dir);
 
-            Assert.Contains("{\"quest_id\":3}", output);
+            Assert.Contains("Quest1.Quest.IsCompleted = False", output);
+            Assert.Contains("{\"quest_id\":1}", output);
             Assert.Contains("game/quests/complete -> 200", backend.Log);
             Assert.Contains("questsCompletedTodayTextPC text=\"1/5\"", output);
-            Assert.Contains("Quest3.Quest.IsCompleted = True", next);
-            Assert.Contains("Quest3.Quest.IsActive = False", next);
+            Assert.Contains("Quest2.Quest.IsActive = True", output);
+            Assert.Contains("Quest1.Quest.IsCompleted = True", next);
+            Assert.Contains("Quest1.Quest.IsActive = False", next);
+            Assert.Contains("Quest2.Quest.IsActive = True", next);
         }
 
         [Theory]

@@ -163,10 +163,17 @@ namespace Api
 
 		internal static void GetQuests(Action<List<QuestData>> callback)
 		{
-			ApiHelper.Get($"{ApiUrl}game/quests",
-					callback: callback,
-					target: RequestTarget.User,
-					auth: AutorizationHeader.Bearer);
+			if (Session.I.IsStudent)
+			{
+				ApiHelper.Get($"{ApiUrl}game/quests",
+						callback: callback,
+						target: RequestTarget.User,
+						auth: AutorizationHeader.Bearer);
+			}
+			else
+			{
+				Village.OfflineStore.GetQuests(callback);
+			}
 		}
 
 		internal static void GetQuestsStats(Action<QuestStatistics> callback)

@@ -392,6 +392,16 @@ namespace Api.Village
             Save();
         }
 
+        /// <summary>
+        /// The saved quests in their stored order; the first one not completed is the active one.
+        /// </summary>
+        public static void GetQuests(System.Action<List<QuestData>> callback)
+        {
+            Init();
+            var next = currentSave.quests.FirstOrDefault(q => !q.isCompleted);
+            callback?.Invoke(currentSave.quests.ConvertAll(q => new QuestData(q.id, q == next, q.isCompleted)));
+        }
+
         public static void GetQuestsStats(System.Action<QuestStatistics> callback)
         {
             Init();
