@@ -408,6 +408,13 @@ namespace Device
             buttons = buttons % 7 + 1;
         }
 
+        /// <summary>A status under a data id that the app doesn't know (126).</summary>
+        public void SendUnknownId()
+        {
+            foreach (var c in Conns)
+                Send(c, (DataId)126, Status(false));
+        }
+
         TestFlags Flags()
         {
             if (run != null && !run.Reported)

@@ -20,6 +20,7 @@ namespace Device
   poweroff | poweron the power button
   reset              restart (assignment, clock and task are lost)
   badcrc             the next frame goes out with a wrong CRC
+  unknownid          a status goes out under a data id the app doesn't know (126)
   wait SECONDS       pause reading commands
   state | help | quit";
 
@@ -185,6 +186,9 @@ namespace Device
                     break;
                 case "badcrc":
                     a.BadCrc = true;
+                    break;
+                case "unknownid":
+                    a.SendUnknownId();
                     break;
                 case "state":
                     break;

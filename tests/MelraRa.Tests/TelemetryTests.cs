@@ -3,15 +3,16 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using MelraRa.Telemetry;
 using MelraRa.Telemetry.Upload;
-using UnityEngine;
 using Xunit;
 
 namespace MelraRa.Tests
 {
-    // In-process: the telemetry is off as shipped, so each test switches it on for itself and off again.
+    // J37 runs from the start; the in-process tests switch the telemetry on for themselves and off again.
     public class TelemetryTests
     {
         const string Mac = "AA-BB-CC-DD-EE-01";
@@ -38,48 +39,46 @@ namespace MelraRa.Tests
         }
 
         [Fact]
-        public void J37_UnknownFrameIsSealedToTheSpoolAndUploadedByTheDriver()
+        public void J37_FrameWithAnUnknownDataIdIsSealedToTheSpoolAndUploadedOnlyWithTheSetting()
         {
             using var backend = new Backend();
-            var dataPath = EngineHost.DataPath;
-            var backendUrl = EAnomalyConfig.BackendUrl;
-            EngineHost.DataPath = Programs.NewFolder();
-            EAnomalyConfig.Enabled = true;
-            EAnomalyConfig.BackendUrl = $"http://127.0.0.1:{backend.Port}/ea-telemetry/v1/eabacus-telemetry";
-            try
+            using var abacus = new Abacus();
+            var assigns = 0;
+
+            // A guest opens the abacus settings, the sweep connects the abacus, and once it is assigned it sends the unknown frame.
+            (Task<string> app, string spool) Run(string args, int seconds)
             {
-                // The player's loader runs this [RuntimeInitializeOnLoadMethod] before the first scene.
-                typeof(AnomalyBoot).GetMethod("Boot", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-                EAnomalyMonitor.I.OnFrameRecv(Mac, null, 0x7E, false, new byte[] { 0x7E, 0x80, 1, 2, 3, 0x12, 0x34 }, true, 0);
-
-                var file = Assert.Single(EAnomalyMonitor.I.Spool.ReadyFiles());
-                var lines = Lines(file);
-                Assert.Contains("\"schema\":\"eabacus-anomaly/1\"", lines[0]);
-                Assert.Contains("\"recordCount\":1", lines[0]);
-                Assert.Contains("\"code\":\"A1_UNKNOWN_DATAID\"", lines[1]);
-                Assert.Contains($"\"mac\":\"{Mac}\"", lines[1]);
-                var batch = $"telemetry: batch of {new FileInfo(file).Length} bytes";
-
-                // The driver pumps the spool every 15 s.
+                var workDir = Programs.NewFolder();
+                var app = Task.Run(() => App.Run(backend, $"wait 3\ncall UIUserTypePanel OnGuest\nwait 2\ncall ESButton ShowSettings\nwait {seconds}", args, workDir));
+                assigns++;
                 var clock = Stopwatch.StartNew();
-                while ((File.Exists(file) || !backend.Log.Contains(batch)) && clock.Elapsed.TotalSeconds < 30)
-                {
-                    EngineHost.Step();
-                    System.Threading.Thread.Sleep(20);
-                }
+                while (Regex.Matches(abacus.Log, "ASSIGN token").Count < assigns && clock.Elapsed.TotalSeconds < 30)
+                    Thread.Sleep(100);
+                abacus.Type("unknownid");
+                return (app, Path.Combine(workDir, "data", "persistent", "eanomaly-spool"));
+            }
 
-                Assert.False(File.Exists(file));
-                Assert.Contains(batch, backend.Log);
-            }
-            finally
-            {
-                foreach (var name in new[] { "AnomalyPump", "AnomalyUploadDriver" })
-                    UnityEngine.Object.DestroyImmediate(GameObject.Find(name));
-                EAnomalyMonitor.I = null;
-                EAnomalyConfig.Enabled = false;
-                EAnomalyConfig.BackendUrl = backendUrl;
-                EngineHost.DataPath = dataPath;
-            }
+            var (off, offSpool) = Run("", 10);
+            off.Wait();
+            var (on, spool) = Run($"/telemetry /telemetryUrl=http://127.0.0.1:{backend.Port}/ea-telemetry/v1/eabacus-telemetry", 30);
+            var wait = Stopwatch.StartNew();
+            while ((!Directory.Exists(spool) || !Directory.EnumerateFiles(spool, "*.ready").Any()) && wait.Elapsed.TotalSeconds < 15)
+                Thread.Sleep(20);
+            var file = Directory.EnumerateFiles(spool, "*.ready").First();
+            var lines = Lines(file);
+            var batch = $"telemetry: batch of {new FileInfo(file).Length} bytes";
+            var output = on.Result;
+
+            Assert.Equal(2, Regex.Matches(abacus.Log, "-> 126").Count);
+            Assert.False(Directory.Exists(offSpool));
+            Assert.Contains("\"schema\":\"eabacus-anomaly/1\"", lines[0]);
+            Assert.Contains("\"code\":\"A1_UNKNOWN_DATAID\"", lines[1]);
+            Assert.Contains($"\"mac\":\"{Mac}\"", lines[1]);
+            // The driver pumps the spool every 15 s; the backend answers 202 and the batch leaves the spool.
+            Assert.Single(Regex.Matches(backend.Log, "telemetry: batch"));
+            Assert.Contains(batch, backend.Log);
+            Assert.Contains("[EAnomaly] Pump: delivered", output);
+            Assert.False(File.Exists(file));
         }
 
         [Theory]

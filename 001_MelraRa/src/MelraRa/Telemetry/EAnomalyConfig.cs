@@ -1,5 +1,6 @@
 using NaughtyAttributes;
 using UnityEngine;
+using Utils;
 
 namespace MelraRa.Telemetry
 {
@@ -15,10 +16,10 @@ namespace MelraRa.Telemetry
 #endif
         }
 
-        // Master switches; all default off.
-        public static bool Enabled, BootstrapInProduction, ShadowMode, AllowRawContext;
+        // Master switches; all default off. "/telemetry" on the command line turns Enabled on.
+        public static bool Enabled = ApplicationEx.HasCmdArg("telemetry"), BootstrapInProduction, ShadowMode, AllowRawContext;
 
-        public static string BackendUrl =
+        public static string BackendUrl = ApplicationEx.TryGetCmdArg("telemetryUrl", out var url) ? url :
             "https://ingest.example/ea-telemetry/v1/eabacus-telemetry";
 
         public static string IngestKey = "YOUR_INGEST_KEY";
