@@ -113,10 +113,13 @@ namespace Server
                     case "--beads":
                         State.StartBeads = int.Parse(args[++i]);
                         break;
+                    case "--smtp":
+                        Smtp.Start(int.Parse(args[++i]));
+                        break;
                     default:
                         if (!int.TryParse(args[i].Replace("--port=", ""), out Port))
                         {
-                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z] [--topic T] [--beads N]");
+                            Console.WriteLine("usage: Server [port] [--device MAC=IP]... [--token-life seconds] [--min-version x.y.z] [--topic T] [--beads N] [--smtp PORT]");
                             return;
                         }
                         break;

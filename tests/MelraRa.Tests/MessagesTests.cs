@@ -1,8 +1,5 @@
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
+using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace MelraRa.Tests
@@ -25,40 +22,41 @@ namespace MelraRa.Tests
         }
 
         [Fact]
-        public void J14_GroupMessageIsMarkedUntilReadAndFeedbackGoesToTheMailServerOverTls()
+        public void J14_GroupMessageIsMarkedUntilReadAndFeedbackIsMailedOverTlsToAServerTheAppTrusts()
         {
-            using var backend = new Backend();
+            var smtpPort = Programs.FreePort();
+            using var backend = new Backend($"--smtp {smtpPort}");
             var workDir = Programs.NewFolder();
-            // The mail server: it offers STARTTLS, and ends the session when the client starts it.
-            var smtp = new TcpListener(IPAddress.Loopback, 0);
-            smtp.Start();
-            var heard = Task.Run(() =>
+            var settings = backend.Settings.Replace($"/smtpPort={backend.Port}", $"/smtpPort={smtpPort}");
+            const string Popup = "wait 3\nprint DefaultPopup.UIWarning.message.text";
+            // The app trusts the mail server's CA through SSL_CERT_FILE, which .NET on Linux reads.
+            Environment.SetEnvironmentVariable("SSL_CERT_FILE", Regex.Match(backend.Log, @"SSL_CERT_FILE=(\S+)").Groups[1].Value);
+            string first;
+            try
             {
-                using var client = smtp.AcceptTcpClient();
-                using var stream = client.GetStream();
-                var reader = new StreamReader(stream, Encoding.ASCII);
-                var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
-                writer.WriteLine("220 localhost ESMTP");
-                var ehlo = reader.ReadLine();
-                writer.WriteLine("250-localhost");
-                writer.WriteLine("250 STARTTLS");
-                return ehlo + "\n" + reader.ReadLine();
-            });
-            var settings = backend.Settings.Replace($"/smtpPort={backend.Port}", $"/smtpPort={((IPEndPoint)smtp.LocalEndpoint).Port}");
-
-            var first = App.Run(null, SignIn + "wait 1\ndump UIPublicPanel\ncall UIPublicPanel ToggleMessage true\nwait 2\nprint UIPublicPanel.messageText.text\n" +
-                "call UIGameTypePanel FeedbackToggle\nset UIFeedbackPanel.message.text \"The abacus is great\"\ncall UIFeedbackPanel Send\nwait 3", settings, workDir);
-            var second = App.Run(backend, "wait 7\ndump UIPublicPanel", workDir: workDir);
-            smtp.Stop();
+                first = App.Run(null, SignIn + "wait 1\ndump UIPublicPanel\ncall UIPublicPanel ToggleMessage true\nwait 2\nprint UIPublicPanel.messageText.text\n" +
+                    "call UIGameTypePanel FeedbackToggle\ncall UIFeedbackPanel Send\nprint UIFeedbackPanel.message.placeholder.color\n" +
+                    "set UIFeedbackPanel.message.text The abacus is great\ncall UIFeedbackPanel Send\n" + Popup, settings, workDir);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SSL_CERT_FILE", null);
+            }
+            var second = App.Run(null, "wait 7\ndump UIPublicPanel\ncall UIGameTypePanel FeedbackToggle\nset UIFeedbackPanel.message.text Untrusted\ncall UIFeedbackPanel Send\n" + Popup,
+                settings, workDir);
 
             Assert.Contains("NewMessageMark", first);
             Assert.Contains("messageText.text = Lesson on Friday at 17:00", first);
-            Assert.True(heard.Wait(1000));
-            Assert.StartsWith("EHLO ", heard.Result);
-            Assert.EndsWith("\nSTARTTLS", heard.Result);
-            Assert.Contains("SmtpException", first);
+            // The empty message is refused on screen and never sent: the mail server gets the typed one only.
+            Assert.Contains("message.placeholder.color = RGBA(1.000, 0.000, 0.000, 1.000)", first);
+            Assert.Contains("UIWarning.message.text = Message sent", first);
+            Assert.Contains("smtp: login game@quizmail.example", backend.Log);
+            Assert.Single(Regex.Matches(backend.Log, "smtp: mail "));
+            Assert.Contains("smtp: mail from student@example.com to feedback@abacus-academy.example, subject \"Soroban: Anna Petrenko\", body \"The abacus is great\"", backend.Log);
             Assert.Contains("socialButton", second);
             Assert.DoesNotContain("NewMessageMark", second);
+            // Without the CA the server's certificate is refused, as MailSender's validator intends.
+            Assert.Contains("The remote certificate was rejected by the provided RemoteCertificateValidationCallback", second);
         }
 
         [Fact]
