@@ -36,7 +36,8 @@ namespace MelraRa.Tests
             {
                 first = App.Run(null, SignIn + "wait 1\ndump UIPublicPanel\ncall UIPublicPanel ToggleMessage true\nwait 2\nprint UIPublicPanel.messageText.text\n" +
                     "call UIGameTypePanel FeedbackToggle\ncall UIFeedbackPanel Send\nprint UIFeedbackPanel.message.placeholder.color\n" +
-                    "set UIFeedbackPanel.message.text The abacus is great\ncall UIFeedbackPanel Send\n" + Popup, settings, workDir);
+                    "set UIFeedbackPanel.message.text The abacus is great\ncall UIFeedbackPanel Send\n" + Popup +
+                    "\nset UIFeedbackPanel.message.text The village too\ncall UIFeedbackPanel Send\n" + Popup, settings, workDir);
             }
             finally
             {
@@ -47,12 +48,13 @@ namespace MelraRa.Tests
 
             Assert.Contains("NewMessageMark", first);
             Assert.Contains("messageText.text = Lesson on Friday at 17:00", first);
-            // The empty message is refused on screen and never sent: the mail server gets the typed one only.
+            // The empty message is refused on screen and never sent: the mail server gets the two typed ones only.
             Assert.Contains("message.placeholder.color = RGBA(1.000, 0.000, 0.000, 1.000)", first);
             Assert.Contains("UIWarning.message.text = Message sent", first);
             Assert.Contains("smtp: login game@quizmail.example", backend.Log);
-            Assert.Single(Regex.Matches(backend.Log, "smtp: mail "));
+            Assert.Equal(2, Regex.Matches(backend.Log, "smtp: mail ").Count);
             Assert.Contains("smtp: mail from student@example.com to feedback@abacus-academy.example, subject \"Soroban: Anna Petrenko\", body \"The abacus is great\"", backend.Log);
+            Assert.Contains("body \"The village too\"", backend.Log);
             Assert.Contains("socialButton", second);
             Assert.DoesNotContain("NewMessageMark", second);
             // Without the CA the server's certificate is refused, as MailSender's validator intends.
