@@ -23,14 +23,17 @@ namespace MelraRa.Tests
             var first = App.Run(backend, "wait 4\ncall UIPublicPanel ToggleSettings true\nset UIPublicPanel.hintToggle.isOn false\n" +
                 "set UIPublicPanel.animationToggle.isOn false\nset UIPublicPanel.voicesToggle.isOn false\nset UIPublicPanel.vsyncToggle.isOn false\n" +
                 "set UIPublicPanel.soundSlider.value 0.25\nset ToneToggle.isOn true\ncall UIPublicPanel OnFPS 1\n" +
-                "set UIPublicPanel.languageDropdown.value 4\nprint Session.Language", workDir: workDir);
-            var second = App.Run(backend, "wait 4\ncall UIPublicPanel ToggleSettings true\ndump UIPublicPanel\n" +
+                "set UIPublicPanel.languageDropdown.value 4\nprint Session.Language\nprint UIPublicPanel.frameRateText.text", workDir: workDir);
+            var second = App.Run(backend, "wait 4\nprint Session.Language\ncall UIPublicPanel ToggleSettings true\ndump UIPublicPanel\n" +
                 "call UIPublicPanel OnResetAssetCache\ncall UIConfirmPanel OnYes\nwait 3", workDir: workDir);
 
+            // UA shows its texts at once and after the restart.
             Assert.Contains("Session.Language = Ukrainian", first);
+            Assert.Contains("UIPublicPanel.frameRateText.text = Кадрів/с: 60", first);
+            Assert.Contains("Session.Language = Ukrainian", second);
             Assert.True(SignInTests.Saved(workDir, "language"));
             foreach (var shown in new[] { "hintToggle isOn=False", "animationToggle isOn=False", "voicesToggle isOn=False", "vsyncToggle isOn=False",
-                "soundSlider value=0.25", "ToneToggle isOn=True", "frameRateText text=\"FPS: 60\"" })
+                "soundSlider value=0.25", "ToneToggle isOn=True", "frameRateText text=\"Кадрів/с: 60\"" })
                 Assert.Contains(shown, second);
             Assert.Contains("Asset bundles cache cleared", second);
             Assert.Equal(3, Regex.Matches(backend.Log, "GET /files/ded.bundle -> 200").Count);
