@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Api;
@@ -1555,7 +1554,7 @@ namespace MelraRa
                             WebSocketHelper.AssignStatus.WS_SETMODE_RESP_ASSIGN_NEW,
                             WebSocketHelper.AssignStatus.WS_SETMODE_RESP_ASSIGN_AGAIN,
                             WebSocketHelper.AssignStatus.WS_SETMODE_RESP_ASSIGN_CHANGED,
-                        }.Any(assignStatus => assignStatus == ackCode);
+                        }.Contains(assignStatus => assignStatus == ackCode);
 
                         // Ack codes are interpreted only while this side is assigning. An
                         // unsolicited SetModeAck is published but changes no assign state.
