@@ -223,8 +223,8 @@ namespace WebSocketSharp
         }
 
         /// <summary>
-        /// Sends the close frame (none for the reserved codes 1005 and 1006 but an empty one for 1005), waits up to WaitTime
-        /// for the other side to end, then releases the socket and raises OnClose.
+        /// Sends the close frame (an empty one for 1005, none for 1006), waits up to WaitTime for the other side to end,
+        /// then releases the socket and raises OnClose.
         /// </summary>
         private async Task close(ushort code, string reason)
         {
