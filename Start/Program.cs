@@ -40,7 +40,7 @@ static class Program
         // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no asset.
         EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
-            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator));
+            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator), typeof(UISkipAnimation));
         EngineHost.RegisterScene("AR", typeof(SceneValues), typeof(SceneCamera), typeof(PuzzleManager), typeof(UI.UICardStatPanel), typeof(ScreenshotHelper),
             typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
         EngineHost.RegisterScene("SchoolWifi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
@@ -121,6 +121,7 @@ sealed partial class SceneValues : MonoBehaviour
                     }).ToArray();
                 DrillTable(games);
                 HomeworkRoom(camera);
+                Skins();
                 // The scene's camera; the display that a quest looks up by name.
                 camera.gameObject.AddComponent<Camera>().tag = "MainCamera";
                 Find<DisplayController>().name = "Display";
@@ -214,6 +215,8 @@ sealed partial class SceneValues : MonoBehaviour
         Set(pages, "startPage", p["StartPage"]);
         Set(p["CheckWIFIPage"], "nextPageContainer", p["ESSelectPage"]);
         Set(p["ESSelectPage"], "altNextPage", p["WiFiSelectPage"]);
+        // The green setup goes from the abacus list to the finish page.
+        Set(p["ESSelectPage"], "nextPage", p["FinishPage"]);
         Set(p["PasswordPage"], "nextPage", p["WifiCheck"]);
         Set(p["WifiCheck"], "previousPage", p["PasswordPage"]);
         Set(p["WifiCheck"], "successPage", p["FinishPage"]);

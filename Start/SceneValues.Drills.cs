@@ -36,6 +36,8 @@ sealed partial class SceneValues
         var settings = display.gameSettings;
         DestroyImmediate(display.abacus.settings.gameObject);
         display.abacus.settings = settings;
+        // The multiplication's factor is shown beside the abacus.
+        display.abacus.factorText = new[] { Named<TextMesh>(display.abacus.transform, "FactorText") };
         // The multiplier buttons, each labelled with its factor (in the order of AccessStatus.OldMultTopicToNormal's list), on
         // their panel beside the settings board: they are read while the board is hidden.
         var multipliers = Get<RectTransform>(settings, "multnumbersPanel");
@@ -75,6 +77,7 @@ sealed partial class SceneValues
     // them), and the drills' answer fields take up to eight characters.
     static void DrillPanels(UIPrimeController prime)
     {
+        Numpad(prime.numpadPanel);
         foreach (var input in new Component[] { prime.numpadPanel, prime.olympicInputPanel, prime.keyboardPanel })
             input.gameObject.SetActive(true);
         foreach (var panel in new Component[] { prime.sorobanGamePanel, prime.sorobanMultiplyPanel, prime.guessNumberPanel })
@@ -104,6 +107,20 @@ sealed partial class SceneValues
         result.simulatorIcon.transform.SetParent(result.transform, false);
         // Every fifth right answer in a row earns the dance and the streak bonus.
         Set(Find<Session>(), "winStreakNumber", 5);
+    }
+
+    // A numpad's keys, read when it wakes: the digits, each a button with its number, the backspace and the send key.
+    static void Numpad(UINumpadInput numpad)
+    {
+        for (int i = 0; i < 10; i++)
+        {
+            var key = Named<Button>(numpad.transform, "Key" + i);
+            var number = Named<TextMeshProUGUI>(key.transform, "Text");
+            number.text = i.ToString();
+            key.onClick.AddListener(() => numpad.OnEnterNumber(number));
+        }
+        Named<Button>(numpad.transform, "Backspace").onClick.AddListener(numpad.OnBackspase);
+        Named<Button>(numpad.transform, "Submit").onClick.AddListener(numpad.OnSubmit);
     }
 
     static T Marked<T>(T button) where T : Component

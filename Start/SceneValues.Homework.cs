@@ -30,17 +30,24 @@ sealed partial class SceneValues
         var loader = Get<GameObject>(prime.chatPanel, "loader");
         loader.transform.SetParent(Get<Transform>(prime.chatPanel, "chatContent"), false);
         loader.SetActive(false);
+        // The abacus button's notification mark shows an image; the lesson panel's step controls and its leave-lesson banner (with
+        // its two buttons) are saved hidden: a lesson shows them.
+        var notification = Find<ESButton>().notification;
+        notification.iconImage = Named<Image>(notification.transform, "Icon");
+        Get<StatesController>(prime.lessonPanel, "statesController").gameObject.SetActive(false);
+        var banner = Get<LeaveLessonBanner>(prime.lessonPanel.abacusPanel, "leaveLessonBan");
+        Set(banner, "escBtn", Named<Lean.Gui.LeanButton>(banner.transform, "EscButton"));
+        Set(banner, "noBtn", Named<Lean.Gui.LeanButton>(banner.transform, "NoButton"));
+        banner.gameObject.SetActive(false);
     }
 
-    // The Soroban scene: the homework room works with the scene's camera and its one abacus; the homework panels' rows.
+    // The Soroban scene: the homework room works with the scene's camera; the display's abacus (the drills'); the homework panels' rows.
     static void HomeworkRoom(SceneCamera camera)
     {
         var room = Find<NewRoomController>();
         DestroyImmediate(room.sceneCamera.gameObject);
         room.sceneCamera = camera;
         var abacus = Find<DisplayController>().abacus;
-        DestroyImmediate(room.abacus.gameObject);
-        room.abacus = abacus;
         // Five columns, each with its upper bead, two hidden slots and four lower beads, top to bottom; a column wakes once its beads exist.
         abacus.abacusColumns = Enumerable.Range(0, 5).Select(c =>
         {
@@ -57,6 +64,25 @@ sealed partial class SceneValues
             go.SetActive(true);
             return column;
         }).ToArray();
+        // The room's own abacus, which a homework answered on the beads shows (a touch screen's), shares the settings board and has
+        // its touch helper (without its own abacus), whose swipe clears the first column; the room's numpad has its keys, and its
+        // answer field takes up to eight characters.
+        var own = room.abacus;
+        DestroyImmediate(own.settings.gameObject);
+        own.settings = abacus.settings;
+        Beads(own, 5);
+        var helper = new GameObject("AbacusNew");
+        helper.SetActive(false);
+        helper.transform.SetParent(room.transform, false);
+        var touch = helper.AddComponent<AbacusNew>();
+        touch.abacusController.gameObject.SetActive(false);
+        touch.abacusController = own;
+        var swipe = Get<NullifyArea>(touch, "col1");
+        swipe.abacusColumn.gameObject.SetActive(false);
+        swipe.abacusColumn = own.abacusColumns[0];
+        helper.SetActive(true);
+        Numpad(room.numpadInput);
+        room.displayInput.characterLimit = 8;
 
         // The panels' date, days and cycles lines, each in a row of its own that the panels hide and show; the next-set panels'
         // header and rows, each row a caption and a value; the calculation types' icons.

@@ -41,6 +41,24 @@ sealed partial class SceneValues
         }).ToArray();
         // The abacus list's edit window sits with the others.
         Child(ui.windowsParent, typeof(EditAbacusWind));
+        // The new group's window checks its name field, which shows its warning image (saved hidden) while empty.
+        var groupWind = ui.windowsParent.GetComponentInChildren<GroupWind>(true);
+        var checker = groupWind.nameInputField.gameObject.AddComponent<Utils.InputValidation.InputChecker>();
+        checker.tmpDropdown = null;
+        checker.tmpInputField = null;
+        checker.inputField = groupWind.nameInputField;
+        checker.warningImage.SetActive(false);
+        groupWind.inputValidator.inputCheckers = new[] { checker };
+        // The result table's row shows a device's battery (four sprites) and Wi-Fi (strong, middle, weak) in colours.
+        var row = Get<TeacherPro.UIPrefabs.UIResultStore>(ui.GetComponentInChildren<StatGamePanel>(true), "prefabStat");
+        Set(row, "batteryColors", Enumerable.Range(1, 4).Select(i => new Sprite { name = "Battery " + i }).ToArray());
+        Set(row, "wifiColors", new[] { new Color32(0, 200, 0, 255), new Color32(255, 200, 0, 255), new Color32(255, 0, 0, 255) });
+        // "All in class": its button switches the toggle and hands the state to every pupil.
+        preGame.allToggle.gameObject.AddComponent<Lean.Gui.LeanButton>().OnClick.AddListener(() =>
+        {
+            preGame.allToggle.On = !preGame.allToggle.On;
+            preGame.ToggleAll();
+        });
         GameSettings(Find<GameSettingsPanel>());
     }
 

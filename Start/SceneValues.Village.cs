@@ -25,6 +25,10 @@ sealed partial class SceneValues
         var weathers = construct.gameObject.AddComponent<UIWeatherSelectionPanel>();
         foreach (var row in new[] { Get<GameObject>(skins, "skinItemPrefab"), Get<GameObject>(weathers, "weatherItemPrefab") })
             Named(Get<Button>(row.AddComponent<UISkinItem>(), "buyButton").transform, "BuyText", typeof(TextMeshProUGUI));
+        // The interior's floor toggles: the one switched on changes to its floor.
+        var interior = prime.buildingInteriorPanel;
+        Get<Toggle>(interior, "firstFloorToggle").onValueChanged.AddListener(on => { if (on) interior.ChangeFloor(1); });
+        Get<Toggle>(interior, "secondFloorToggle").onValueChanged.AddListener(on => { if (on) interior.ChangeFloor(2); });
     }
 
     static void Village()
@@ -66,10 +70,6 @@ sealed partial class SceneValues
         Set(chests, "spawnPositions", Enumerable.Range(1, 3).Select(i => Named(chests.transform, "ChestPlace " + i, typeof(Transform)).transform).ToArray());
         Prefab(Get<GameObject>(chests, "chestPrefab"), typeof(Chest), typeof(Animator));
 
-        // The grandfather's skins, in the order of their ids.
-        var skins = Find<SkinManager>();
-        Set(skins, "skinPrefabs", new[] { "Standard", "NewYear", "Samurai" }.Select(n => Prefab(Named(skins.transform, n, typeof(Transform)).gameObject)).ToList());
-
         // The summer village's weathers, each shown by its effect and heard during a walk.
         var weather = Find<WeatherController>();
         Set(weather, "seasons", new[]
@@ -98,6 +98,14 @@ sealed partial class SceneValues
         store.prefab.GetComponent<Bank.ProductUI>().mode = Bank.ProductMode.StoreView;
         var cart = ui.GetComponentInChildren<CartProductList>(true).virtualList;
         cart.prefab = Named(cart.transform, "CartRow", typeof(Bank.CartProductUI)).gameObject;
+    }
+
+    // The Soroban scene's skin manager: the grandfather's skins, in the order of their ids (the character is put in his chosen
+    // skin before the village loads).
+    static void Skins()
+    {
+        var skins = Find<SkinManager>();
+        Set(skins, "skinPrefabs", new[] { "Standard", "NewYear", "Samurai" }.Select(n => Prefab(Named(skins.transform, n, typeof(Transform)).gameObject)).ToList());
     }
 
     static void HouseInterior()

@@ -263,6 +263,8 @@ namespace Server
         }
 
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+        // An AR card's picture: blank, 300 by 200, a size that the jigsaw cuts into pieces.
+        static readonly byte[] CardPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAASwAAADICAIAAADdvUsCAAABq0lEQVR42u3TMQ0AAAzDsPIn3cLYMRtCpKTAqUgAJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEEwImBBMCJgQTAiYEE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggkBE4IJAROCCQETggnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEgAnBhIAJwYSACcGEYELAhGBCwITw0wDlmInlLWKDHwAAAABJRU5ErkJggg==");
 
         /// <summary>The character's bundle, blank placeholders for the other bundles, icons and product images; the anomaly telemetry ingest takes its batch and answers 202.</summary>
         static Reply Files(Req req, string path)
@@ -276,6 +278,8 @@ namespace Server
             // The address lookup that SorobanUtility.GetIP makes (its /ipUrl setting): the caller's own address.
             if (path == "ip")
                 return new Reply { ContentType = "text/plain", Bytes = Encoding.ASCII.GetBytes(req.Client + "\n") };
+            if (path.StartsWith("ar-card/") && path.EndsWith(".png"))
+                return new Reply { ContentType = "image/png", Bytes = CardPng };
             if (path.EndsWith(".png"))
                 return new Reply { ContentType = "image/png", Bytes = Png };
             // The character's bundle lists its animation clips with their lengths in seconds (the names SorobanAnimator plays).

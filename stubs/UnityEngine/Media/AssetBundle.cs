@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.AssetBundle, Caching and Hash128: a downloaded bundle is named after its file and holds only the animation
-// clips that the file lists, one a line: "AnimationClip <name> <length>".
+// clips that the file lists, one a line: "AnimationClip <name> <length>"; an asked GameObject is a blank placeholder.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -12,7 +12,16 @@ namespace UnityEngine
     {
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
 
-        public T LoadAsset<T>(string name) where T : Object => null;
+        // The bundle holds no art: an asked GameObject (the only type the code asks for) is a blank placeholder with the asked
+        // name, as missing art is, kept inactive as a prefab is.
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (typeof(T) != typeof(GameObject))
+                return null;
+            var placeholder = new GameObject(name);
+            placeholder.SetActive(false);
+            return placeholder as T;
+        }
         internal string text = "";
 
         public T[] LoadAllAssets<T>() where T : Object =>
