@@ -64,23 +64,19 @@ sealed partial class SceneValues
             go.SetActive(true);
             return column;
         }).ToArray();
-        // The room's own abacus, which a homework answered on the beads shows (a touch screen's), shares the settings board and has
-        // its touch helper (without its own abacus), whose swipe clears the first column; the room's numpad has its keys, and its
-        // answer field takes up to eight characters.
+        // The room's own abacus, which a homework answered on the beads shows (a touch screen's), shares the settings board; the
+        // scene's one touch helper (both abacuses') sits on it and works on it, and its mode image sits in a panel of its own, which the room hides. The room's numpad has its
+        // keys, and its answer field takes up to eight characters.
         var own = room.abacus;
         DestroyImmediate(own.settings.gameObject);
         own.settings = abacus.settings;
         Beads(own, 5);
-        var helper = new GameObject("AbacusNew");
-        helper.SetActive(false);
-        helper.transform.SetParent(room.transform, false);
-        var touch = helper.AddComponent<AbacusNew>();
-        touch.abacusController.gameObject.SetActive(false);
+        var touch = own.abacusHelper;
+        touch.transform.SetParent(own.transform, false);
         touch.abacusController = own;
-        var swipe = Get<NullifyArea>(touch, "col1");
-        swipe.abacusColumn.gameObject.SetActive(false);
-        swipe.abacusColumn = own.abacusColumns[0];
-        helper.SetActive(true);
+        var mode = new GameObject("Mode");
+        mode.transform.SetParent(own.transform, false);
+        own.gameModeImage.transform.SetParent(mode.transform, false);
         Numpad(room.numpadInput);
         room.displayInput.characterLimit = 8;
 
