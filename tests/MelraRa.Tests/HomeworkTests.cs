@@ -14,8 +14,10 @@ namespace MelraRa.Tests
             "set UIAuthorizationPanel.password.text student\ncall UIAuthorizationPanel OnStartButton\nwait 4\n" +
             "call UIPublicPanel ToggleSettings true\nset UIPublicPanel.animationToggle.isOn false\ncall UIPublicPanel ToggleSettings false\n";
 
-        // The sequence is shown, a wrong answer is typed, and the second try is skipped.
-        const string AnswerWrong = "wait 13\nset NewRoomController.displayInput.text 9999\nkey Return\nwait 2\ncall NewRoomController Skip\nwait 2\n";
+        // The sequence is shown, a wrong answer is typed on the numpad and sent, and the second try is skipped.
+        const string AnswerWrong = "wait 13\ncall NewRoomController/numpadInput/Key9 onClick\ncall NewRoomController/numpadInput/Key9 onClick\n" +
+            "call NewRoomController/numpadInput/Key9 onClick\ncall NewRoomController/numpadInput/Key9 onClick\nprint NewRoomController.displayInput.text\n" +
+            "call NewRoomController/numpadInput/Submit onClick\nwait 2\ncall NewRoomController Skip\nwait 2\n";
 
         static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
@@ -43,6 +45,18 @@ namespace MelraRa.Tests
             // The written homework is closed, and the next one is offered.
             Assert.Contains("Saved homework not found", second);
             Assert.Contains("text=\"Multiplication\"", second);
+            Assert.Contains("NewRoomController.displayInput.text = 9999", first);
+
+            // On a touch screen the answer is set on the room's abacus: the upper beads of the last two columns give 5, then 55,
+            // and the answer sent keeps as many digits as the right answer has (one, on topic S4).
+            using var touch = new Backend();
+            var beads = App.Run(touch, SignIn + "call HomeworkController OnSubmit\nwait 13\ncall NewRoomController/abacus/column4/bead0 OnClick\nwait 1\n" +
+                "print NewRoomController.abacus.currentNumber\ncall NewRoomController/abacus/column3/bead0 OnClick\nwait 1\n" +
+                "print NewRoomController.abacus.currentNumber\ncall NewRoomController OnSubmit\nwait 2", "/platform=Android");
+            Assert.Contains("NewRoomController.abacus.currentNumber = 5\n", beads.Replace("\r", ""));
+            Assert.Contains("NewRoomController.abacus.currentNumber = 55", beads);
+            Assert.Contains("Submit result: 5.", beads);
+            Assert.DoesNotContain("[Exception]", beads);
         }
 
         [Fact]

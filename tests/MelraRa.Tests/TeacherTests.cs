@@ -47,12 +47,15 @@ namespace MelraRa.Tests
             using var backend = new Backend();
             var workDir = Programs.NewFolder();
 
-            var output = Teacher(backend, SignIn + "call GroupsPanel AddGroup\nwait 2\nset GroupWind.nameInputField.text Evening\n" +
+            // A group without a name is refused, its name field showing its warning.
+            var output = Teacher(backend, SignIn + "call GroupsPanel AddGroup\nwait 2\ncall GroupWind SaveChanges\n" +
+                "print GroupWind.nameInputField.gameObject.InputChecker.warningImage.activeSelf\nset GroupWind.nameInputField.text Evening\n" +
                 "set GroupWind.dayWeekDrop.value 3\nset GroupWind.hoursDrop.value 18\nset GroupWind.minutesDrop.value 2\n" +
                 "set GroupWind.typeGroupDrop.value 1\nset GroupWind.officeDropdown.value 1\ncall GroupWind SaveChanges\nwait 3\ndump MenuPage\ndump GroupsPanel.parent", workDir);
             var again = Teacher(backend, SignIn + "dump GroupsPanel.parent", workDir);
 
             Assert.Contains("GET /panel/offices", backend.Log);
+            Assert.Contains("InputChecker.warningImage.activeSelf = True", output);
             Assert.Contains("userNameTxt text=\"Olena Koval\"", output);
             foreach (var text in new[] { output, again })
             {

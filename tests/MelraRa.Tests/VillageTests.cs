@@ -105,7 +105,7 @@ call firstFloorContainer/interiorItemPrefab(Clone)/constructButton onClick
 wait 1
 call ButtonsPopup OnYesButtonClick
 wait 2
-call UIBuildingInteriorPanel ChangeFloor 2
+set UIBuildingInteriorPanel.secondFloorToggle.isOn true
 call secondFloorContainer/interiorItemPrefab(Clone)/constructButton onClick
 wait 1
 call ButtonsPopup OnYesButtonClick
@@ -153,13 +153,15 @@ print SkinManager.dedGO
 call UIWeatherSelectionPanel Init
 call UIWeatherSelectionPanel Select 1
 print RainEffect.activeSelf", workDir: dir);
-            var second = App.Run(backend, Guest + Village + "print WeatherController.SelectedWeatherId\nprint RainEffect.activeSelf\nprint SaveManager.currentSave.offlineConfig.selectedSkinId", workDir: dir);
+            var second = App.Run(backend, Guest + Village + "print WeatherController.SelectedWeatherId\nprint RainEffect.activeSelf\nprint SaveManager.currentSave.offlineConfig.selectedSkinId\n" +
+                "print SkinManager.dedGO", workDir: dir);
 
             Assert.Contains("SkinManager.dedGO = Samurai", first);
             Assert.Contains("RainEffect.activeSelf = True", first);
             Assert.Contains("WeatherController.SelectedWeatherId = Rain", second);
             Assert.Contains("RainEffect.activeSelf = True", second);
             Assert.Contains("selectedSkinId = 3", second);
+            Assert.Contains("SkinManager.dedGO = Samurai", second);
         }
 
         /// <summary>
