@@ -37,10 +37,10 @@ static class Program
         EngineHost.RegisterScene("HouseInterior", typeof(SceneValues), typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
-        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no asset.
+        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no art.
         EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
-            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator), typeof(UISkipAnimation));
+            typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator), typeof(UISkipAnimation), typeof(SkinManager));
         EngineHost.RegisterScene("AR", typeof(SceneValues), typeof(SceneCamera), typeof(PuzzleManager), typeof(UI.UICardStatPanel), typeof(ScreenshotHelper),
             typeof(StopAutoAddVuforia), typeof(TrackableEventHandler));
         EngineHost.RegisterScene("SchoolWifi", typeof(SceneValues), typeof(WiFiSetup), typeof(UIController), typeof(SetupPages));
@@ -134,6 +134,9 @@ sealed partial class SceneValues : MonoBehaviour
                 break;
             case "SorobanSchool":
                 School();
+                // The teacher's animator; the skin manager's skins, which the classroom's character is put in.
+                Find<SorobanAnimator>().gameObject.AddComponent<Animator>();
+                Skins();
                 break;
             case "AR":
                 Places(Find<SceneCamera>());

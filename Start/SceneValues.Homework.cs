@@ -65,8 +65,8 @@ sealed partial class SceneValues
             return column;
         }).ToArray();
         // The room's own abacus, which a homework answered on the beads shows (a touch screen's), shares the settings board; the
-        // scene's one touch helper (both abacuses') sits on it and works on it, and its mode image sits in a panel of its own, which the room hides. The room's numpad has its
-        // keys, and its answer field takes up to eight characters.
+        // scene's one touch helper (both abacuses') sits on it and works on it, and its mode image sits in a panel of its own,
+        // which the room hides. The room's numpad has its keys, and its answer field takes up to eight characters.
         var own = room.abacus;
         DestroyImmediate(own.settings.gameObject);
         own.settings = abacus.settings;

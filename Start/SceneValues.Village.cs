@@ -100,8 +100,8 @@ sealed partial class SceneValues
         cart.prefab = Named(cart.transform, "CartRow", typeof(Bank.CartProductUI)).gameObject;
     }
 
-    // The Soroban scene's skin manager: the grandfather's skins, in the order of their ids (the character is put in his chosen
-    // skin before the village loads).
+    // The Soroban and school scenes' skin manager: the grandfather's skins, in the order of their ids (the character is put in
+    // his chosen skin as the scene starts, before the village loads).
     static void Skins()
     {
         var skins = Find<SkinManager>();

@@ -61,6 +61,9 @@ namespace MelraRa.Tests
             Assert.Contains("UIWarning.message.text = Wrong example", output);
             Assert.Contains("SchoolBoard.equalSignText.gameObject.activeSelf = True", output);
             Assert.Contains("SchoolBoard.startText.gameObject.activeSelf = True", output);
+            // The teacher praises the right answer.
+            Assert.Contains("Play animation", output.Substring(output.LastIndexOf("resultField.text 14")));
+            Assert.DoesNotContain("[Exception]", output);
         }
 
         // Each click is column:bead on a five-column abacus; bead 0 is the upper bead, 3 to 6 the lower ones.
