@@ -82,6 +82,14 @@ sealed partial class SceneValues : MonoBehaviour
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                // The first-launch tutorial's pages, saved hidden, in the order its steps move them on: the game table's highlight,
+                // the drill's settings, its numbers (5 s), its answer, its end, the village and walk buttons' highlights, the walk
+                // and the last page. The try-again page is saved hidden.
+                var tutorial = prime.tutorialPanel;
+                Set(tutorial, "tutorialPanels", new[] { typeof(UITutorialGameSelection), typeof(Image), typeof(Image), typeof(Image), typeof(Image),
+                    typeof(UITutorialGoVillage), typeof(UITutorialGoWalk), typeof(Image), typeof(Image) }.Select(t => Child(tutorial.transform, t).gameObject).ToArray());
+                foreach (var page in Get<GameObject[]>(tutorial, "tutorialPanels").Append(Get<GameObject>(tutorial, "tryAgainPanel")))
+                    page.SetActive(false);
                 // The lesson's "clear the abacus" window shows its prompt in a text.
                 Child(prime.lessonPanel.nullifyLeanWindow.transform, typeof(TMPro.TextMeshProUGUI));
                 // The profile list: a scroll view whose content lays out the toggles made from the prefab.

@@ -59,6 +59,28 @@ namespace MelraRa.Tests
         }
 
         [Fact]
+        public void J38_FirstGuestEntryWalksTheTutorialToItsEndAndTheNextSkipsIt()
+        {
+            using var backend = new Backend();
+            using var app = new Player(backend, Player.Guest);
+
+            app.Type("dump tutorialPanel");
+            app.Choose("Plus");
+            app.Type("wait 2\ncall GameSettings OnSpeedChange 8\ncall ManualStarter OnStartBtn\nwait 8");
+            app.Answer(int.Parse(app.Print("UISorobanGamePanel.nextCorrectAnswer")));
+            app.Type("wait 5\ncall UISorobanPanel OnQuit\ncall UIGameTypePanel GoBuildingConstructPanel\nwait 2\ndump tutorialPanel\n" +
+                "call UIBuildingConstructPanel OnWalk\nwait 2\ncall chestPrefab(Clone) OnTriggerEnter walkingGrandpaPrefab(Clone)/player\nwait 2\nkey Escape\nwait 2\ncall UITutorialPanel Continue\nwait 1");
+            var first = app.Quit();
+            var second = App.Run(backend, Player.Guest + "\ndump UIPrimeController", workDir: app.WorkDir);
+
+            Assert.Contains("tutorialPanel\n  UITutorialGameSelection", first.Replace("\r", ""));
+            Assert.Contains("tutorialPanel\n  UITutorialGoWalk", first.Replace("\r", ""));
+            Assert.Contains("TutorialCompleted", first);
+            Assert.DoesNotContain("at UITutorial", first);
+            Assert.DoesNotContain("tutorialPanel", second.Split("> dump UIPrimeController")[1]);
+        }
+
+        [Fact]
         public void WrongPasswordShowsTheFormAgainAndKeepsNoCredentials()
         {
             using var backend = new Backend();
