@@ -81,6 +81,8 @@ sealed partial class SceneValues : MonoBehaviour
                 // The screens are saved hidden; the empty panel holds an image.
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
+                // But the offline panel: it wakes with the scene, so that its singleton is found, and the first screen hides it.
+                prime.offlinePanel.gameObject.SetActive(true);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
                 // The first-launch tutorial's pages, saved hidden, in the order its steps move them on: the game table's highlight,
                 // the drill's settings, its numbers (5 s), its answer, its end, the village and walk buttons' highlights, the walk
