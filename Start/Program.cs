@@ -129,6 +129,11 @@ sealed partial class SceneValues : MonoBehaviour
                         Set(item, "type", t);
                         return (GameSelectionItem)item;
                     }).ToArray();
+                // The map's item, after those that ToggleStandard gates by their index.
+                var map = Child(games.transform, typeof(GameSelectionItem));
+                map.name = "Map";
+                Set(map, "type", GameType.Map);
+                games.standardGames = games.standardGames.Append((GameSelectionItem)map).ToArray();
                 DrillTable(games);
                 HomeworkRoom(camera);
                 // The scene's camera; the display that a quest looks up by name.

@@ -62,9 +62,9 @@ public class SorobanAnimator : Singleton<SorobanAnimator>
     /// </summary>
     public bool PlayingQueue => animationWaitCrt != null || animationQueue.Count > 0;
 
-    public override void Start()
+    public override void Awake()
     {
-        base.Start();
+        base.Awake();
 
         this.animator = GetComponent<Animator>();
 
