@@ -139,6 +139,8 @@ sealed partial class SceneValues : MonoBehaviour
                 // The scene's camera; the display that a quest looks up by name.
                 camera.gameObject.AddComponent<Camera>().tag = "MainCamera";
                 Find<DisplayController>().name = "Display";
+                // The cat idles until a walk, which switches it to following.
+                Get<CatFollowPlayer>(Find<CatBehaviorManager>(), "catFollowPlayer").enabled = false;
                 break;
             case Program.Village:
                 Village();

@@ -51,6 +51,12 @@ sealed partial class SceneValues
         Named(walker.windowsHint.transform, "WindowsHintText", typeof(TextMeshProUGUI));
         Get<TMP_Text>(walker.questPanel, "backText").transform.SetParent(Named(walker.questPanel.transform, "BackButton", typeof(Button)).transform, false);
         walker.cinemachineBrain.gameObject.AddComponent<Camera>();
+        // The walk's map is saved hidden (M opens it). The corners of the ground that it shows, around the school and the
+        // walk's start.
+        Get<GameObject>(walker, "mapPanel").SetActive(false);
+        var bounds = Find<Billiard.Bounds>();
+        Get<Transform>(bounds, "lower").position = new Vector3(-100f, 0f, -100f);
+        Get<Transform>(bounds, "upper").position = new Vector3(100f, 0f, 100f);
 
         // The quests about the village, by the ids the backend counts.
         var quests = Find<QuestController>();

@@ -92,6 +92,21 @@ wait 6
         }
 
         [Fact]
+        public void J41_OnTheWalkMOpensTheMapWithThePlayersMarkerWhereHeIs()
+        {
+            using var backend = new Backend();
+
+            var output = App.Run(backend, Guest + "print CatFollowPlayer.enabled\n" + Village + "call UIBuildingConstructPanel OnWalk\nwait 2\n" +
+                "print CatFollowPlayer.enabled\nkey M\nwait 1\nprint SimpleGameManager.mapPanel.activeSelf\nprint GameMap.playerImageTransform.anchoredPosition");
+
+            Assert.Contains("CatFollowPlayer.enabled = False", output);
+            Assert.Contains("CatFollowPlayer.enabled = True", output);
+            Assert.Contains("SimpleGameManager.mapPanel.activeSelf = True", output);
+            // The walk starts at (25.6, 76.3) on ground from (-100, -100) to (100, 100), drawn on a map 100 wide.
+            Assert.Contains("GameMap.playerImageTransform.anchoredPosition = (12.80, 38.16)", output);
+        }
+
+        [Fact]
         public void J17_StudentFurnishesBothFloorsOfAFarmerHouse()
         {
             using var backend = new Backend("--beads 1000");
