@@ -123,6 +123,23 @@ namespace MelraRa.Tests
             Assert.Empty(Faults(output));
         }
 
+        [Fact]
+        public void J45_AtTheLessonsTimeUpEndWithItsConfirmationEndsTheLesson()
+        {
+            using var backend = new Backend();
+
+            var output = Teacher(backend, SignIn + "call TProUIManager OpenGroup 501\nwait 3\ncall PreGamePanel.startGameBtn OnClick\nwait 1\n" +
+                "set LessonManager._currentLesson.timer 2700\nwait 1\nprint LessonContinueWind.leanWind.On\ncall LessonContinueWind.endBtn OnClick\nwait 1\n" +
+                "print EndLessonWind.leanWind.On\ncall EndLessonWind.yesBtn OnClick\nwait 1\nprint LessonManager._currentLesson\nprint LessonContinueWind.leanWind.On\n" +
+                "print StatGamePanel.isActiveAndEnabled");
+
+            Assert.Contains("LessonContinueWind.leanWind.On = True", output);
+            Assert.Contains("EndLessonWind.leanWind.On = True", output);
+            Assert.Contains("LessonManager._currentLesson = null", output);
+            Assert.Contains("LessonContinueWind.leanWind.On = False", output);
+            Assert.Contains("StatGamePanel.isActiveAndEnabled = True", output);
+        }
+
         // The pupil's app: signs in, joins the group's lesson socket and answers the first example with its sum; it stays until the lesson ends.
         static async Task<int> Pupil(int port, int group, Task lesson)
         {

@@ -242,9 +242,9 @@ namespace TeacherPro.Lessons {
                 _currentLesson.timer += Time.deltaTime;
 
                 // The continue window opens only while the UI canvas is enabled, and not again
-                // while it is already on.
+                // while it, or the end-lesson confirmation that it opens, is on.
                 if (_currentLesson.timer >= _currentLesson.all_time && Singleton<QuavivexAnimationHelper>.I.GetUICanvasEnabled()) {
-                    if (!Singleton<TProUIManager>.I.GetWindow<LessonContinueWind>().leanWind.On)
+                    if (!Singleton<TProUIManager>.I.GetWindow<LessonContinueWind>().leanWind.On && !Singleton<TProUIManager>.I.GetWindow<EndLessonWind>().leanWind.On)
                         Singleton<TProUIManager>.I.OpenWindow<LessonContinueWind>(true);
                 }
             }
