@@ -31,7 +31,8 @@ namespace MelraRa.Tests
             var log = new StringBuilder();
             var restarted = Programs.Start(Programs.Dll("stubs/Server", "Server"), backend.Port.ToString(), Programs.NewFolder(), log);
             Programs.WaitForPort(backend.Port, restarted, log);
-            app.Type("wait 8");
+            // The request is tried again every 10 seconds.
+            app.Type("wait 12");
             var online = app.Dump("UIPrimeController") + app.Dump("PopupController");
             Programs.Stop(restarted);
 
