@@ -81,7 +81,17 @@ sealed partial class SceneValues : MonoBehaviour
                 // The screens are saved hidden; the empty panel holds an image.
                 foreach (Transform panel in prime.transform)
                     panel.gameObject.SetActive(false);
+                // But the offline panel: it wakes with the scene, so that its singleton is found, and the first screen hides it.
+                prime.offlinePanel.gameObject.SetActive(true);
                 prime.emptyPanel.gameObject.AddComponent<Image>();
+                // The first-launch tutorial's pages, saved hidden, in the order its steps move them on: the game table's highlight,
+                // the drill's settings, its numbers (5 s), its answer, its end, the village and walk buttons' highlights, the walk
+                // and the last page. The try-again page is saved hidden.
+                var tutorial = prime.tutorialPanel;
+                Set(tutorial, "tutorialPanels", new[] { typeof(UITutorialGameSelection), typeof(Image), typeof(Image), typeof(Image), typeof(Image),
+                    typeof(UITutorialGoVillage), typeof(UITutorialGoWalk), typeof(Image), typeof(Image) }.Select(t => Child(tutorial.transform, t).gameObject).ToArray());
+                foreach (var page in Get<GameObject[]>(tutorial, "tutorialPanels").Append(Get<GameObject>(tutorial, "tryAgainPanel")))
+                    page.SetActive(false);
                 // The lesson's "clear the abacus" window shows its prompt in a text.
                 Child(prime.lessonPanel.nullifyLeanWindow.transform, typeof(TMPro.TextMeshProUGUI));
                 // The profile list: a scroll view whose content lays out the toggles made from the prefab.
@@ -119,12 +129,19 @@ sealed partial class SceneValues : MonoBehaviour
                         Set(item, "type", t);
                         return (GameSelectionItem)item;
                     }).ToArray();
+                // The map's item, after those that ToggleStandard gates by their index.
+                var map = Child(games.transform, typeof(GameSelectionItem));
+                map.name = "Map";
+                Set(map, "type", GameType.Map);
+                games.standardGames = games.standardGames.Append((GameSelectionItem)map).ToArray();
                 DrillTable(games);
                 HomeworkRoom(camera);
                 Skins();
                 // The scene's camera; the display that a quest looks up by name.
                 camera.gameObject.AddComponent<Camera>().tag = "MainCamera";
                 Find<DisplayController>().name = "Display";
+                // The cat idles until a walk, which switches it to following.
+                Get<CatFollowPlayer>(Find<CatBehaviorManager>(), "catFollowPlayer").enabled = false;
                 break;
             case Program.Village:
                 Village();
