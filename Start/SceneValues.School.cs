@@ -19,6 +19,16 @@ sealed partial class SceneValues
         var lessonItem = Get<GameObject>(picker, "prefabLesson");
         lessonItem.AddComponent<Text>();
         lessonItem.AddComponent<Button>();
+        // A theme (the school app's picker) shows its name and, once opened, its lessons: each a button with the lesson's name.
+        var theme = Get<ThemeItem>(picker, "prefabTheme");
+        Set(theme, "themeTxt", Child(theme.transform, typeof(TMPro.TextMeshProUGUI)));
+        var themeLessons = new GameObject("contentLessons");
+        themeLessons.SetActive(false);
+        themeLessons.transform.SetParent(theme.transform, false);
+        Set(theme, "contentLessons", themeLessons.transform);
+        var themeLesson = Child(theme.transform, typeof(LessonButton));
+        themeLesson.gameObject.AddComponent<Text>();
+        Set(theme, "prefabLesson", themeLesson);
     }
 
     static void School()
@@ -49,12 +59,12 @@ sealed partial class SceneValues
         }
         hands.rightHand.handType = HandType.Right;
         Places(room.sceneCamera);
+        // The file beside each cached lesson that holds its version and what is downloaded.
+        Find<LessonCache>().file_nameJSON = "LessonData.json";
         // The lesson voice plays through the source beside ControlAudio, which holds a praise, an error and a repeat sound.
         lessons.controlAudio.gameObject.AddComponent<AudioSource>();
         foreach (var sounds in new[] { "goodSounds", "badSounds", "repitSounds" })
             Set(lessons.controlAudio, sounds, new[] { AudioClip.Create(sounds, 0, 1, 44100, false) });
-        // This build's LessonDownloader serves no lesson ("Not school app."): the lessons come from the teacher-mode folder.
-        lessons.isTeacherMode = true;
     }
 
     // Columns of seven beads a bead's height apart: the upper bead, two slots it and the lower beads move to, four lower beads.

@@ -97,7 +97,8 @@ public class LessonCache : Singleton<LessonCache>
         if (!needCahe)
             return;
 
-        File.WriteAllText(CachePath + "/" + path , text);
+        // In code page 1251, as LoadCSVFile reads it back.
+        File.WriteAllText(CachePath + "/" + path , text, Encoding.GetEncoding(1251));
 
     }
     public void SaveLessonsData(string text)

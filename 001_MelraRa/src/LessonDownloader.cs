@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -48,9 +50,37 @@ public class LessonDownloader : Singleton<LessonDownloader>
         _language = Session.Language;
     }
 
+    /// <summary>
+    /// Online, the lesson list is downloaded and cached first; offline, the cached list is read.
+    /// </summary>
     public void GetLessonsCount(Action<List<ThemeItemJson>> callback)
     {
-        DebugEx.LogWarning("Not school app.");
+        loader?.SetActive(true);
+        CheckInternetConnection(() =>
+        {
+            if (_isOnline)
+            {
+                StartCoroutine(Download("/" + urlLessonData, bytes =>
+                {
+                    Singleton<LessonCache>.I.SaveLessonsData(Encoding.UTF8.GetString(bytes));
+                    ShowLessons(callback);
+                }));
+            }
+            else if (Singleton<LessonCache>.I.CheckLessonsData())
+            {
+                ShowLessons(callback);
+            }
+        });
+    }
+
+    private void ShowLessons(Action<List<ThemeItemJson>> callback)
+    {
+        var themes = JsonConvert.DeserializeObject<List<ThemeItemJson>>(Singleton<LessonCache>.I.LoadLessonsData());
+        SetVersionsToDict(themes);
+        lessonsDataDownloaded = true;
+        StartCoroutine(LoadAllowLessonCountCrt());
+        loader?.SetActive(false);
+        callback?.Invoke(themes);
     }
 
     /// <summary>
@@ -68,9 +98,36 @@ public class LessonDownloader : Singleton<LessonDownloader>
         }
     }
 
+    /// <summary>
+    /// Fills text with the lesson script (code page 1251), from the cache unless the lesson has a
+    /// newer version online, then calls back with the lesson's path.
+    /// </summary>
     public void CreateLocation(string lessonName, Action<string> callback = null)
     {
-        DebugEx.LogWarning("Not school app.");
+        loader?.SetActive(true);
+        CheckInternetConnection(() =>
+        {
+            var cache = Singleton<LessonCache>.I;
+            cache.CheckLessonData(lessonName, out audioDownloaded, out textDownloaded, out var version);
+            needUpdate = CheckNeedUpdateLesson(version, lessonName);
+            if (!needUpdate && textDownloaded && cache.CheckCSVFile(lessonName))
+            {
+                text = cache.LoadCSVFile(lessonName);
+                callback?.Invoke(lessonName);
+                return;
+            }
+
+            cache.CreateDirectory(lessonName);
+            StartCoroutine(Download($"/{lessonName}/{lessonName}.csv", bytes =>
+            {
+                text = Encoding.GetEncoding(1251).GetString(bytes);
+                cache.SaveCaheCSV(lessonName + "/" + lessonName, text);
+                cache.data.textDownloaded = textDownloaded = true;
+                cache.data.audioDownloaded = audioDownloaded = false;
+                cache.SaveConcreteLessonData(lessonName);
+                callback?.Invoke(lessonName);
+            }));
+        });
     }
 
     public void ChangeOnlineValue(bool value)
@@ -78,9 +135,46 @@ public class LessonDownloader : Singleton<LessonDownloader>
         _isOnline = value;
     }
 
+    /// <summary>
+    /// Downloads each named clip into the lesson's cached audio folder unless it is there already,
+    /// then loads the clips from the cache.
+    /// </summary>
     public void DownloadAudio(string path, List<string> names, Action<List<AudioClip>, List<LessonState>> callback=null)
     {
-        DebugEx.LogWarning("Not school app.");
+        StartCoroutine(DownloadAudioCoroutine(path, names, callback));
+    }
+
+    IEnumerator DownloadAudioCoroutine(string path, List<string> names, Action<List<AudioClip>, List<LessonState>> callback)
+    {
+        var cache = Singleton<LessonCache>.I;
+        if (!audioDownloaded || !cache.CheckAudioFiles(path + "/audio"))
+        {
+            foreach (var name in names.Distinct())
+                yield return Download($"/{path}/audio/{name}{format}", bytes => cache.SaveCacheAudio(path + "/audio/", name, bytes));
+            cache.data.audioDownloaded = audioDownloaded = true;
+            cache.SaveConcreteLessonData(path);
+        }
+        loader?.SetActive(false);
+        yield return cache.LoadAudioFiles(path + "/audio", names, callback);
+    }
+
+    /// <summary>
+    /// The lesson files lie on the backend under the app's language.
+    /// </summary>
+    IEnumerator Download(string location, Action<byte[]> callback)
+    {
+        using (UnityWebRequest webRequest = UnityWebRequest.Get(Api.ApiHelper.serverUrl + _language + location))
+        {
+            yield return webRequest.SendWebRequest();
+
+            if (webRequest.isNetworkError || webRequest.isHttpError)
+            {
+                DebugEx.LogError(webRequest.error + " " + webRequest.url);
+                loader?.SetActive(false);
+                yield break;
+            }
+            callback(webRequest.downloadHandler.data);
+        }
     }
     void CheckInternetConnection(Action callback = null)
     {

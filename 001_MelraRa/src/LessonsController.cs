@@ -175,7 +175,7 @@ public class LessonsController : Singleton<LessonsController>
     public void PickTeacherLesson(string loadedText, List<AudioClip> audioClips)
     {
         LessonCreator.callback = StartLesson;
-        lessonCreator.CreateComplexLesson(loadedText, audioClips, out states, LessonCreator.callback); 
+        lessonCreator.CreateComplexLesson(loadedText, audioClips, out states); 
     }
 
     private void StartLesson()

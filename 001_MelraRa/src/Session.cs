@@ -145,7 +145,7 @@ public class Session : Singleton<Session>
     public bool IsARAvailable => arAvailable ||
         Singleton<HomeworkController>.CheckInstance() &&
         Singleton<HomeworkController>.I.LastCyclesCount >= 5;
-    public static bool IS_SCHOOL_APP => false;
+    public static bool IS_SCHOOL_APP { get; } = ApplicationEx.HasCmdArg("school");
 
     public static bool IS_QUAVIVEX_AR => true;
     public static bool NO_LESSON => !IS_SCHOOL_APP;

@@ -234,7 +234,7 @@ namespace Server
         /// <summary>Average seconds (rounded up) per signed operation such as "+4", from the stored commits.</summary>
         static Dictionary<string, int> OperationTimes(User u, string topic)
         {
-            return u.Commits.Where(c => c.Success && c.Topic == topic)
+            return u.Commits.Where(c => c.Success && string.Equals(c.Topic, topic, StringComparison.OrdinalIgnoreCase))
                 .SelectMany(c => c.Ops)
                 .GroupBy(o => o.op)
                 .ToDictionary(g => g.Key, g => (int)Math.Ceiling(g.Average(o => o.time) / 1000.0));

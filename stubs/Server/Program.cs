@@ -252,7 +252,7 @@ namespace Server
             var path = req.Path;
             while (true)
             {
-                var reply = MainApi.Handle(req, path) ?? OldApi.Handle(req, path) ?? GameApi.Handle(req, path) ?? BankApi.Handle(req, path) ?? Files(req, path);
+                var reply = MainApi.Handle(req, path) ?? OldApi.Handle(req, path) ?? GameApi.Handle(req, path) ?? BankApi.Handle(req, path) ?? Files(req, path) ?? Lessons.Handle(req, path);
                 if (reply != null)
                     return reply;
                 var slash = path.IndexOf('/');

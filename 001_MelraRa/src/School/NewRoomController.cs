@@ -1165,6 +1165,8 @@ namespace School {
 			_startTimer = false;
 			abacus.SetSeqTimer(0f);
 			abacus.SetNumberString("=");
+			// The answer goes on the abacus: a mind step locked it for the numbers.
+			abacus.ToggleControllable(!isConnected);
 			if (isConnected)
 			{
 				if (mind)
