@@ -28,6 +28,8 @@ sealed partial class SceneValues
         Set(theme, "contentLessons", themeLessons.transform);
         var themeLesson = Child(theme.transform, typeof(LessonButton));
         themeLesson.gameObject.AddComponent<Text>();
+        // Saved locked: the lessons open one at a time.
+        Get<Button>(themeLesson, "button").interactable = false;
         Set(theme, "prefabLesson", themeLesson);
     }
 

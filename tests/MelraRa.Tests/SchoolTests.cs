@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using School;
@@ -17,33 +18,57 @@ namespace MelraRa.Tests
 
         const string ToSchool = SignIn + "call Session LoadSchool\nwait 2\n";
 
+        // The school app's lessons window, its one theme and the theme's first lesson.
+        const string FirstLesson = "call UILessonPanel.lessonsBtn OnClick\nwait 2\ncall prefabTheme(Clone) SetActiveContent\nwait 1\n" +
+            "print prefabTheme(Clone)/contentLessons/LessonButton(Clone).button.colors.normalColor\n";
+
         [Fact]
-        public void J23_TeacherFolderLessonRunsItsStepsToTheEnd()
+        public void J23_SchoolAppDownloadsALessonRunsItToTheEndAndOpensItAgainFromTheCacheOffline()
         {
-            using var backend = new Backend();
+            var backend = new Backend();
             var work = Programs.NewFolder();
-            // A lesson script in code page 1251 whose clip is named in Cyrillic: audio, abacus (2, 1), mind (3, -3), control.
-            var lesson = Path.Combine(work, "data", "Lessons", "урок1");
-            Directory.CreateDirectory(Path.Combine(lesson, "audio"));
-            File.WriteAllBytes(Path.Combine(lesson, "audio", "вступление.mp3"), new byte[1]);
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            File.WriteAllText(Path.Combine(lesson, "урок1.csv"), "Номер;Тип\r\n1;audio;вступление\r\n" +
-                "2;abacus;5;0;abacus;seq;false;plus;false;false;false;2;1\r\n" +
-                "3;mind;1;0;mind;seq;false;plusminus;false;false;вступление;3;-3\r\n" +
-                "4;control;3;s4;plusminus;mind;1\r\n", Encoding.GetEncoding(1251));
+            try
+            {
+                // stubs/Server's lesson1: audio, abacus (2, 1), mind (6, -2), control; the mind step is answered wrong first.
+                var first = App.Run(backend, SignIn + FirstLesson + "call prefabTheme(Clone)/contentLessons/LessonButton(Clone)/button onClick\nwait 4\n" +
+                    "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 2\n" +
+                    "call NewRoomController OnSubmit\nwait 10\ncall NewRoomController OnSubmit\nwait 8\n" +
+                    "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 1\n" +
+                    "call NewRoomController/abacus/column4/bead6 OnClick\nwait 1\ncall NewRoomController OnSubmit\nwait 8\nprint UILessonPanel.endLeanWindow.On",
+                    "/school", work);
 
-            var output = App.Run(backend, ToSchool +
-                "call ESButton ShowSettings\nwait 1\ncall UILessonPanel.menuLeanWindow TurnOff\ncall UILessonPanel.lessonsBtn OnClick\nwait 1\n" +
-                "call prefabLesson(Clone) onClick\nwait 4\n" +
-                "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 2\n" +
-                "call NewRoomController OnSubmit\nwait 10\ncall NewRoomController OnSubmit\nwait 6\nprint UILessonPanel.endLeanWindow.On",
-                workDir: work);
+                Assert.Contains("GET /English/lesson1/lesson1.csv -> 200", backend.Log);
+                Assert.Contains("Submit result: 3. True", first);
+                Assert.Contains("Submit result: 0. False", first);
+                Assert.Contains("Submit result: 4. True", first);
+                Assert.Contains("game_topic=s4", first);
+                Assert.Contains("UILessonPanel.endLeanWindow.On = True", first);
 
-            Assert.Contains("Submit result: 3. True", output);
-            Assert.Contains("Submit result: 0. True", output);
-            Assert.Contains("POST /panel/homework/getSequance", backend.Log);
-            Assert.Contains("game_topic=s4", output);
-            Assert.Contains("UILessonPanel.endLeanWindow.On = True", output);
+                // The next start signs in by itself and shows the lesson done; with the backend stopped the lesson opens from the cache.
+                var output = new StringBuilder();
+                string Output()
+                {
+                    lock (output)
+                        return output.ToString();
+                }
+                var app = Programs.Start(Programs.Dll("Start", "Start"), backend.Settings + " /school", work, output);
+                app.StandardInput.WriteLine("wait 8\n" + FirstLesson);
+                for (var i = 0; i < 600 && !Output().Contains("normalColor = "); i++)
+                    Thread.Sleep(100);
+                backend.Dispose();
+                app.StandardInput.WriteLine("call prefabTheme(Clone)/contentLessons/LessonButton(Clone)/button onClick\nwait 4\nprint LessonsController.inLesson\nquit");
+                if (!app.WaitForExit(60000))
+                    Programs.Stop(app);
+                app.WaitForExit();
+
+                Assert.Contains("normalColor = RGBA(0.267, 0.871, 0.804, 1.000)", Output());
+                Assert.Contains("LessonsController.inLesson = True", Output());
+                Assert.Single(Regex.Matches(backend.Log, "GET /English/lesson1/lesson1.csv"));
+            }
+            finally
+            {
+                backend.Dispose();
+            }
         }
 
         [Fact]
