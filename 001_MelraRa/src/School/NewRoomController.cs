@@ -1125,6 +1125,8 @@ namespace School {
 					{
 						// The device step index is one behind when the first number is preset.
 						yield return new WaitUntil(() => TestStepGameManager.CheckCurrentStepLesson(i - (setfirst ? 1 : 0)));
+						// The step's hint comes when its time is up, as TestGameHelper.WaitStep starts it.
+						TestGameHelper.StartTimer();
 					}
 					StartTimer(currentDelay);
 					string nextNumber = inLine ? _currentSeq.GetLine() : operations[i].operation;
