@@ -172,6 +172,24 @@ namespace MelraRa.Tests
         }
 
         [Fact]
+        public void J31_LessonStepOnTheAbacusGetsItsHintWhenItsTimeIsUp()
+        {
+            using var backend = new Backend();
+            var lan = Lan();
+            using var abacus = HomeAbacus(backend, lan);
+
+            // The school app: the pupil picks the abacus, closes the menu and opens the first lesson; its abacus step (2, 1) is left unanswered.
+            var output = App.Run(null, SchoolTests.SignIn + "call ESButton OpenSettings\nwait 7\ncall SchoolAbacusPanel CloseAbacus\n" +
+                "call UILessonPanel.menuLeanWindow TurnOff\ncall UILessonPanel.lessonsBtn OnClick\nwait 2\ncall prefabTheme(Clone) SetActiveContent\nwait 1\n" +
+                "call prefabTheme(Clone)/contentLessons/LessonButton(Clone)/button onClick\nwait 20",
+                backend.Settings.Replace("/scanIps=127.0.0.1", "/scanIps=" + lan) + " /school");
+
+            Assert.Contains("TESTSTEP Step step 1 target 2: WaitUserInput", abacus.Log);
+            Assert.Contains("TESTSTEP Hint step 1 target 2: HintShow", abacus.Log);
+            Assert.Contains("Подсказка на шаг 1", output);
+        }
+
+        [Fact]
         public void J33_MonitorRowShowsTheAbacusAndItsLogLines()
         {
             using var backend = new Backend();
