@@ -51,10 +51,17 @@ public class LessonDownloader : Singleton<LessonDownloader>
     }
 
     /// <summary>
-    /// Online, the lesson list is downloaded and cached first; offline, the cached list is read.
+    /// School app only. Online, the lesson list is downloaded and cached first; offline, the
+    /// cached list is read.
     /// </summary>
     public void GetLessonsCount(Action<List<ThemeItemJson>> callback)
     {
+        if (Session.NO_LESSON)
+        {
+            DebugEx.LogWarning("Not school app.");
+            return;
+        }
+
         loader?.SetActive(true);
         CheckInternetConnection(() =>
         {
