@@ -29,10 +29,10 @@ namespace MelraRa.Tests
             var work = Programs.NewFolder();
             try
             {
-                // stubs/Server's lesson1: audio, abacus (2, 1), mind (6, -2), control; the mind step is answered wrong first.
-                var first = App.Run(backend, SignIn + FirstLesson + "call prefabTheme(Clone)/contentLessons/LessonButton(Clone)/button onClick\nwait 4\n" +
+                // stubs/Server's lesson1: audio, abacus (2, 1), mind (6, -2), control; the mind step is answered wrong first, at its "=", and runs again.
+                var first = App.Run(backend, SignIn + FirstLesson + "call prefabTheme(Clone)/contentLessons/LessonButton(Clone)/button onClick\nwait 6\n" +
                     "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 2\n" +
-                    "call NewRoomController OnSubmit\nwait 10\ncall NewRoomController OnSubmit\nwait 8\n" +
+                    "call NewRoomController OnSubmit\nwait 20\ncall NewRoomController OnSubmit\nwait 18\n" +
                     "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 1\n" +
                     "call NewRoomController/abacus/column4/bead6 OnClick\nwait 1\ncall NewRoomController OnSubmit\nwait 8\nprint UILessonPanel.endLeanWindow.On",
                     "/school", work);
