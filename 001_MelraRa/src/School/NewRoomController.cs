@@ -1125,6 +1125,8 @@ namespace School {
 					{
 						// The device step index is one behind when the first number is preset.
 						yield return new WaitUntil(() => TestStepGameManager.CheckCurrentStepLesson(i - (setfirst ? 1 : 0)));
+						// The step's hint comes when its time is up, as TestGameHelper.WaitStep starts it.
+						TestGameHelper.StartTimer();
 					}
 					StartTimer(currentDelay);
 					string nextNumber = inLine ? _currentSeq.GetLine() : operations[i].operation;
@@ -1165,6 +1167,8 @@ namespace School {
 			_startTimer = false;
 			abacus.SetSeqTimer(0f);
 			abacus.SetNumberString("=");
+			// The answer goes on the abacus: a mind step locked it for the numbers.
+			abacus.ToggleControllable(!isConnected);
 			if (isConnected)
 			{
 				if (mind)
