@@ -85,6 +85,29 @@ namespace MelraRa.Tests
             Assert.Contains("nameText text=\"Taras Bondar\"", output.Substring(output.LastIndexOf("> dump")));
         }
 
+        [Fact]
+        public void J34_WithTheBackendStoppedTheLastTeacherSignsInOfflineInsideTheWindowOnly()
+        {
+            var workDir = Programs.NewFolder();
+            using (var backend = new Backend())
+                Teacher(backend, SignIn, workDir);
+            var stopped = new Backend();
+            stopped.Dispose();
+
+            var offline = Teacher(stopped, SignIn + "dump MenuPage\ndump GroupsPanel.parent\ncall TProUIManager OpenGroup 502\nwait 2\ndump PreGamePanel.content", workDir);
+            // Eight days after the last online sign-in.
+            var late = Teacher(stopped, $"call SecurePlayerPrefs SetString dateOnline {DateTimeOffset.UtcNow.AddDays(-8).ToUnixTimeSeconds()} true\n" +
+                SignIn + "dump AuthPage", workDir);
+
+            Assert.Contains("userNameTxt text=\"Olena Koval\"", offline);
+            Assert.Contains("onlineTxt text=\"Offline\"", offline);
+            Assert.Contains("titleText text=\"Soroban A\"", offline);
+            Assert.Contains("nameText text=\"Taras Bondar\"", offline.Substring(offline.LastIndexOf("> dump")));
+            Assert.Empty(Faults(offline));
+            Assert.Contains("Placeholder text=\"Wrong login or password\"", late);
+            Assert.DoesNotContain("userNameTxt text=\"Olena Koval\"", late);
+        }
+
         [Theory]
         [InlineData("teacher@example.com", "wrong", "Placeholder text=\"Wrong login or password\"")]
         [InlineData("student@example.com", "student", "message text=\"A teacher's account is needed\"")]
@@ -123,30 +146,67 @@ namespace MelraRa.Tests
             Assert.Empty(Faults(output));
         }
 
-        // The pupil's app: signs in, joins the group's lesson socket and answers the first example with its sum; it stays until the lesson ends.
-        static async Task<int> Pupil(int port, int group, Task lesson)
+        // The pupil's app: signs in, joins the group's lesson socket and answers the first example with its sum, or each example
+        // rightly or wrongly as right says; it stays until the lesson ends.
+        static async Task<int> Pupil(int port, int group, Task lesson, string email = "student@example.com", string password = "student", int profile = 1001,
+            params bool[] right)
         {
             using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
             async Task<JsonNode> Post(string path, string body) =>
                 JsonNode.Parse(await (await http.PostAsync(path, new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded"))).Content.ReadAsStringAsync());
-            var key = (await Post("panel/auth/login", "email=student@example.com&passwordHash=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("student"))))["payload"]["transactionKey"];
-            var token = (await Post("panel/auth/profile-selection", "id=1001&transactionKey=" + key))["payload"]["token"];
+            var key = (await Post("panel/auth/login", $"email={email}&passwordHash=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(password))))["payload"]["transactionKey"];
+            var token = (await Post("panel/auth/profile-selection", $"id={profile}&transactionKey=" + key))["payload"]["token"];
             using var ws = new ClientWebSocket();
             using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(90));
             await ws.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/socket.io/?role=student&group={group}&token={token}&EIO=3&transport=websocket"), timeout.Token);
             var buffer = new byte[8192];
-            while (true)
+            var first = 0;
+            for (var example = 0; example < Math.Max(1, right.Length); example++)
             {
                 var r = await ws.ReceiveAsync(buffer, timeout.Token);
                 var frame = Encoding.UTF8.GetString(buffer, 0, r.Count);
                 if (!frame.StartsWith("42[\"sequance\""))
+                {
+                    example--;
                     continue;
+                }
                 var sum = JsonNode.Parse(frame.Substring(2))[1]["sequence"].AsArray().Sum(n => int.Parse((string)n));
+                first = example == 0 ? sum : first;
+                var answer = right.Length == 0 || right[example] ? sum : sum + 1;
                 await Task.Delay(1000);
-                await ws.SendAsync(Encoding.UTF8.GetBytes($"42[\"result\",{{\"response\":\"{sum}\"}}]"), WebSocketMessageType.Text, true, timeout.Token);
-                await lesson;
-                return sum;
+                await ws.SendAsync(Encoding.UTF8.GetBytes($"42[\"result\",{{\"response\":\"{answer}\"}}]"), WebSocketMessageType.Text, true, timeout.Token);
             }
+            await lesson;
+            return first;
+        }
+
+        [Fact]
+        public void J35_TheEndTableCountsEachOnlinePupilsRightAnswers()
+        {
+            using var backend = new Backend();
+            const string example = "call GameSettingsPanel OnStart\nwait 12\nset GamePanel.resultInputField.text 0\ncall GamePanel.checkButton OnClick\nwait 3\n";
+            var app = Task.Run(() => Teacher(backend, SignIn + "call TProUIManager OpenGroup 501\nwait 4\n" +
+                "call PreGamePanel.startGameBtn OnClick\nwait 1\nset S/levels/4.toggle.On true\ncall S/levels/4.button OnClick\n" + example +
+                "call StatGamePanel.startAgainBtn OnClick\nwait 1\n" + example + "call StatGamePanel.endLessonBtn OnClick\nwait 1\n" +
+                "call EndLessonWind.yesBtn OnClick\nwait 2\ndump StatGamePanel.content"));
+            var watch = Stopwatch.StartNew();
+            while (!backend.Log.Contains("lesson: teacher 2001 joined group 501") && watch.Elapsed.TotalSeconds < 60 && !app.IsCompleted)
+                Thread.Sleep(100);
+
+            var pupils = new[]
+            {
+                Pupil(backend.Port, 501, app, "student@example.com", "student", 1001, false, false),
+                Pupil(backend.Port, 501, app, "family@example.com", "family", 1002, true, false),
+                Pupil(backend.Port, 501, app, "family@example.com", "family", 1003, true, true)
+            };
+            Task.WaitAll(pupils);
+            var output = app.Result;
+
+            var table = output.Substring(output.LastIndexOf("> dump StatGamePanel.content"));
+            Assert.Contains("studentText text=\"Anna Petrenko\"\n    speedText text=\"-\"\n    actionsText text=\"6\"\n    answerText text=\"0\"", table);
+            Assert.Contains("studentText text=\"Bohdan Melnyk\"\n    speedText text=\"-\"\n    actionsText text=\"6\"\n    answerText text=\"1\"", table);
+            Assert.Contains("studentText text=\"Iryna Shevchuk\"\n    speedText text=\"-\"\n    actionsText text=\"6\"\n    answerText text=\"2\"", table);
+            Assert.Empty(Faults(output));
         }
 
         [Fact]
@@ -221,6 +281,30 @@ namespace MelraRa.Tests
             Assert.Empty(Faults(output));
             using var saved = new SQLiteConnection(Db(workDir));
             Assert.Equal(new[] { (AbacusMac, "Desk 3") }, saved.Table<TorleLixStore>().ToList().Select(t => (t.mac, t.localSticker)));
+        }
+
+        [Fact]
+        public void J36_TwentySignInsThatEditAnAbacusStickerKeepOneRowForIt()
+        {
+            using var backend = new Backend($"--device {AbacusMac}={AbacusIp}");
+            var workDir = Programs.NewFolder();
+            Directory.CreateDirectory(Path.GetDirectoryName(Db(workDir)));
+            using (var db = new SQLiteConnection(Db(workDir)))
+            {
+                db.CreateTable<TorleLixStore>();
+                db.Insert(new TorleLixStore { mac = AbacusMac, ip = AbacusIp });
+            }
+            for (var i = 1; i <= 20; i++)
+            {
+                // The backend's sticker differs from the saved one, so the lookup at sign-in writes the abacus while the sign-in caches groups and pupils.
+                using (var db = new SQLiteConnection(Db(workDir)))
+                    db.Execute("update Torlelixs set sticker = ?", "old");
+                Teacher(backend, SignIn + "set TProUIManager.abacusTogg.On true\nwait 1\ncall AbacusPanel/content/prefabAbacus(Clone)/editBtn OnClick\nwait 1\n" +
+                    $"set EditAbacusWind.stickerText.text Desk {i}\ncall EditAbacusWind OnSaveClick\nwait 1", workDir);
+            }
+
+            using var saved = new SQLiteConnection(Db(workDir));
+            Assert.Equal(new[] { (AbacusMac, "1", "Desk 20") }, saved.Table<TorleLixStore>().ToList().Select(t => (t.mac, t.sticker, t.localSticker)));
         }
     }
 }

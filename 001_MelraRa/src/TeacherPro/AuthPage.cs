@@ -152,8 +152,15 @@ namespace TeacherPro
         {
             if (authResponse == null || authResponse.Count == 0)
             {
-                // An empty or null reply counts as a wrong login or password; the hint is shown in
-                // the cleared password field.
+                // Without an answer, the credentials of the last online login sign in offline
+                // inside its window.
+                if (IndexEx.CheckUser() && IndexEx.TryLoad(login.text, password.text.Trim()))
+                {
+                    Login(new Profile(IndexEx.user), IndexEx.user);
+                    return;
+                }
+                // Otherwise an empty or null reply counts as a wrong login or password; the hint
+                // is shown in the cleared password field.
                 TMPro.TextMeshProUGUI placeholder = (TMPro.TextMeshProUGUI) password.placeholder;
                 placeholder.text = Session.GetLanguageString("WrongLoginPassword");
                 placeholder.color = Color.red;

@@ -156,9 +156,10 @@ namespace TeacherPro
                             isOnline = stats2.Exists(x => x.isOnline)
                         };
                         // Example: actions 3 and 4 with mistakes 1 and 0 give actions 7, mistakes
-                        // 1, correctNum 6. Speed is the plain mean, answer comes from the last
-                        // entry, and isCorrect needs every entry correct.
-                        resultExample.correctNum = resultExample.actions - resultExample.mistakes;
+                        // 1, correctNum 6; an online entry adds its right answers instead. Speed is
+                        // the plain mean, answer comes from the last entry, and isCorrect needs
+                        // every entry correct.
+                        resultExample.correctNum = stats2.Sum(x => x.isOnline ? x.correctNum : x.actions - x.mistakes);
 
                         var resultList = stats2.Where(x => !string.IsNullOrEmpty(x.mistakesText));
                         if (resultList.Any())

@@ -259,7 +259,9 @@ namespace TeacherPro
             string dbPath = System.IO.Path.Combine(Application.persistentDataPath, dbName);
 
             _dbStartTime = Time.realtimeSinceStartup;
-            db = new SQLite.SQLiteAsyncConnection(dbPath, true);
+            // Opened without FullMutex, so the async connection runs one call at a time: with it,
+            // sqlite-net skips its lock and an insert can take another table's rowid as its id.
+            db = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create, true);
 
          
             if (Session.IS_TEACHER_APP)

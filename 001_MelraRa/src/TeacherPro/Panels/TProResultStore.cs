@@ -84,6 +84,8 @@ namespace TeacherPro.Panels {
             actions = result.result.sequence?.Length ?? 1;
             answer = result.responseInt;
             isCorrect = result.result.isCorrect;
+            // An online pupil gives one answer per example.
+            correctNum = isCorrect ? 1 : 0;
         }
 
         internal void UpdateClassSummary(TestClass1Summary appMsg) {
