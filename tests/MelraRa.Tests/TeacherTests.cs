@@ -89,14 +89,13 @@ namespace MelraRa.Tests
         public void J34_WithTheBackendStoppedTheLastTeacherSignsInOfflineInsideTheWindowOnly()
         {
             var workDir = Programs.NewFolder();
-            using (var backend = new Backend())
-                Teacher(backend, SignIn, workDir);
-            var stopped = new Backend();
-            stopped.Dispose();
+            var backend = new Backend();
+            Teacher(backend, SignIn, workDir);
+            backend.Dispose();
 
-            var offline = Teacher(stopped, SignIn + "dump MenuPage\ndump GroupsPanel.parent\ncall TProUIManager OpenGroup 502\nwait 2\ndump PreGamePanel.content", workDir);
+            var offline = Teacher(backend, SignIn + "dump MenuPage\ndump GroupsPanel.parent\ncall TProUIManager OpenGroup 502\nwait 2\ndump PreGamePanel.content", workDir);
             // Eight days after the last online sign-in.
-            var late = Teacher(stopped, $"call SecurePlayerPrefs SetString dateOnline {DateTimeOffset.UtcNow.AddDays(-8).ToUnixTimeSeconds()} true\n" +
+            var late = Teacher(backend, $"call SecurePlayerPrefs SetString dateOnline {DateTimeOffset.UtcNow.AddDays(-8).ToUnixTimeSeconds()} true\n" +
                 SignIn + "dump AuthPage", workDir);
 
             Assert.Contains("userNameTxt text=\"Olena Koval\"", offline);
@@ -161,18 +160,16 @@ namespace MelraRa.Tests
             await ws.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/socket.io/?role=student&group={group}&token={token}&EIO=3&transport=websocket"), timeout.Token);
             var buffer = new byte[8192];
             var first = 0;
-            for (var example = 0; example < Math.Max(1, right.Length); example++)
+            for (var example = 0; example < Math.Max(1, right.Length);)
             {
                 var r = await ws.ReceiveAsync(buffer, timeout.Token);
                 var frame = Encoding.UTF8.GetString(buffer, 0, r.Count);
                 if (!frame.StartsWith("42[\"sequance\""))
-                {
-                    example--;
                     continue;
-                }
                 var sum = JsonNode.Parse(frame.Substring(2))[1]["sequence"].AsArray().Sum(n => int.Parse((string)n));
                 first = example == 0 ? sum : first;
                 var answer = right.Length == 0 || right[example] ? sum : sum + 1;
+                example++;
                 await Task.Delay(1000);
                 await ws.SendAsync(Encoding.UTF8.GetBytes($"42[\"result\",{{\"response\":\"{answer}\"}}]"), WebSocketMessageType.Text, true, timeout.Token);
             }
