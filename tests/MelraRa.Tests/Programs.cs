@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -67,20 +68,16 @@ namespace MelraRa.Tests
             return dir;
         }
 
+        // Waits for the program's own "listening on" line: a connection probe while .NET's HttpListener starts can make
+        // its Start throw ArgumentNullException (dotnet/corefx#35191).
         public static void WaitForPort(int port, Process process, StringBuilder output)
         {
             for (var i = 0; i < 300 && !process.HasExited; i++)
             {
-                try
-                {
-                    using var client = new TcpClient();
-                    client.Connect(IPAddress.Loopback, port);
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
+                lock (output)
+                    if (Regex.IsMatch(output.ToString(), $"listening on \\S+:{port}/"))
+                        return;
+                Thread.Sleep(100);
             }
             lock (output)
                 throw new InvalidOperationException($"nothing listens on port {port}:\n{output}");
