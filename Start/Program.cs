@@ -37,7 +37,7 @@ static class Program
         EngineHost.RegisterScene("HouseInterior", typeof(SceneValues), typeof(BuildingInteriorController), typeof(BuildingInteriorLoader), typeof(UIHouseInterior),
             typeof(BuildingCameraControl));
         EngineHost.RegisterScene("Map", typeof(SceneCamera), typeof(MapItem));
-        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no art.
+        // The classroom's teacher (SorobanAnimator) comes out of the Ded bundle in the player; the bundles here hold no asset.
         EngineHost.RegisterScene("SorobanSchool", typeof(SceneValues), typeof(NewRoomController), typeof(RoomController), typeof(AbacusNew), typeof(CatBehaviorManager),
             typeof(LessonsController), typeof(LessonCache), typeof(LessonDownloader), typeof(SchoolSceneManager), typeof(SaveLoadLessonsProgress),
             typeof(TeacherApp), typeof(StatRequest), typeof(SorobanAnimator), typeof(UISkipAnimation), typeof(SkinManager));

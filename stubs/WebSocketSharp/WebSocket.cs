@@ -50,7 +50,6 @@ namespace WebSocketSharp
         public WebSocket(string url)
         {
             Url = new Uri(url);
-            IsSecure = Url.Scheme == "wss";
         }
 
         public event EventHandler OnOpen;
@@ -59,7 +58,6 @@ namespace WebSocketSharp
         public event EventHandler<CloseEventArgs> OnClose;
 
         public Uri Url { get; }
-        public bool IsSecure { get; }
         public WebSocketState ReadyState => _readyState;
         public Logger Log { get; } = new Logger();
         public ClientSslConfiguration SslConfiguration => _sslConfig ??= new ClientSslConfiguration();
