@@ -151,8 +151,7 @@ sealed partial class SceneValues : MonoBehaviour
                 break;
             case "SorobanSchool":
                 School();
-                // The teacher's animator; the skin manager's skins, which the classroom's character is put in.
-                Find<SorobanAnimator>().gameObject.AddComponent<Animator>();
+                // The skin manager's skins, which the classroom's character is put in.
                 Skins();
                 break;
             case "AR":

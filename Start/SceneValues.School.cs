@@ -61,9 +61,11 @@ sealed partial class SceneValues
         }
         hands.rightHand.handType = HandType.Right;
         Places(room.sceneCamera);
-        // The school app has no classroom teacher: RoomController spawns one only without lessons.
+        // The classroom teacher has his animator; the school app has none: RoomController spawns one only without lessons.
         if (Session.IS_SCHOOL_APP)
             DestroyImmediate(Find<SorobanAnimator>().gameObject);
+        else
+            Find<SorobanAnimator>().gameObject.AddComponent<Animator>();
         // The file beside each cached lesson that holds its version and what is downloaded.
         Find<LessonCache>().file_nameJSON = "LessonData.json";
         // The lesson voice plays through the source beside ControlAudio, which holds a praise, an error and a repeat sound.

@@ -36,7 +36,7 @@ sealed partial class SceneValues
         // The buildings, by the ids of the village config, each named after its type (a language key), faded in once
         // built, with a door into its interior.
         var construct = Find<BuildingConstructController>();
-        var names = new[] { "School", "FarmerHouse (1)", "FarmerHouse (2)", "FarmerHouse (3)", "FarmerHouse (4)", "Barn (1)", "Barn (2)", "Farm", "TeacherHouse", "Market", "Warehouse (1)", "Warehouse (2)" };
+        var names = new[] { "School", "Farmhouse (1)", "Farmhouse (2)", "Farmhouse (3)", "Farmhouse (4)", "Barn (1)", "Barn (2)", "Farm", "TeacherHouse", "Market", "Warehouse (1)", "Warehouse (2)" };
         var ids = new[] { 1, 2, 3, 4, 5, 6, 7, 10, 13, 14, 15, 16 };
         Set(construct, "buildings", ids.Select((id, i) =>
         {
@@ -45,6 +45,26 @@ sealed partial class SceneValues
             Set(Named(building.transform, "Door", typeof(DoorTrigger)), "building", building);
             return building;
         }).ToArray());
+        // The farmhouses stand in a row. Each one's farmer, a prefab that walks, comes out in front of it and walks his
+        // route (an object whose children are its points): a square from where he comes out.
+        var provider = Find<BuildingBonusProvider>();
+        var farmer = Prefab(Named(provider.transform, "Farmer", typeof(Transform)).gameObject, typeof(VillagerMovement));
+        var trajectories = Find<VillagerTrajectoryManager>();
+        var bonuses = new List<VillagerBonusData>();
+        var routes = new List<Transform>();
+        for (var n = 1; n <= 4; n++)
+        {
+            var spawn = new Vector3(20f * n, 0f, 52f);
+            construct.transform.Find($"Farmhouse ({n})").position = spawn + new Vector3(0f, 0f, 8f);
+            bonuses.Add(new VillagerBonusData { vilaggerPrefabs = new[] { farmer }, villagerSpawnPositions = new[] { spawn } });
+            var route = Named(trajectories.transform, $"FarmerRoute ({n})", typeof(Transform)).transform;
+            route.position = spawn;
+            foreach (var point in new[] { new Vector3(12f, 0f, 0f), new Vector3(12f, 0f, -12f), new Vector3(0f, 0f, -12f), Vector3.zero })
+                Named(route, "Point", typeof(Transform)).transform.localPosition = point;
+            routes.Add(route);
+        }
+        Set(provider, "farmhouseBonuses", bonuses);
+        Set(trajectories, "farmerTrajectories", routes.ToArray());
 
         // The walking grandfather, a prefab: its manager, the player (tagged for the triggers) with its controls,
         // the hint's text, the quest panel's back button and the camera that follows him.

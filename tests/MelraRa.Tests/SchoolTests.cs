@@ -34,8 +34,8 @@ namespace MelraRa.Tests
                     "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 2\n" +
                     "call NewRoomController OnSubmit\nwait 20\ncall NewRoomController OnSubmit\nwait 18\n" +
                     "call NewRoomController/abacus/column4/bead4 OnClick\nwait 1\ncall NewRoomController/abacus/column4/bead5 OnClick\nwait 1\n" +
-                    "call NewRoomController/abacus/column4/bead6 OnClick\nwait 1\ncall NewRoomController OnSubmit\nwait 8\nprint UILessonPanel.endLeanWindow.On",
-                    "/school", work);
+                    "call NewRoomController/abacus/column4/bead6 OnClick\nwait 1\ncall NewRoomController OnSubmit\nwait 8\nprint UILessonPanel.endLeanWindow.On\n" +
+                    "print SkinManager.skinPrefabs.Count", "/school", work);
 
                 Assert.Contains("GET /English/lesson1/lesson1.csv -> 200", backend.Log);
                 Assert.Contains("Submit result: 3. True", first);
@@ -43,6 +43,10 @@ namespace MelraRa.Tests
                 Assert.Contains("Submit result: 4. True", first);
                 Assert.Contains("game_topic=s4", first);
                 Assert.Contains("UILessonPanel.endLeanWindow.On = True", first);
+                // The school app has no classroom teacher, and its skin manager has the skins.
+                Assert.Contains("SkinManager.skinPrefabs.Count = 3", first);
+                Assert.DoesNotContain("[Exception]", first);
+                Assert.DoesNotContain("panel/error/save", backend.Log);
 
                 // The next start signs in by itself and shows the lesson done; with the backend stopped the lesson opens from the cache.
                 var output = new StringBuilder();

@@ -60,21 +60,45 @@ wait 6
                 Send(HttpMethod.Post, "panel/homework/student", token, ("homework_id", homework["id"].ToString()), ("results", "[]"));
         }
 
+        // Where the farmer of farmhouse 2 is: on his route, a square from (40, 0, 40) to (52, 0, 52) in front of his house.
+        static System.Numerics.Vector3 Farmer(string output, int nth)
+        {
+            var at = Regex.Matches(output, @"Farmer\(Clone\)\.transform\.position = \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)")[nth].Groups;
+            float Parse(int i) => float.Parse(at[i].Value, System.Globalization.CultureInfo.InvariantCulture);
+            var farmer = new System.Numerics.Vector3(Parse(1), Parse(2), Parse(3));
+            Assert.InRange(farmer.X, 40f, 52f);
+            Assert.InRange(farmer.Z, 40f, 52f);
+            return farmer;
+        }
+
         [Fact]
         public void J16_StudentBuildsWhatTheBackendsBeadsPayForAndMayNotWalkBeforeHomework()
         {
-            using var backend = new Backend();
+            using var backend = new Backend("--beads 600");
+            var dir = Programs.NewFolder();
 
-            var output = App.Run(backend, Student + Village + Construct("School") + Construct("FarmerHouse (1)") +
-                "print DefaultPopup.UIWarning.message.text\ndump UIBuildingConstructPanel\ncall UIBuildingConstructPanel OnWalk\nwait 1");
+            var output = App.Run(backend, Student + Village + Construct("School") + Construct("Farmhouse (2)") + Construct("Farmhouse (1)") +
+                "print DefaultPopup.UIWarning.message.text\nprint Farmer(Clone).transform.position\nwait 2\nprint Farmer(Clone).transform.position\n" +
+                "dump UIBuildingConstructPanel\ncall UIBuildingConstructPanel OnWalk\nwait 1", workDir: dir);
+            // The next start, in Ukrainian.
+            var next = App.Run(backend, Student + Village + "print Farmer(Clone).transform.position\nset UIPublicPanel.languageDropdown.value 4\nwait 1\n" + Village +
+                "call UIBuildingConstructPanel OpenDescription \"Farmhouse (2)\"\nwait 1\nprint DefaultPopup.UIWarning.message.text\ndump UIBuildingConstructPanel", workDir: dir);
 
-            Assert.Single(Regex.Matches(backend.Log, "game/buildings/construct -> 200"));
+            Assert.Equal(2, Regex.Matches(backend.Log, "game/buildings/construct -> 200").Count);
             Assert.Contains("{\"building_id\":1}", output);
+            Assert.Contains("{\"building_id\":3}", output);
             Assert.Contains("DefaultPopup.UIWarning.message.text = Not enough beads", output);
-            Assert.Contains("beadsText text=\"Balance: 200\"", output);
+            Assert.Contains("beadsText text=\"Balance: 0\"", output);
             Assert.Contains("buildingPriceText text=\"100\"\n      constructed isOn=True", output.Replace("\r", ""));
+            Assert.Contains("buildingNameText text=\"Farmer's house 2\"", output);
             Assert.Contains("\"homework_complited\":false", output);
             Assert.DoesNotContain(Walking, output);
+            // The farmer of the farmhouse built walks his route, and is there again at the next start.
+            Assert.NotEqual(Farmer(output, 0), Farmer(output, 1));
+            Farmer(next, 0);
+            Assert.Contains("DefaultPopup.UIWarning.message.text = Тут живе фермер.", next);
+            Assert.Contains("buildingNameText text=\"Будинок фермера 2\"", next);
+            Assert.DoesNotContain("[Exception]", output + next);
         }
 
         [Fact]
@@ -112,9 +136,9 @@ wait 6
             using var backend = new Backend("--beads 1000");
             HomeworkDone(backend);
 
-            var output = App.Run(backend, Student + Village + Construct("School") + Construct("FarmerHouse (4)") + @"call UIBuildingConstructPanel OnWalk
+            var output = App.Run(backend, Student + Village + Construct("School") + Construct("Farmhouse (4)") + @"call UIBuildingConstructPanel OnWalk
 wait 2
-call ""FarmerHouse (4)/Door"" OnTriggerEnter walkingGrandpaPrefab(Clone)/player
+call ""Farmhouse (4)/Door"" OnTriggerEnter walkingGrandpaPrefab(Clone)/player
 wait 3
 call firstFloorContainer/interiorItemPrefab(Clone)/constructButton onClick
 wait 1

@@ -39,6 +39,10 @@ wait 1
             Assert.Contains("\"HomeNet\" saved", abacus.Log);
             Assert.Contains("RESET after Wi-Fi setup", abacus.Log);
             Assert.Contains("countText text=\"Abacuses set up: 1\"", output);
+            // The Windows player's OS string is read, and the check passes.
+            Assert.Contains("Operating System: Windows 10  (10.0.19045) 64bit", output);
+            Assert.DoesNotContain("FormatException", output);
+            Assert.DoesNotContain("panel/error/save", backend.Log);
         }
 
         [Fact]

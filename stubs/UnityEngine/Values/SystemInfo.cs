@@ -8,7 +8,9 @@ namespace UnityEngine
 {
     public static class SystemInfo
     {
-        public static string operatingSystem => RuntimeInformation.OSDescription + (Environment.Is64BitOperatingSystem ? " 64bit" : "");
+        // The host's own OS, or a Windows 10 in the form Unity gives it while the Windows player is reported.
+        public static string operatingSystem => (Application.platform == RuntimePlatform.WindowsPlayer ? "Windows 10  (10.0.19045)" : RuntimeInformation.OSDescription) +
+            (Environment.Is64BitOperatingSystem ? " 64bit" : "");
         public static string processorType => RuntimeInformation.ProcessArchitecture.ToString();
         public static int processorCount => Environment.ProcessorCount;
         public static string deviceModel => Environment.MachineName;
