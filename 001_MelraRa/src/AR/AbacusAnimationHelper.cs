@@ -399,11 +399,10 @@ namespace AR
         public static List<AbacusStep> ListToResult(int leftNumber, List<int[]> multiplySteps)
         {
             var result = new List<AbacusStep>();
-            // Flattens the addend arrays into one sequence. Aggregate has no seed, so an empty
-            // multiplySteps throws InvalidOperationException; this happens for a right value of 10
-            // or one outside 2..12. Zeros are filtered from every array except the first, and
-            // GetSteps removes the resulting zero steps afterwards.
-            foreach (var temp in multiplySteps.Aggregate((numbers, numbers1) => numbers.ToList().Concat(numbers1.ToList().Where(i => i != 0)).ToArray()).ToList())
+            // Flattens the addend arrays into one sequence. An empty multiplySteps, as for a right
+            // value of 10 or one outside 2..12, gives no addends. Zeros are filtered from every
+            // array except the first, and GetSteps removes the resulting zero steps afterwards.
+            foreach (var temp in (multiplySteps.Count == 0 ? new int[0] : multiplySteps.Aggregate((numbers, numbers1) => numbers.ToList().Concat(numbers1.ToList().Where(i => i != 0)).ToArray())).ToList())
             {
                 if (temp < 0)
                 {
