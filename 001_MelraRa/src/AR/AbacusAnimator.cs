@@ -106,9 +106,12 @@ namespace AR
             {
                 "setFirst".Log();
                 // The abacus is set straight to leftNumber without hands, so the queued run that
-                // would set it is removed. This assumes resetAbacus queued that run at index 0.
+                // would set it is removed when resetAbacus queued it and it is still at index 0.
                 abacusController.AnimateNumber(leftNumber);
-                stepsCache.RemoveAt(0);
+                if (resetAbacus && stepsCache.Count > 0 && stepsCache[0] != result.abacusSteps)
+                {
+                    stepsCache.RemoveAt(0);
+                }
                 currentNumber = leftNumber;
             }
             else if (resetAbacus)
@@ -227,13 +230,6 @@ namespace AR
 
             AbacusStep step = steps.FirstOrDefault();
 
-            // A reset step drops its whole run from the queue, but the step itself is still played
-            // below.
-            if (step is {reset: true})
-            {
-                stepsCache.RemoveAt(0);
-            }
-
             // An empty front run is removed and the queue pauses for one second before the next
             // run. active stays false during that pause so end-of-move callbacks are ignored.
             if (step == null)
@@ -296,6 +292,12 @@ namespace AR
             abacusController.SetNumber(currentNumber);
 
             hand.ToActionMove(handAction, delay);
+            // A reset step drops its whole run from the queue once a hand accepts it.
+            if (step.reset)
+            {
+                stepsCache.RemoveAt(0);
+            }
+
             // The step is removed only after a hand accepts it. On any early return above it stays
             // queued for the next callback.
             steps.RemoveAt(0);
