@@ -57,7 +57,7 @@ namespace AR
         {
             onEndMove = null;
             onEndMove += action;
-            isFirst = false;
+            isFirst = true;
         }
 
         public void ToActionMove(HandAction action, float delay = 0, bool isEndMoveEvent = true)
