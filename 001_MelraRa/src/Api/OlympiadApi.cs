@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Api.Types;
 
 namespace Api
@@ -8,7 +9,7 @@ namespace Api
 	{
 		/// <summary>
 		/// playTime is sent with four decimals, for example 12.5 becomes "12.5000". The decimal
-		/// separator follows the current culture.
+		/// separator is always a period, whatever the current culture.
 		/// </summary>
 		public static void WriteStat(int levelId, int correctAnswers, float playTime, Action<PayloadBase> callback = null)
 		{
@@ -16,7 +17,7 @@ namespace Api
 			{
 				{"level_id",levelId.ToString()},
 				{"answer_correct",correctAnswers.ToString()},
-				{"play_time",playTime.ToString("0.0000")},
+				{"play_time",playTime.ToString("0.0000", CultureInfo.InvariantCulture)},
 			};
 
 			ApiHelper.Post<PayloadBase>("/panel/olympiad/stat", data, callback, "results", true);
