@@ -186,7 +186,7 @@ namespace Api.Village
                 new InteriorItemData(6, "Шафа", 100, false),
                 new InteriorItemData(7, "Стіл", 100, false),
                 new InteriorItemData(8, "Сундук", 100, false),
-                new InteriorItemData(8, "Ваза", 100, false),
+                new InteriorItemData(9, "Ваза", 100, false),
                 new InteriorItemData(10, "Плакат 1", 100, false),
                 new InteriorItemData(11, "Плакат 2", 100, false)
             });
@@ -221,7 +221,7 @@ namespace Api.Village
                 new InteriorItemData(6, "Ваза 2", 100, false),
                 new InteriorItemData(7, "Книжкова полиця", 100, false),
                 new InteriorItemData(8, "Комод", 100, false),
-                new InteriorItemData(8, "Полиця", 100, false),
+                new InteriorItemData(9, "Полиця", 100, false),
                 new InteriorItemData(10, "Вазон", 100, false),
                 new InteriorItemData(11, "Плакат", 100, false)
             });
@@ -259,7 +259,7 @@ namespace Api.Village
                 new InteriorItemData(6, "Стіл", 100, false),
                 new InteriorItemData(7, "Стенд для кімоно", 100, false),
                 new InteriorItemData(8, "Артефакт 1: рунічна статуя", 100, false),
-                new InteriorItemData(8, "Артефакт 2 : Стародавнє святилище", 100, false),
+                new InteriorItemData(9, "Артефакт 2 : Стародавнє святилище", 100, false),
                 new InteriorItemData(10, "Артефакт 3: Статуя охоронця", 100, false),
                 new InteriorItemData(11, "Артефакт 4: Містична скриня", 100, false),
                 new InteriorItemData(12, "Артефакт 5: Стародавній ліхтар", 100, false),
@@ -275,7 +275,7 @@ namespace Api.Village
                 new InteriorItemData(6, "Плакат", 100, false),
                 new InteriorItemData(7, "Світильник", 100, false),
                 new InteriorItemData(8, "Ліжко", 100, false),
-                new InteriorItemData(8, "Килим", 100, false),
+                new InteriorItemData(9, "Килим", 100, false),
             });
 
             interiorItemData = interiorData;
@@ -526,6 +526,11 @@ namespace Api.Village
             else
             {
                 var index = currentSave.offlineConfig.userChests.FindIndex(x => x.id == id);
+                currentSave.offlineConfig.beads += currentSave.offlineConfig.userChests[index].beads;
+                callback?.Invoke(new ChestOpenData()
+                {
+                    earnedCoins = currentSave.offlineConfig.userChests[index].beads
+                });
                 currentSave.offlineConfig.userChests.RemoveAt(index);
             }
             Save();
