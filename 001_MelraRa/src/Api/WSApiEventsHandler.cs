@@ -80,7 +80,7 @@ namespace Api
                 case WSApiEvent.disconnect_student:
                     int id2 = eventType.GetInt();
                     TeacherPro.TProApp.DisconnectStudent(id2);
-                    connectStudentChanged?.Invoke(id2, true);
+                    connectStudentChanged?.Invoke(id2, false);
                     break;
 
                 case WSApiEvent.sequance:
