@@ -362,6 +362,7 @@ public class AssetLoader : MonoBehaviour
     public void ReloadBundleLoading()
     {
         startLoading = false;
+        if (downloadCoroutine != null) StopCoroutine(downloadCoroutine);
 
         ForceClearCache();
 
