@@ -81,14 +81,21 @@ namespace Bank
 				vipPriceParent.SetActive(false);
 			}
 
-			if(!value.Img.IsNullOrEmpty() && value.Img != _prevImg)
+			if (value.Img.IsNullOrEmpty())
+				image.sprite = null;
+			else if(value.Img != _prevImg)
 			{
 
 
 				if (value.Img.StartsWith("http"))
 				{
 					image.sprite = null;
-					Session.RequestSpriteByUrl(value.Img, mode.HasFlag(ProductMode.DetailView) ? 0 : 100, SpriteCallback);
+					var requestedImg = value.Img;
+					Session.RequestSpriteByUrl(value.Img, mode.HasFlag(ProductMode.DetailView) ? 0 : 100, sprite =>
+					{
+						if (_product != null && _product.Img == requestedImg)
+							SpriteCallback(sprite);
+					});
 				}
 				else if(value.Img.StartsWith("data:image")) 
 				{
