@@ -66,6 +66,7 @@ public class BuildingCameraControl : MonoBehaviour
             // Touch deltas are in pixels, so dividing by 100 brings them near the scale of mouse
             // axis values before the shared sensitivity is applied.
             inputDelta = Input.GetTouch(0).deltaPosition / 100;
+            zoom = 0f;
             
         }
         else if (Input.touchCount >= 2)
