@@ -150,7 +150,7 @@ public class BuildingConstructController : Singleton<BuildingConstructController
     /// </summary>
     public void AddBeads(int beads)
     {
-        if(_config.beads == maxBeadsCount)
+        if(_config.beads >= maxBeadsCount)
         {
             return;
         }
