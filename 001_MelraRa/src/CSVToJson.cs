@@ -113,6 +113,7 @@ public class CSVToJson : MonoBehaviour
                             }
                         }
                     }
+                    themeItem.lessons = lessons;
                 }
             }
         }
