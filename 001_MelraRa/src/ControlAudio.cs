@@ -19,11 +19,18 @@ public class ControlAudio : MonoBehaviour
     private void Awake()
     {
         _audioSource = GetComponent<AudioSource>();
-        LessonsController.StartedLesson += () =>
-        {
-            var settings = LessonCache.I.LoadAppSettings();
-            SetAudioSettings(settings.soundsVolume, settings.voiceVolume);
-        };
+        LessonsController.StartedLesson += OnStartedLesson;
+    }
+
+    private void OnDestroy()
+    {
+        LessonsController.StartedLesson -= OnStartedLesson;
+    }
+
+    private void OnStartedLesson()
+    {
+        var settings = LessonCache.I.LoadAppSettings();
+        SetAudioSettings(settings.soundsVolume, settings.voiceVolume);
     }
 
     private void Update()
@@ -70,6 +77,7 @@ public class ControlAudio : MonoBehaviour
         // Clearing the flag stops playback without advancing the lesson. SkipAudio keeps the flag
         // set, so the next Update advances.
         _needCheck = false;
+        StopAllCoroutines();
         _audioSource.Stop();
     }
     private void SkipAudio()
@@ -112,7 +120,7 @@ public class ControlAudio : MonoBehaviour
         int i = Random.Range(0, sounds.Count);
         _audioSource.clip = sounds[i];
         _audioSource.Play();
-        yield return new WaitUntil(() => !_audioSource.isPlaying);
+        yield return new WaitUntil(() => !_audioSource.isPlaying && !SchoolSceneManager.isPaused);
         // After the praise, error or repeat sound, the voice clip plays, or the lesson advances if
         // none was given.
         PlayClip(clip);
