@@ -117,9 +117,9 @@ public class ESMonitorItem : MonoBehaviour
 
     public void AddEvent(MonitorEventType type, string code = "")
     {
-        // How many items fit: content width divided by the last item's width, plus the spacing.
+        // How many items fit: content width divided by the last item's width plus the spacing.
         // The result is never below 5.
-        var maxEventCount = (int)(this.eventsContent.sizeDelta.x / _eventItemSize.x + eventsLayout.spacing);
+        var maxEventCount = (int)(this.eventsContent.sizeDelta.x / (_eventItemSize.x + eventsLayout.spacing));
 
         if (maxEventCount < 5)
             maxEventCount = 5;
