@@ -493,7 +493,7 @@ public class GameSettings : MonoBehaviour
 		// The last selected multiplier can't be removed, so at least one stays active.
 		if (multiplierIds.Contains(multiplierId) && multiplierIds.Count > 1)
 			multiplierIds.Remove(multiplierId);
-		else
+		else if (!multiplierIds.Contains(multiplierId))
 			multiplierIds.Add(multiplierId);
 		UpdateMultipliers();
 		CalculateId = 2;
