@@ -43,9 +43,10 @@ public class GameTypeIndicator : Singleton<GameTypeIndicator>
 
     public void ToggleTrigger(bool value)
     {
-        // Uses the index saved by PlaceIndicator; call that first, since no bounds check happens
-        // here.
-        indicators[gameTypeId].GetComponent<Collider>().enabled = value;
+        // Uses the index saved by PlaceIndicator; call that first. Game types without a matching
+        // indicator are skipped.
+        if (gameTypeId >= 0 && indicators.Length > gameTypeId)
+            indicators[gameTypeId].GetComponent<Collider>().enabled = value;
     }
 
     private void DisableAll()
