@@ -267,10 +267,18 @@ public class GuessNumber : Singleton<GuessNumber>, IGameStarter, IReusable, ICal
 
         // create a random soroban number until its different from the previous one
         var abacus = this.abacus;
+        bool canDiffer = false;
+        for (int i = 1; i < gameSettings.ThemeIds.Count; i++)
+        {
+            if (!gameSettings.ThemeIds[i].Equals(gameSettings.ThemeIds[0]))
+            {
+                canDiffer = true;
+            }
+        }
         // Loops until the value changes; an unparsable or overflowing string keeps the old value
-        // and retries. With a single digit chosen and Capacity 1, every try equals the previous
-        // value and this never exits.
-        while (abacus == this.abacus)
+        // and retries. When all chosen digits are the same, every try gives the same value, so
+        // one try is kept.
+        do
         {
             string tempText = string.Empty;
 
@@ -285,7 +293,7 @@ public class GuessNumber : Singleton<GuessNumber>, IGameStarter, IReusable, ICal
             {
                 abacus = this.abacus;
             }
-        }
+        } while (abacus == this.abacus && canDiffer);
         this.abacus = abacus;
 
         abacusCtrl.ClearFactor();
