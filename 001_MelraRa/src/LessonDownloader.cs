@@ -199,9 +199,9 @@ public class LessonDownloader : Singleton<LessonDownloader>
     {
         bool result = true;
           
-        if (_isOnline)
+        if (_isOnline && lessonVersions.TryGetValue(lessonName, out float remoteVersion))
         {
-            string version = lessonVersions[lessonName].ToString();//из LessonsData.json
+            string version = remoteVersion.ToString();//из LessonsData.json
             
 
             if (localVersion != null)
