@@ -43,9 +43,9 @@ namespace MelraRa.Bluetooth.Helpers
 			Callback = callback;
 			foundAction = device =>
 			{
-				// Runs on native callbacks; after ResetCallback, Callback is null and this call
-				// throws.
-				Callback.OnDeviceFound(device);
+				// Runs on native callbacks; after ResetCallback, Callback is null and the device is
+				// ignored.
+				Callback?.OnDeviceFound(device);
 			};
 			InitBluetooth_ios(MonoPCallback.ActionToIntPtr(foundAction));
 		}
