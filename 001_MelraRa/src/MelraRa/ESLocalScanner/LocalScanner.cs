@@ -115,15 +115,17 @@ namespace MelraRa.ESLocalScanner
       ips = ips.DistinctBy(ip => WiFiEx.GetLocalNetwork(ip)).ToList();
       foreach (var ip in ips)
       {
+        var rangeStart = start;
+        var rangeCount = count;
         if (Application.platform == RuntimePlatform.IPhonePlayer &&
             ip.StartsWith("172.20.10."))
         {
-          // These assignments persist for any later subnets in the loop.
-          start = 2;
-          count = 14;
+          // These assignments apply to this subnet only.
+          rangeStart = 2;
+          rangeCount = 14;
         }
 
-        addresses.AddRange(CreateLocalRange(ip, start, count, ignoreIps));
+        addresses.AddRange(CreateLocalRange(ip, rangeStart, rangeCount, ignoreIps));
       }
 
       return addresses;
