@@ -273,12 +273,11 @@ namespace MelraRa
     }
 
     /// <summary>
-    /// An empty array falls back to the space-separated "example" field; null is passed on
-    /// unchanged.
+    /// A null or empty array falls back to the space-separated "example" field.
     /// </summary>
     public void SendTestTask(string[] seq = null)
     {
-      if (seq is {Length: 0})
+      if (seq == null || seq.Length == 0)
         seq = example.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
       var game = new TaskGame(3f)
       {
