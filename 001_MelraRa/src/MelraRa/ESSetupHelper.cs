@@ -54,8 +54,8 @@ namespace MelraRa
 			IProgress<SetupState> progress)
 		{
 			InitByWiFi(torlelixSSID, networkSSID, password, (_, _1) => { });
-			// Waits only for Completed; if setup ends in Skip this task never finishes.
-			await UniTask.WaitUntil(() => _currentState == SetupState.Completed);
+			// Waits until setup ends, either Completed or Skip.
+			await UniTask.WaitUntil(() => _currentState == SetupState.Completed || _currentState == SetupState.Skip);
 		}
 
 		private async UniTask<bool> ConnectAsync()
@@ -189,11 +189,12 @@ namespace MelraRa
 
 		private void SendData(bool success)
 		{
-			// Cleanup only; execution continues below even when the setup is no longer active.
+			// Cleanup only; nothing more runs when the setup is no longer active.
 			if (!IsActive)
 			{
 				Stop();
 				StopWaiting();
+				return;
 			}
 
 			Debug.Log("SendData: " + success);
@@ -303,11 +304,11 @@ namespace MelraRa
 				_waitConnectCoroutine = ApiHelper.StartCoroutine(WaitConnect());
 
 				_needWiFiCallback = true;
-				// Over Wi-Fi, or if the phone is already on the home network or the user skipped
+				// Over Bluetooth, or if the phone is already on the home network or the user skipped
 				// Wi-Fi, the phone is not asked to switch networks.
 				if (string.Equals(PlatformsManager.I.GetSSID(), WiFiSetup.I.currentSsid,
 					    StringComparison.Ordinal) ||
-				    WiFiSetup.I.SkipWiFi || ConnectionType == EsConnectionType.WiFi)
+				    WiFiSetup.I.SkipWiFi || ConnectionType == EsConnectionType.Bluetooth)
 				{
 					OnConnectCallback()?.Invoke(true);
 				}
@@ -328,7 +329,7 @@ namespace MelraRa
 			// A reported failure still counts as success when the phone has already ended up on
 			// the target SSID.
 			success = success || PlatformsManager.I.GetSSID() == WiFiSetup.I.currentSsid;
-			errorWiFiCount = 0;
+			if (success) errorWiFiCount = 0;
 
 			if (success)
 			{
