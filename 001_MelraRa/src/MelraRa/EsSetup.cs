@@ -96,6 +96,9 @@ namespace MelraRa
 				// Also ends when this setup is no longer the page's current one, so a replaced
 				// setup stops waiting; cancellation throws here and skips CompletedAll.
 				await UniTask.WaitUntil(() => toNext || !IsActive, cancellationToken: cancellationToken.Token);
+
+				if (!IsActive)
+					return;
 			}
 
 			// Reached only after the loop drains the queue; Stop clears it too, but cancellation
