@@ -87,6 +87,7 @@ namespace MelraRa.ObnoLio
       if (type >= this.type)
       {
         this.type = type;
+        _enableTimer = false;
         UpdateView();
       }
       else
