@@ -40,7 +40,7 @@ namespace MelraRa.SimpleSocket
 		/// <summary>
 		/// True once the read loop has started, even if the client closed later.
 		/// </summary>
-		public bool Connected => _connected || tcpClient.Connected;
+		public bool Connected => _connected || (tcpClient?.Connected ?? false);
 
 		private bool _connected;
 		private bool Disconected;
@@ -97,11 +97,24 @@ namespace MelraRa.SimpleSocket
 
 		internal void SendWebSocket(byte[] msg)
 		{
-			// Frame header: 130 marks a final binary frame and the second byte holds the length,
-			// so only payloads up to 125 bytes are framed correctly; longer lengths wrap in the
-			// byte cast.
-			List<byte> webSocketHeader = new byte[] { 130, (byte)msg.Length } //к сообщению добавляется такая фигня чтоб его можно было читать прогой
-				.Concat(msg).ToList();
+			// Frame header: 130 marks a final binary frame and the second byte holds the length;
+			// payloads over 125 bytes use the 16-bit or 64-bit extended length fields.
+			List<byte> webSocketHeader = new List<byte> { 130 }; //к сообщению добавляется такая фигня чтоб его можно было читать прогой
+			if (msg.Length <= 125)
+				webSocketHeader.Add((byte)msg.Length);
+			else if (msg.Length <= ushort.MaxValue)
+			{
+				webSocketHeader.Add(126);
+				webSocketHeader.Add((byte)(msg.Length >> 8));
+				webSocketHeader.Add((byte)msg.Length);
+			}
+			else
+			{
+				webSocketHeader.Add(127);
+				for (int i = 7; i >= 0; i--)
+					webSocketHeader.Add((byte)((long)msg.Length >> (8 * i)));
+			}
+			webSocketHeader.AddRange(msg);
 
 			SendAsync(webSocketHeader.ToArray()).Forget();
 		}
@@ -128,11 +141,13 @@ namespace MelraRa.SimpleSocket
 
 		private async UniTask WaitData()
 		{
+			var token = cancellationToken;
+			var readStream = stream;
 			try
 			{
-				while (cancellationToken != null && !cancellationToken.IsCancellationRequested)
+				while (token != null && !token.IsCancellationRequested)
 				{
-					if (stream.CanRead)
+					if (readStream.CanRead)
 					{
 						// OnConnected fires once per instance, on the first loop pass after
 						// connect.
@@ -148,7 +163,7 @@ namespace MelraRa.SimpleSocket
 
 							// A read of 0 means the peer closed, but the loop keeps running until
 							// cancelled.
-							int messageLength = await stream.ReadAsync(buffer, 0, buffer.Length, cancellationToken.Token).AsUniTask();
+							int messageLength = await readStream.ReadAsync(buffer, 0, buffer.Length, token.Token).AsUniTask();
 
 							if (messageLength > 0 && OnReceive != null)
 							{
@@ -167,7 +182,7 @@ namespace MelraRa.SimpleSocket
 						}
 					}
 					// Yields one frame so a loop of failing reads does not block the main thread.
-					await UniTask.Yield(cancellationToken.Token);
+					await UniTask.Yield(token.Token);
 				}
 			}
 			catch (Exception e)
