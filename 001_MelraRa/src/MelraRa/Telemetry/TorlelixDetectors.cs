@@ -22,9 +22,9 @@ namespace MelraRa.Telemetry
     {
         public AnomalyRecord OnEvent(EventCtx e, DeviceContext d, FleetContext f)
         {
-            // The counter is incremented before detectors run, so this fires when the count is
-            // already at least 1 after the first undesigned ASSIGN. Designed ASSIGNs never count.
-            if (e.Kind != "assign" || d.UndesignedAssigns < 1) return null;
+            // The counter is incremented before detectors run, so this fires only when the count
+            // is at least 2, i.e. from the second undesigned ASSIGN. Designed ASSIGNs never count.
+            if (e.Kind != "assign" || d.UndesignedAssigns < 2) return null;
             return DetHelper.Make("B5_DOUBLE_ASSIGN", "Error", "ownership", d, e.NowMono,
                 "second ASSIGN in generation " + d.Generation + " (LIVE-1)");
         }
