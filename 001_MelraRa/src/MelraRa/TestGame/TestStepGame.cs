@@ -783,9 +783,9 @@ namespace MelraRa.TestGame
         /// <returns>Совпадает ли текущий шаг с переданным</returns>
         internal bool CheckCurrentStepLesson(int operationIndex)
         {
-            // This throws if CurrentStep is outside the step list.
-            var step = _steps[CurrentStep];
-            var result = step.lessonStateIndex == Singleton<LessonsController>.I.CurrentState && step.inLessonIndex == operationIndex;
+            // A CurrentStep outside the step list does not match.
+            var step = GetStep(CurrentStep);
+            var result = step != null && step.lessonStateIndex == Singleton<LessonsController>.I.CurrentState && step.inLessonIndex == operationIndex;
             if (!result)
             {
                 var newStepIndex = TestStepGameManager.GetStepForCurrentLesson(operationIndex);
