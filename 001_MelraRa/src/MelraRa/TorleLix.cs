@@ -1302,7 +1302,8 @@ namespace MelraRa
                             }
                             return;
                         }
-                        _macAddress = msg.AppMsg.MAC;
+                        if (!string.IsNullOrEmpty(msg.AppMsg.MAC))
+                            _macAddress = msg.AppMsg.MAC;
                         if (Save)
                         {
                             Save = false;
@@ -1499,7 +1500,8 @@ namespace MelraRa
                         // The MAC is re-read from every MyState. The identity check above has
                         // already rejected a different non-empty MAC, so this only fills in or
                         // confirms it.
-                        _macAddress = _lastMsgState.MAC;
+                        if (!string.IsNullOrEmpty(_lastMsgState.MAC))
+                            _macAddress = _lastMsgState.MAC;
                         ESManager.I.OnMyState?.Invoke(this, myState);
 
                         // A device below the required firmware, or any device when the dev flag
