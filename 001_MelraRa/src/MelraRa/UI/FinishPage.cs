@@ -38,6 +38,7 @@ namespace MelraRa.UI
         public bool IsMultSetup => scanResults?.Count > 1;
 
         private readonly System.Collections.Generic.List<string> _waitingMac = new System.Collections.Generic.List<string>();
+        private readonly System.Collections.Generic.List<string> _awaitedMac = new System.Collections.Generic.List<string>();
         private System.Progress<(TorleLix soroban, SetupState state)> currentProgress;
 
         internal bool IsLastAbacus => currentSetup.IsLastAbacus;
@@ -177,6 +178,7 @@ namespace MelraRa.UI
         {
             // Counters reset on every send so a repeated setup starts from zero.
             _waitingMac?.Clear();
+            _awaitedMac.Clear();
             _numAbacusSuccess = 0;
             _numAbacus = 0;
 
@@ -308,6 +310,10 @@ namespace MelraRa.UI
             {
                 _waitingMac.Add(mac);
             }
+            if (!_awaitedMac.Contains(mac) && !string.IsNullOrEmpty(mac))
+            {
+                _awaitedMac.Add(mac);
+            }
         }
 
         /// <summary>
@@ -315,7 +321,7 @@ namespace MelraRa.UI
         /// </summary>
         private int GetConnectedCount()
         {
-            return _waitingMac.Count(x => Singleton<ESManager>.I.GetByMac(x)?.IsConnected == true 
+            return _awaitedMac.Count(x => Singleton<ESManager>.I.GetByMac(x)?.IsConnected == true 
                                           && Singleton<ESManager>.I.GetByMac(x).mode == WebSocketHelper.ESMode.Connected);
         }
         
