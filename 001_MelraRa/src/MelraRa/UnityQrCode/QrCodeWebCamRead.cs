@@ -88,9 +88,10 @@ namespace MelraRa.UnityQrCode
 
 				if (_textureColors != null)
 				{
-					// Uses the size read right after Play; the camera may not report its real size
-					// until frames arrive, so the decode dimensions can differ from the pixel
-					// buffer.
+					// Reads the size with each frame, as the camera may not report its real size
+					// until frames arrive.
+					_w = _camTexture.width;
+					_h = _camTexture.height;
 					Result result = barcodeReader.Decode(_textureColors, _w, _h);
 
 					if (result != null)
