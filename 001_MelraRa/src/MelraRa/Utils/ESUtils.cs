@@ -182,7 +182,7 @@ namespace MelraRa.Utils
             // Drops the first three characters of the Bluetooth name before comparing with the
             // MAC's tail.
             var name = string.Concat("" + bluetoothName.Substring(3));
-            var replace = mac.Replace('-', '\0');
+            var replace = mac.Replace("-", string.Empty);
             return replace.EndsWith(name);
         }
 
