@@ -53,6 +53,7 @@ namespace MelraRa.Utils
         [SerializeField] Color errorColor;
         private TimeSpan uploadInterval = new TimeSpan(0, 0, 10);
         private int logOffset;
+        private int fileOffset;
         private float _timer;
         private DateTime _lastUploadedTime;
         private bool _uploading;
@@ -225,8 +226,11 @@ namespace MelraRa.Utils
             }
             else
             {
-                // A failed upload is saved to the log file and a retry is scheduled.
+                // Log text from a failed upload that is not yet in the log file is saved there, and
+                // a retry is scheduled.
+                if (fileOffset > logOffset) content = LogHelper.GetCurrentLogs(fileOffset, out newOffset);
                 await WriteToFileAsync(content);
+                fileOffset = newOffset;
                 _forceUpload = true;
             }
 
@@ -346,11 +350,10 @@ namespace MelraRa.Utils
 
                 DebugEx.Log($"Read log file: {fullName}, size: {logContent.Length} bytes");
                 DebugEx.Log($"Uploading log file: {logName}");
-                // Any completion counts as success whatever SaveAsync returns; only an exception
-                // counts as failure.
+                // Success is what SaveAsync returns; an exception counts as failure.
                 var result = await ErrorApi.SaveAsync(logName, string.Empty, logContent, this.GetCancellationTokenOnDestroy());
-                DebugEx.Log($"Successfully uploaded log file: {fullName}, result: {result}");
-                return true;
+                DebugEx.Log($"Uploaded log file: {fullName}, result: {result}");
+                return result;
             }
             catch (Exception ex)
             {
