@@ -111,6 +111,7 @@ namespace MelraRa.WebSocketApi {
                 websocket.ForceCloseAsync();
                 requestHelper.ClearRequests();
                 CreateWebSocket(url);
+                requestHelper = new RequestHelper(this.websocket);
             }
 
             var getTorleLixCmd = new ServerCommand(ServerCommandType.status, mac);
