@@ -227,6 +227,7 @@ namespace MelraRa.WebSocketApi {
                     if (_reconnectCoroutine != null) {
                         IsReconnecting = false;
                         ApiHelper.StopCoroutine(_reconnectCoroutine);
+                        _reconnectCoroutine = null;
                     }
                 }
             });
