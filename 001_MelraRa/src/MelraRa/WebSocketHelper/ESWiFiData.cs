@@ -473,7 +473,7 @@ namespace MelraRa.WebSocketHelper
             }
 
 
-            byte countSendStart = 0;
+            var countSendStart = 0;
             var asyncMatch = !DevConfig.IsTestMode;
             byte interval = 20;
             byte asyncMatchT = testTaskOptions.inString ? (byte)20 : (byte)0;
@@ -498,7 +498,7 @@ namespace MelraRa.WebSocketHelper
                         // A little-endian 129 writes 0x81 followed by 0x00. That matches the
                         // explicit type byte plus the "not last" flag used by the other headers.
                         bufPut.WriteUInt16LE(129);
-                        bufPut.WriteUInt8(countSendStart, "msgCnt");
+                        bufPut.WriteUInt8((byte)countSendStart, "msgCnt");
                         bufPut.WriteUInt8(interval, "msgStep");
                         bufPut.WriteUInt32LE(testHash, "testHash");
                         // Only the first packet carries startTime, the timeouts and the total
@@ -517,7 +517,7 @@ namespace MelraRa.WebSocketHelper
                         bufPut = new BufferPut($"SendTestClass1_{countSendStart}", 129);
                         bufPut.WriteUInt8(129);
                         bufPut.WriteUInt8((byte)(endPackage ? 128 : 0));
-                        bufPut.WriteUInt8(countSendStart, "msgCnt");
+                        bufPut.WriteUInt8((byte)countSendStart, "msgCnt");
                         bufPut.WriteUInt8(interval, "msgStep");
                         bufPut.WriteUInt32LE(testHash, "testHash");
                         bufPut.WriteUInt8Array(tmpArr, "tmpArr");
@@ -534,7 +534,7 @@ namespace MelraRa.WebSocketHelper
                         // 128 marks the final packet. A sequence of 20 or fewer entries is sent as
                         // a single packet with both the first-packet header and the final flag.
                         bufPut.WriteUInt8(128);
-                        bufPut.WriteUInt8(countSendStart, "msgCnt");
+                        bufPut.WriteUInt8((byte)countSendStart, "msgCnt");
                         bufPut.WriteUInt8((byte)tgtLength, "offset");
                         bufPut.WriteUInt32LE(testHash, "testHash");
                         bufPut.WriteUInt64LE(testTaskOptions.startTime, "startTime");
@@ -553,7 +553,7 @@ namespace MelraRa.WebSocketHelper
                         bufPut = new BufferPut($"SendTestClass1_{countSendStart}", 129);
                         bufPut.WriteUInt8(129);
                         bufPut.WriteUInt8((byte)(endPackage ? 128 : 0));
-                        bufPut.WriteUInt8(countSendStart, "msgCnt");
+                        bufPut.WriteUInt8((byte)countSendStart, "msgCnt");
                         // The offset field holds the number of words remaining in this final
                         // chunk, not a position.
                         bufPut.WriteUInt8((byte)(tgtLength - countSendStart), "offset");
