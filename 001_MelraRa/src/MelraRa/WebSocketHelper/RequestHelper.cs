@@ -55,7 +55,7 @@ namespace MelraRa.WebSocketHelper
         {
             requestList.Clear();
             _helper.StopAllCoroutines();
-            torlelix.CloseAsync();
+            torlelix?.CloseAsync();
         }
 
         public void Init()
