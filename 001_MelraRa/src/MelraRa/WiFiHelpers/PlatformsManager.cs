@@ -177,15 +177,18 @@ namespace MelraRa.WiFiHelpers
         }
 
         /// <summary>
-        /// Not guarded by IsWiFiSetupSupport, so on the unsupported helper this throws.
+        /// Does nothing when Wi-Fi setup is unsupported.
         /// </summary>
         public override void StopScan()
         {
+            if (IsWiFiSetupSupport() == false)
+                return;
+
             _currentHelper.StopScan();
         }
 
         /// <summary>
-        /// Not guarded either; the unsupported helper and the test helper both throw here.
+        /// Not guarded; the unsupported helper and the test helper both throw here.
         /// </summary>
         public override string GetSSID()
         {
@@ -227,10 +230,13 @@ namespace MelraRa.WiFiHelpers
         }
 
         /// <summary>
-        /// Not guarded; it throws on the unsupported helper.
+        /// Does nothing when Wi-Fi setup is unsupported.
         /// </summary>
         public override void StopWiFiConnect()
         {
+            if (IsWiFiSetupSupport() == false)
+                return;
+
             _currentHelper.StopWiFiConnect();
         }
 
