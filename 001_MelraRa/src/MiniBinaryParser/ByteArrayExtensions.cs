@@ -22,13 +22,13 @@ namespace MiniBinaryParser
                 //  Test if symbol matches remaining sequence
                 if (symbols[indexSymbol].Parse(binaryReader))
                 {
+                    // Start is recorded when the first symbol matches, and it is cleared to 0 on every restart.
+                    if (indexSymbol == 0) match.Start = (int)currentPosition;
                     indexSymbol++;
-                    // Start 0 also means "not set", and it is cleared to 0 on every restart.
-                    if (match.Start == 0) match.Start = (int)currentPosition;
                 }
                 else
                 {
-                    memoryStream.Position = currentPosition + 1;
+                    memoryStream.Position = (indexSymbol > 0 ? match.Start : currentPosition) + 1;
                     match.Start = 0;
                     indexSymbol = 0;
                 }
