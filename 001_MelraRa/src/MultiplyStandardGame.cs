@@ -19,8 +19,8 @@ public class MultiplyStandardGame : MultiplyGame
         repeatText.gameObject.SetActive(false);
 
         Singleton<GameTypeIndicator>.I.ToggleTrigger(true);
-        // StopCoroutine on a null host would throw, so this path assumes a live host.
-        if (showTimeCrt != null)
+        // StopCoroutine on a null host would throw, so the coroutine is only stopped on a live host.
+        if (host != null && showTimeCrt != null)
         {
             host.StopCoroutine(showTimeCrt);
         }
@@ -30,10 +30,16 @@ public class MultiplyStandardGame : MultiplyGame
         abacusCtrl.ToggleKnuckles(true);
         answerInput.interactable = false;
 
-        ((UISorobanMultiplyPanel)host).HideAllSubPanels();
+        if (host != null)
+        {
+            ((UISorobanMultiplyPanel)host).HideAllSubPanels();
+        }
         Singleton<UIPrimeController>.I.GoSorobanMultiply(false);
         Singleton<DisplayController>.I.GoSettings();
-        host.Finish(GameStat.empty);
+        if (host != null)
+        {
+            host.Finish(GameStat.empty);
+        }
     }
 
     public override void ConfirmAnswer(params object[] args)
