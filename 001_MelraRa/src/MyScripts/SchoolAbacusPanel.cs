@@ -97,6 +97,8 @@ namespace MyScripts
         private void OnDestroy()
         {
             Session.OnLanguageChange -= UpdateLanguage;
+            ESLocalScanner.LocalScanManager.OnFound -= OnTorleLixFound;
+            ESLocalScanner.LocalScanManager.OnScanChanged -= OnScanChanged;
         }
 
 
