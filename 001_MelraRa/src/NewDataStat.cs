@@ -125,7 +125,7 @@ public class NewDataStat : Singleton<NewDataStat>
 
   public void CheckKey()
   {
-    if (_key[1] != _key[0] && !_firstHW)
+    if (_key != _keyTemp && !_firstHW)
     {
       DebugEx.Log("Сменил игру");
       _loadData.LoadInfo();
