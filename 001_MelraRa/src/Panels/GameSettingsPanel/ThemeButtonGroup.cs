@@ -28,12 +28,14 @@ namespace Panels.GameSettingsPanel
         }
         
         /// <summary>
-        /// Passing null changes nothing.
+        /// Passing null clears every level.
         /// </summary>
         public void SetTopic([CanBeNull] TopicButton topicButton)
         {
-            var value = topicButton != null && topicButton.toggle.On;
-            if (topicButton != null) topicButton.toggle.On = value;
+            foreach (var button in levels)
+            {
+                button.toggle.On = button == topicButton;
+            }
         }
 
         public void SetMaxTopic()
