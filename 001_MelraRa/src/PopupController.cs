@@ -15,7 +15,7 @@ public class PopupController : Singleton<PopupController>
     public void Show(string text, float showTime = 1.5f, PopupType warningType = PopupType.Default, Action callback = null, string[] buttons = null, Action[] buttonsCallback = null)
     {
         skipAllMessage = false;
-        messageQueue.Enqueue(new PopupItem(text, showTime, warningType, buttons, buttonsCallback));
+        messageQueue.Enqueue(new PopupItem(text, showTime, warningType, buttons, buttonsCallback) { callback = callback });
         if (currentWarningCrt == null)
             currentWarningCrt = StartCoroutine(ShowWarningQueue(callback));
     }
@@ -69,7 +69,7 @@ public class PopupController : Singleton<PopupController>
 
             warningPanels[panelId].ChangeTransparency(0f);
             warningPanels[panelId].SetActive(false);
-            callback?.Invoke();
+            item.callback?.Invoke();
         }
         currentWarningCrt = null;
     }
@@ -82,6 +82,7 @@ public struct PopupItem
     public string text;
     public string[] buttons;
     public System.Action[] buttonsCallback;
+    public System.Action callback;
 
     public PopupItem(string text, float showTime, PopupType type, string[] buttons, System.Action[] buttonsCallback)
     {
@@ -90,5 +91,6 @@ public struct PopupItem
         this.type = type;
         this.buttons = buttons;
         this.buttonsCallback = buttonsCallback;
+        this.callback = null;
     }
 }
