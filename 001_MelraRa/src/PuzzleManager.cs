@@ -263,8 +263,8 @@ public class PuzzleManager : Singleton<PuzzleManager>
 		// Comparing piece sums detects newly opened pieces on the same card. For example,
 		// [1,0,0,0,0,0] against [1,1,0,0,0,0] gives 1 against 2 and forces a rebuild. A pending
 		// stats request also forces it.
-		if (prevCard != null && prevCard._id == card._id
-							 && prevCard.puzzles.Sum() == card.puzzles?.Sum()
+		if (prevCard != null && card != null && prevCard._id == card._id
+							 && prevCard.puzzles?.Sum() == card.puzzles?.Sum()
 							 && statCallback == null)
 		{
 			return;
