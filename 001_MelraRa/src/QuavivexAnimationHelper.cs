@@ -125,6 +125,7 @@ public class QuavivexAnimationHelper : Singleton<QuavivexAnimationHelper>
         else
         {
             Show3D();
+            gameCanvas.enabled = false;
         }
 
         SetActiveAbacus(true);
