@@ -62,6 +62,7 @@ public class QuestController : Singleton<QuestController>
         else
         {
             // Копируем данные из сохранений
+            saveFile.quests.RemoveAll(data => !quests.Any(q => q.id == data.id));
             quests = saveFile.quests.ConvertAll(
                 data =>
 
@@ -116,10 +117,12 @@ public class QuestController : Singleton<QuestController>
             if (quest.id == quests[quests.Count - 1].id)
             {
                 // The reset runs inside a server callback, so it may land after the Save below and
-                // only be saved later.
+                // then saves on its own.
                 ResetQuests(0, quests.Count - 2);
 
                 ShuffleQuests(quests.Count - 1);
+                var savedQuests = saveFile.quests;
+                saveFile.quests = quests.ConvertAll(q => savedQuests.First(d => d.id == q.id));
             }
             else if (quest.id == 1)
             {
@@ -212,6 +215,7 @@ public class QuestController : Singleton<QuestController>
                 quests[j].IsCompleted = false;
                 saveFile.quests[j].isCompleted = false;
             }
+            saveFile.Save();
         });
     }
 
