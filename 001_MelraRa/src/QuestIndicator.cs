@@ -19,13 +19,16 @@ public class QuestIndicator : MonoBehaviour
 
 
 
-    void Start()
+    void OnEnable()
     {
-        arrow.SetActive(false);
-
         Quest.OnQuestActivated += OnQuestActivated;
         Quest.OnQuestStoped += HideArrow;
         Quest.OnQuestCompleted += HideArrow;
+    }
+
+    void Start()
+    {
+        arrow.SetActive(false);
 
         // Covers a quest that was already active before this object subscribed, such as one loaded
         // from the save.
