@@ -15,6 +15,7 @@ public class SaveLoadLessonsProgress : Singleton<SaveLoadLessonsProgress>
     #endregion
     #region Private Fields and Properties
     string savePath;
+    bool loadFailed;
     #endregion
 
     #region Unity Methods
@@ -49,6 +50,7 @@ public class SaveLoadLessonsProgress : Singleton<SaveLoadLessonsProgress>
     {
         try
         {
+            loadFailed = false;
             //читаем файл
             byte[] bytes = File.ReadAllBytes(savePath);
             //расшифровываем файл
@@ -57,8 +59,9 @@ public class SaveLoadLessonsProgress : Singleton<SaveLoadLessonsProgress>
             lessons = new List<Lesson>();
             lessons = JsonConvert.DeserializeObject<List<Lesson>>(jsonString);
         }
-        catch(Exception)
+        catch(Exception e)
         {
+            loadFailed = e is IOException && !(e is FileNotFoundException || e is DirectoryNotFoundException);
             print("файла AllowedLessons в папке " + savePath+ " нет");
             lessons = null;
         }
@@ -71,6 +74,11 @@ public class SaveLoadLessonsProgress : Singleton<SaveLoadLessonsProgress>
     public void SaveLesson(Lesson lesson)
     {
         LoadAllowLessons();
+        if (loadFailed)
+        {
+            Debug.LogError("AllowedLessons file at " + savePath + " could not be read; progress not saved");
+            return;
+        }
         if(lessons != null)
         {
 
