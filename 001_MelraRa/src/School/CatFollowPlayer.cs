@@ -68,7 +68,10 @@ namespace School
             // Speeds at or below 0.01 count as stopped, so the cat sits.
             if (agent.velocity.magnitude > 0.01f)
             {
-                PlayAnimation(movingAnimIndex);
+                if (animator.GetInteger(animName) != movingAnimIndex)
+                {
+                    PlayAnimation(movingAnimIndex);
+                }
                 isSitting = false;
 
                 if (idleRoutine != null)

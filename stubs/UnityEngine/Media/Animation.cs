@@ -37,6 +37,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetInteger(int id, int value) => SetFloat(id, value);
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
+        public int GetInteger(string name) => (int)GetFloat(StringToHash(name));
         public void SetTrigger(int id) => SetFloat(id, 1f);
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void Rebind() => parameters.Clear();
