@@ -368,6 +368,7 @@ public class SchoolBoard : Clickable
 
         if (process == ProcessType.Lesson)
         {
+            RoomController.I.abacusAnimator.stepsProcessingEnd -= LessonsController.I.ContinueLesson;
             RoomController.I.abacusAnimator.stepsProcessingEnd += LessonsController.I.ContinueLesson;
         }
 
