@@ -566,9 +566,9 @@ public class Session : Singleton<Session>
             HttpMethods.POST, false, true, Converter.Default, RequestTarget.None));
 
         currentSequenceResponse = null;
-        // responseText stays non-null here, so "{}" is parsed as well; the second test only
-        // repeats a case the first one already covers.
-        if (!string.IsNullOrEmpty(responseText) || responseText.Equals("{}"))
+        // responseText can be null after a failed request; "{}" is parsed as well, and the second
+        // test only repeats a case the first one already covers.
+        if (!string.IsNullOrEmpty(responseText) || responseText == "{}")
             currentSequenceResponse = JsonUtility.FromJson<SequenceResponse>(responseText);
 
         // A null or empty sequence shows the offline panel and requests the same sequence again at
