@@ -93,6 +93,7 @@ public class Singleton<T> : UnityEngine.MonoBehaviour where T : UnityEngine.Obje
 
     public virtual void OnDestroy()
     {
-        _instance = null;
+        if (ReferenceEquals(_instance, this))
+            _instance = null;
     }
 }
