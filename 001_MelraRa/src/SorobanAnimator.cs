@@ -367,7 +367,7 @@ public class SorobanAnimator : Singleton<SorobanAnimator>
 
         // Only one queue coroutine runs at a time; later requests just join the queue.
         if (animationWaitCrt == null)
-            animationWaitCrt = ApiHelper.StartCoroutine(ShowAnimationQueue());
+            animationWaitCrt = StartCoroutine(ShowAnimationQueue());
     }
 
     private IEnumerator ShowAnimationQueue()
