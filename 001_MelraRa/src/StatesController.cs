@@ -38,6 +38,12 @@ public class StatesController: MonoBehaviour
         UpdateUI();
     }
 
+    private void OnDestroy()
+    {
+        LessonsController.CurrentStateChanged -= UpdateLastCountState;
+        LessonsController.ChangedLesson -= ResetLastCountState;
+    }
+
     public void MoveNextState()
     {
         if (LessonsController.I.CurrentState < lastCountState && !debugMode)
