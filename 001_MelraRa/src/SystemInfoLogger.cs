@@ -28,16 +28,18 @@ public class SystemInfoLogger : MonoBehaviour
             return;
         }
 
-        // The second word of the OS string is taken as the version number; if it is not an integer
-        // the check is abandoned.
-        if (!int.TryParse(splitOperatingSystem[1], out int version))
+        // On Windows the second word of the OS string is taken as the version number, on macOS the major
+        // part of the last word; if it is not an integer the check is abandoned.
+        bool isMac = Application.platform == RuntimePlatform.OSXPlayer;
+        string versionWord = isMac ? splitOperatingSystem[splitOperatingSystem.Length - 1].Split('.')[0] : splitOperatingSystem[1];
+        if (!int.TryParse(versionWord, out int version))
         {
             DebugEx.LogError(@"FormatException: Input string was not in a correct format." + SystemInfo.operatingSystem);
             return;
         }
         
         // RAM is reported in MB, so 4 GB is compared as 4096.
-        if (version < MinWinOSVersion || SystemInfo.systemMemorySize < MinRamGB * 1024 || !SystemInfo.operatingSystem.Contains("64bit"))
+        if (version < (isMac ? MinMacOSVersion : MinWinOSVersion) || SystemInfo.systemMemorySize < MinRamGB * 1024 || (!isMac && !SystemInfo.operatingSystem.Contains("64bit")))
         {
             UIPrimeController.I.GoUpdateSystemWarningPanel(true);
             UIUpdateSystemWarningPanel.I.SetText(string.Format(Session.GetLanguageString("UpdateSystemWarning"),
