@@ -19,8 +19,8 @@ public class TableManager : Singleton<TableManager>
     /// Target for the eating hand pose: the last visible roll's first child, pulled 0.1 units back
     /// along the roll's right axis, or zero when no rolls are shown.
     /// </summary>
-    public Vector3 IKSushiPosition => numberOfRolls > 0 ? 
-        rolls[numberOfRolls - 1].GetChild(0).position - rolls[numberOfRolls - 1].right * 0.1f :
+    public Vector3 IKSushiPosition => Mathf.Min(numberOfRolls, rolls.Length) > 0 ? 
+        rolls[Mathf.Min(numberOfRolls, rolls.Length) - 1].GetChild(0).position - rolls[Mathf.Min(numberOfRolls, rolls.Length) - 1].right * 0.1f :
         Vector3.zero;
     public Vector3 SticksPosition { get; private set; }
     public Vector3 BowlPosition { get; private set; }
