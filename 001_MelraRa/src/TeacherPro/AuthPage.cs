@@ -82,12 +82,10 @@ namespace TeacherPro
             // popup.
             if (profile.role_id == 4)
             {
-                // A new handler is added on each Login call and never removed, so repeated logins
-                // fire onLoginCallback more than once.
-                Session.OnLogin += () =>
-                {
-                    onLoginCallback?.Invoke();
-                };
+                // The handler is removed before it is added, so repeated logins fire
+                // onLoginCallback only once.
+                Session.OnLogin -= InvokeLoginCallback;
+                Session.OnLogin += InvokeLoginCallback;
 
                 if (Session.TestVar3)
                 {
@@ -109,6 +107,11 @@ namespace TeacherPro
         public void OpenMenuPage()
         {
             Singleton<TProUIManager>.I.OpenPage<MenuPage>(true);
+        }
+
+        private static void InvokeLoginCallback()
+        {
+            onLoginCallback?.Invoke();
         }
 
         public void OnQuit()
@@ -169,6 +172,8 @@ namespace TeacherPro
             }
 
             Singleton<Session>.I.SaveLoginSettings(login.text.Trim(), password.text.Trim());
+            foreach (Transform child in userListContent)
+                Destroy(child.gameObject);
             for (int i = 0; i < authResponse.Count; i++)
             {
                 Profile profile = authResponse[i];
