@@ -112,8 +112,8 @@ namespace TeacherPro.DB {
 			if (torlelix == null)
 				return;
 
-			// An empty number from the device is not a change, but when any other field differs
-			// the stored number is still overwritten with it below.
+			// An empty number from the device is not a change and leaves the stored number as it
+			// is below.
 			bool needUpdate = torlelix.ip != result.lIP ||
 			                  torlelix.sticker != result.sticker ||
 			                  !string.IsNullOrEmpty(result.number) && torlelix.number != result.number;
@@ -123,7 +123,8 @@ namespace TeacherPro.DB {
 
 			DebugEx.Log("Db update: " + JsonConvert.SerializeObject(result));
 			torlelix.ip = result.lIP;
-			torlelix.number = result.number;
+			if (!string.IsNullOrEmpty(result.number))
+				torlelix.number = result.number;
 			// With ipOnly the sticker is compared above yet left unchanged, so a sticker
 			// difference alone still triggers a write of ip and number.
 			if (!ipOnly)
@@ -221,7 +222,7 @@ namespace TeacherPro.DB {
 
 		internal static void Save(TorleLix soroban) {
 			// Fire-and-forget save; database errors here are not awaited by the caller.
-			AddOrUpdateTorleLix(new TorleLixStore {mac = soroban.MAC}).Forget();
+			AddOrUpdateTorleLix(GetTorleLix(soroban.MAC) ?? new TorleLixStore {mac = soroban.MAC}).Forget();
 		}
 	}
 }
