@@ -455,7 +455,7 @@ namespace TeacherPro
             if(showCoroutine != null)
                 StopCoroutine(showCoroutine);
             
-            showCoroutine = ApiHelper.StartCoroutine(Show(isFirst));
+            showCoroutine = StartCoroutine(Show(isFirst));
         }
 
         public void OnCancelGame()
