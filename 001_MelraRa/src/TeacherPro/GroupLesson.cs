@@ -38,9 +38,10 @@ namespace TeacherPro
         public void Start()
         {
             isActive = true;
-            // Only the lesson list is cleared; a pending example list and the canceled flag stay
-            // as they were.
+            // Only the lesson list and the canceled flag are cleared; a pending example list stays
+            // as it was.
             _lessonsStat?.Clear();
+            canceled = false;
         }
 
         internal Panels.ResultStore SaveStatForExample(Panels.ResultStore stat)
@@ -67,14 +68,14 @@ namespace TeacherPro
 
         internal void SaveCurrentExample()
         {
-            // Once CancelExample has run, no later example is stored either, because nothing here
-            // resets canceled.
+            // A canceled example is not stored; canceled is reset afterwards for the next example.
             if (!canceled && _currentExampleStat != null)
             {
                 AddStat(_currentExampleStat);
             }
             // Cleared even when canceled, so the next result starts a fresh example.
             _currentExampleStat = null;
+            canceled = false;
         }
 
         internal List<Panels.ResultStore> GetMergedStatForExample()
@@ -137,8 +138,8 @@ namespace TeacherPro
                 }
                 else
                 {
-                    // Only groups whose first entry is Filled get merged; any other type adds a
-                    // null to the result.
+                    // Only groups whose first entry is Filled get merged; any other type adds the
+                    // last entry to the result.
                     Panels.ResultStore resultExample = null;
                     if (stat.type == StatType.Filled)
                     {
@@ -171,7 +172,7 @@ namespace TeacherPro
                         }
                     }
 
-                    result.Add(resultExample);
+                    result.Add(resultExample ?? lastStat);
                 }
             }
 
