@@ -198,7 +198,7 @@ namespace TeacherPro
                 "30",
                 "40",
                 "50",
-                "60",
+                "00",
             });
             
             timeDrop.AddOptions(new List<string>() {"35м", "45м", "70м", "100m"});
