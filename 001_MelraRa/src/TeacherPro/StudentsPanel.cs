@@ -31,7 +31,7 @@ namespace TeacherPro
 
         /// <summary>
         /// Static hook, so connection code can report a student by full name without a panel
-        /// reference. It is subscribed in Awake and never removed.
+        /// reference. It is subscribed in Awake and removed in OnDestroy.
         /// </summary>
         public static Action<string> studentAdd;
 
@@ -46,6 +46,11 @@ namespace TeacherPro
             });
 
             DeleteChildrens();
+        }
+
+        void OnDestroy()
+        {
+            studentAdd -= SetConnectedUsers;
         }
 
         void Update()
@@ -74,6 +79,7 @@ namespace TeacherPro
                 {
                     UIStudent uIStudent = Instantiate(studPref, content);
                     uIStudent.SetStudent(student, index);
+                    index++;
                 }
             }
 
