@@ -79,6 +79,11 @@ public class UIBuildingConstructPanel : MonoBehaviour
     {
         buildingBuyingController = null;
     }
+
+    void OnDestroy()
+    {
+        IdleToWalker.OnWalkingGrandfatherDestroyed -= OnStopWalk;
+    }
     /// <summary>
     /// Refreshes the config before reading the bead balance; callback runs only after that.
     /// </summary>
