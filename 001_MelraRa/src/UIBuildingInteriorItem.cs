@@ -14,8 +14,10 @@ public class UIBuildingInteriorItem : MonoBehaviour
     [SerializeField] private Toggle constructed;
     [SerializeField] private Button constructButton;
 
+    private InteriorItem boundItem;
+
     /// <summary>
-    /// Listeners are added on every call and never removed here, so a row should be initialised
+    /// Button listeners are added on every call and never removed here, so a row should be initialised
     /// once and then destroyed rather than reused.
     /// </summary>
     public void Init(InteriorItem interiorItem, int balance, System.Action<InteriorItem> OnConstruct)
@@ -49,6 +51,15 @@ public class UIBuildingInteriorItem : MonoBehaviour
 
         constructButton.onClick.AddListener(() => OnConstruct(interiorItem));
         interiorItem.OnInteriorConstruct += HandleConstructedChanged;
+        boundItem = interiorItem;
+    }
+
+    private void OnDestroy()
+    {
+        if (boundItem != null)
+        {
+            boundItem.OnInteriorConstruct -= HandleConstructedChanged;
+        }
     }
 
     /// <summary>
