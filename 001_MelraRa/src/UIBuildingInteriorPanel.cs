@@ -77,6 +77,7 @@ public class UIBuildingInteriorPanel : MonoBehaviour
     private void InitUI(BuildingInterior interior)
     {
         currentInterior = interior;
+        ClearUI();
         beadsText.text = $"{Session.GetLanguageString("BalanceText")} {Singleton<BuildingInteriorController>.I.GetBeadsBalance()}";
 
         // Second-floor rows are stored after the first-floor ones in one array: with 4 first-floor
