@@ -69,8 +69,13 @@ public class UIDiagInternet : MonoBehaviour
     private void OnOnlineCheckComplete(bool isconnected, NetworkReachability networkreachability)
     {
         OnOnlineStatusChange(isconnected);
-        SetCheckMode(1);
-        onlineCheck.Refresh();
+        if (_checkMode == 0 && isActiveAndEnabled)
+        {
+            SetCheckMode(1);
+            onlineCheck.Refresh();
+        }
+        else
+            SetCheckMode(0);
     }
 
     /// <summary>
