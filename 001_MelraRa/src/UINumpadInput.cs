@@ -45,8 +45,8 @@ public class UINumpadInput : MonoBehaviour, INumpadInput
         // Clearing the selection keeps the pressed button from holding focus. ActivateInput hands
         // focus back to the field afterwards.
         EventSystem.current.SetSelectedGameObject(null);
-        // Input is blocked at the limit. A characterLimit of 0 blocks every key.
-        if(inputObj.text.Length >= inputObj.characterLimit)
+        // Input is blocked at the limit. A characterLimit of 0 means no limit.
+        if(inputObj.characterLimit > 0 && inputObj.text.Length >= inputObj.characterLimit)
         {
             return;
         }
