@@ -24,8 +24,10 @@ public class UIOlympicInput : MonoBehaviour, INumpadInput
     {
         this.inputObj = InputObj = inputObj;
         submitTo = submitObj;
-        // MyObject is set only in Start, so Init before Start throws.
+        // MyObject and buttons are also set here, since Init may run before Start.
+        MyObject = gameObject;
         MyObject.SetActive(true);
+        buttons = gameObject.GetComponentsInChildren<Button>();
         SetInteractable(true);
         inputObj.text = string.Empty;
     }
