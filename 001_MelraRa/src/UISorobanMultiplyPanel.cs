@@ -150,9 +150,7 @@ public class UISorobanMultiplyPanel : Replay, IGameStarter, IReusable, ICallback
         }
         var manager = Singleton<ESManager>.I;
         manager.OnDigitsChanged -= OnDigitsChanged;
-        manager.OnDigitsChanged += OnDigitsChanged;
         manager.OnButtonPressed -= OnButtonPressed;
-        manager.OnButtonPressed += OnButtonPressed;
         TestStepGameManager.EndGame();
         game.OnInterrupt();
         Singleton<UIPublicPanel>.I.ToggleSocialButton(false);
