@@ -76,7 +76,7 @@ public class UITutorialPanel : MonoBehaviour
 
             --currentPanelIndex;
 
-            if (currentPanelIndex > 0)
+            if (currentPanelIndex >= 0)
             {
                 tutorialPanels[currentPanelIndex].SetActive(true);
 
