@@ -200,11 +200,11 @@ namespace Utils
                 return true;
             }
             UnityEngine.Android.Permission.RequestUserPermission(permission);
-            // Waits up to 3 seconds for the grant. When the time runs out the wait is cancelled
-            // with an exception, and the final check is not reached.
+            // Waits up to 3 seconds for the grant. When the time runs out the wait ends quietly,
+            // and the final check gives the result.
             using var cts = new CancellationTokenSource();
             cts.CancelAfterSlim(3000);
-            await UniTask.WaitUntil(() => UnityEngine.Android.Permission.HasUserAuthorizedPermission(permission), PlayerLoopTiming.Update, cts.Token);
+            await UniTask.WaitUntil(() => UnityEngine.Android.Permission.HasUserAuthorizedPermission(permission), PlayerLoopTiming.Update, cts.Token).SuppressCancellationThrow();
             
             return UnityEngine.Android.Permission.HasUserAuthorizedPermission(permission);
         }
