@@ -12,8 +12,9 @@ namespace Utils
         public static string ToStringWithDecimalDigits(this float value, int number)
         {
             // Formats with fixed digits, then strips trailing zeros: 2.50 with 2 digits gives
-            // "2.5", but 3.00 gives "3." with the dot left in.
-            return string.Format(string.Format("{{0:F{0}}}", number), value).TrimEnd('0');
+            // "2.5", and 3.00 gives "3" with the dot removed too.
+            string formatted = string.Format(string.Format("{{0:F{0}}}", number), value);
+            return number > 0 ? formatted.TrimEnd('0').TrimEnd('.', ',') : formatted;
         }
 
         public static string ToBase64String(this string value)
