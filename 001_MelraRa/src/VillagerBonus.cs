@@ -61,7 +61,7 @@ public class VillagerBonus : IBuildingBonus
 
 	/// <summary>
 	/// With a non-null prefab array, the do-while always spawns at least one villager, even when
-	/// Amount is zero. The prefab, spawn and trajectory arrays each need at least Amount entries.
+	/// Amount is zero. The prefab and spawn arrays, and the trajectory array when given, each need at least Amount entries.
 	/// </summary>
 	public void ApplyBonus(Building building)
 	{
@@ -73,7 +73,8 @@ public class VillagerBonus : IBuildingBonus
 		{
 			GameObject farmer = GameObject.Instantiate(VillagerPrefab[i], SpawnPosition[i], Quaternion.identity);
 			VillagerMovement villagerMovement = farmer.GetComponent<VillagerMovement>();
-			villagerMovement.SetTrajectory(VillagerTrajectory[i]);
+			if (VillagerTrajectory != null)
+				villagerMovement.SetTrajectory(VillagerTrajectory[i]);
 			++i;
 		} while (i < Amount);
 	}
