@@ -359,8 +359,8 @@ public class BankUIManager : PagesController<BankUIManager>
         switch (typeButton)
         {
             case ButtonATM.TypeButton.Number:
-                // Digits past the field's characterLimit are dropped.
-                if (inputField != null && inputField.text.Length < inputField.characterLimit)
+                // Digits past the field's characterLimit are dropped; a limit of 0 means none.
+                if (inputField != null && (inputField.characterLimit <= 0 || inputField.text.Length < inputField.characterLimit))
                 {
                     inputField.text += valueButton;
                 }

@@ -45,7 +45,7 @@ public class UIOlympicInput : MonoBehaviour, INumpadInput
 
     public void OnEnterSymbol(string symbol)
     {
-        if (inputObj.text.Length >= inputObj.characterLimit)
+        if (inputObj.characterLimit > 0 && inputObj.text.Length >= inputObj.characterLimit)
         {
             return;
         }
