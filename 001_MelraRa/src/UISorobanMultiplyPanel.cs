@@ -112,13 +112,9 @@ public class UISorobanMultiplyPanel : Replay, IGameStarter, IReusable, ICallback
     /// </summary>
     public void OnQuit()
     {
-        // Removing before adding keeps exactly one subscription however often this runs, so one
-        // abacus event never fires the handlers twice.
         var manager = Singleton<ESManager>.I;
         manager.OnDigitsChanged -= OnDigitsChanged;
-        manager.OnDigitsChanged += OnDigitsChanged;
         manager.OnButtonPressed -= OnButtonPressed;
-        manager.OnButtonPressed += OnButtonPressed;
         TestStepGameManager.EndGame();
         OnReset();
         Singleton<GameSelection>.I.GoStandardGames();
