@@ -67,8 +67,6 @@ public class UILessonPanel : Singleton<UILessonPanel>
 
   void Awake()
   {
-    // Subscriptions to static events are never removed here, so they outlive this object unless
-    // removed elsewhere.
     LessonsController.ChangedLesson += SetActiveUIElements;
     LessonsController.CurrentStateChanged += UpdateCountStatesText;
 
@@ -134,6 +132,12 @@ public class UILessonPanel : Singleton<UILessonPanel>
     {
       menuBtn.gameObject.SetActive(false);
     }
+  }
+
+  void OnDestroy()
+  {
+    LessonsController.ChangedLesson -= SetActiveUIElements;
+    LessonsController.CurrentStateChanged -= UpdateCountStatesText;
   }
 
   private void ShowFeedBackPanel()
