@@ -121,7 +121,7 @@ namespace MelraRa.Telemetry
                 d.SocketDeleted = step.SocketDeleted; d.ReconnectCount = step.ReconnectCount;
                 // Generation change RESETS the per-generation assign count (multi-DC churn on
                 // one MAC is normal, not a race). Ownership is likewise per-generation.
-                if (d.Generation != step.Generation) { d.AssignCount = 0; d.OwnershipKnown = false; }
+                if (d.Generation != step.Generation) { d.AssignCount = 0; d.UndesignedAssigns = 0; d.OwnershipKnown = false; }
                 // Assigned after the comparison above, so the reset happens only when the
                 // generation actually changes.
                 d.Generation = step.Generation;
