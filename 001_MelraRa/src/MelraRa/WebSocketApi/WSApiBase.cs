@@ -243,8 +243,8 @@ namespace MelraRa.WebSocketApi {
             ws.SendAsync(data, callback);
 
         public void ForceReconnect() {
-            // Only one reconnect coroutine may run at a time. _reconnectCoroutine is cleared only
-            // when Reconnect exits its loop, or by ForceCloseAsync.
+            // Only one reconnect coroutine may run at a time. _reconnectCoroutine is cleared
+            // whenever Reconnect ends or is stopped.
             if (_reconnectCoroutine != null || soroban?.deleted == true) {
                 return;
             }
@@ -349,6 +349,7 @@ namespace MelraRa.WebSocketApi {
                     DebugEx.LogWarning($"{soroban?.MAC}: {Url} not responding after {reconnectCount} tries - rediscovering by MAC");
                     soroban.Connect();
                     IsReconnecting = false;
+                    _reconnectCoroutine = null;
                     yield break;
                 }
 
