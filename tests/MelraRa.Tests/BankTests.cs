@@ -35,7 +35,8 @@ wait 2
 call CartRow(Clone) DeleteFromCart
 wait 2
 call BankMenuPage ShowCharge
-set ChargePage.inputField.text 50
+call BankUIManager SetButtonValue Number 5
+call BankUIManager SetButtonValue Number 0
 call ChargePage Charge
 wait 2
 call BankMenuPage ShowTransactions

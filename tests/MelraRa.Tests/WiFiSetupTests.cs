@@ -33,16 +33,28 @@ wait 1
             using var backend = new Backend();
             using var abacus = new Abacus("--lan " + lan, Programs.FreePort());
 
-            var output = App.Run(null, ToPassword + "set PasswordPage.passwordInputField.text secret123\ncall SetupPages NextPage\nwait 40\ndump SetupPages",
+            var output = App.Run(null, ToPassword + "set PasswordPage.passwordInputField.text secret123\ncall SetupPages NextPage\nwait 40\ndump SetupPages\nprint WifiAir.Connected",
                 Settings(backend, abacus, lan));
 
             Assert.Contains("\"HomeNet\" saved", abacus.Log);
             Assert.Contains("RESET after Wi-Fi setup", abacus.Log);
             Assert.Contains("countText text=\"Abacuses set up: 1\"", output);
+            // The phone is back on the home network.
+            Assert.Contains("WifiAir.Connected = HomeNet", output);
             // The Windows player's OS string is read, and the check passes.
             Assert.Contains("Operating System: Windows 10  (10.0.19045) 64bit", output);
             Assert.DoesNotContain("FormatException", output);
             Assert.DoesNotContain("panel/error/save", backend.Log);
+        }
+
+        [Fact]
+        public void WhereWiFiSetupIsNotSupportedStoppingTheScanThrowsNothing()
+        {
+            using var backend = new Backend();
+
+            var output = App.Run(backend, "wait 4\ncall ESMonitor ShowSetup\nwait 1\ncall StartPage OnGreenLed\nwait 2\ncall SetupPages StopLoading\nwait 1");
+
+            Assert.DoesNotContain("NotImplementedException", output);
         }
 
         [Fact]
