@@ -202,9 +202,9 @@ public class ESMonitorItem : MonoBehaviour
         UpdateTitle();
     }
 
-    public void UpdatePower(bool powerOff)
+    public void UpdatePower(bool powerOn)
     {
-        this.powerOffIcon.SetActive(!powerOff);
+        this.powerOffIcon.SetActive(!powerOn);
     }
 
     public void UpdateState(Msg<MyState> response)
