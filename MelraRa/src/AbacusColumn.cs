@@ -102,11 +102,11 @@ public class AbacusColumn : MonoBehaviour
         currentDigit = n;
 
         // BOTTOM (0 - 4) || TOP (5 - 9);
-        bool b = (n <= 4) ? true : false;
+        bool isBelowFive = (n <= 4) ? true : false;
 
 
         // POSITION TOP POSITION
-        if (b == true)
+        if (isBelowFive == true)
         {
             topKeyPosition = top2bottomPositions[0];
         }
@@ -128,7 +128,7 @@ public class AbacusColumn : MonoBehaviour
         }
 
         // GET COUNTER BOTTTOM POSITION BY GIVEN NUMBER
-        if (b == false)
+        if (isBelowFive == false)
         {
             n -= 5;
         }

@@ -153,13 +153,13 @@ public class AssetLoader : MonoBehaviour
 
         // With default bundles off this expects a "Ded" entry, which a failed or unfinished
         // download leaves out.
-        GameObject gameObject = useDefaultBundles ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
+        GameObject dedPrefab = useDefaultBundles ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
 
-        if (gameObject != null && args.Length > 0)
+        if (dedPrefab != null && args.Length > 0)
         {
             UpdateSkinFromBundle();
 
-            Singleton<SkinManager>.I.InstantiateSkin(gameObject, args[0].Key, args[0].Value, parent);
+            Singleton<SkinManager>.I.InstantiateSkin(dedPrefab, args[0].Key, args[0].Value, parent);
         }
 
         InstantiateVillageAssetBundles((seasonId) => 
@@ -247,9 +247,7 @@ public class AssetLoader : MonoBehaviour
         SceneManager.sceneLoaded += FixOcclusionCulling;
 
         //Launch async section behind scene
-        AsyncOperation operation_backgroud_sceneobjects = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
-
-        await operation_backgroud_sceneobjects;
+        await SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
 
         callback?.Invoke(sceneName);
     }
@@ -319,13 +317,13 @@ public class AssetLoader : MonoBehaviour
 
     public void InstantiateSchoolDed(Action callback, Vector3 dedPosition, Quaternion dedRotation)
     {
-        GameObject gameObject = useDefaultBundles || Bundles == null ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
+        GameObject dedPrefab = useDefaultBundles || Bundles == null ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
 
-        if (gameObject != null)
+        if (dedPrefab != null)
         {
             UpdateSkinFromBundle();
 
-            Singleton<SkinManager>.I.InstantiateSkin(gameObject, dedPosition, dedRotation, callback);
+            Singleton<SkinManager>.I.InstantiateSkin(dedPrefab, dedPosition, dedRotation, callback);
         }
     }
 

@@ -354,8 +354,8 @@ public class AudioController : Singleton<AudioController>
 
     public float PlayWrongAnswer()
     {
-        AudioClip pikSound = Resources.Load<AudioClip>(Path.Combine(Session.AUDIO_PATH, BeepFolder, "wrong"));
-        ASource.clip = pikSound;
+        AudioClip wrongSound = Resources.Load<AudioClip>(Path.Combine(Session.AUDIO_PATH, BeepFolder, "wrong"));
+        ASource.clip = wrongSound;
         ASource.Play();
 
         return ASource.clip.length;

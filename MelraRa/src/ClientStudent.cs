@@ -27,8 +27,7 @@ public class ClientStudent : MonoBehaviour
         // OnConnected is subscribed only after the ESManager singleton reports it has loaded.
         MelraRa.ESManager.OnLoaded += () =>
         {
-            var I = Singleton<MelraRa.ESManager>.I;
-            I.OnConnected += SendAbacusInfo;
+            Singleton<MelraRa.ESManager>.I.OnConnected += SendAbacusInfo;
         };
     }
 

@@ -277,7 +277,7 @@ public class DBManager : Singleton<DBManager>
 
             // Im aktuellen Level existiert ein Eintrag mit Key ID?
             int ID = -1;
-            bool lowerAnswers = true;
+            bool isBetterResult = true;
             using (var cmd = conn.CreateCommand())
             {
                 cmd.CommandType = CommandType.Text;
@@ -301,7 +301,7 @@ public class DBManager : Singleton<DBManager>
                     if (correctAnswers < corAnswers ||
                         correctAnswers == corAnswers && time >= pTime)
                     {
-                        lowerAnswers = false;
+                        isBetterResult = false;
                         break;
                     }
                 }
@@ -310,7 +310,7 @@ public class DBManager : Singleton<DBManager>
             }
 
             // An equal or worse result writes nothing.
-            if (!lowerAnswers)
+            if (!isBetterResult)
             {
                 return;
             }

@@ -32,9 +32,9 @@ public class EscPanel : Panel
     private void SetEscPanelText()
     {   
         // The text says "leave lesson" or "leave app" depending on whether a lesson is running.
-        bool cond = !LessonsController.NoInstance() && LessonsController.I.inLesson;
-        textEscLesson.SetActive(cond);
-        textEscApp.SetActive(!cond);
+        bool isLessonRunning = !LessonsController.NoInstance() && LessonsController.I.inLesson;
+        textEscLesson.SetActive(isLessonRunning);
+        textEscApp.SetActive(!isLessonRunning);
     }    
     public void Quit()
     {

@@ -69,11 +69,11 @@ namespace AR
             {
                 if (isFirst)
                 {
-                    Move1();
+                    MoveToInitialPose();
                 }
                 else
                 {
-                    Move2();
+                    MoveToColumn();
                 }
 
                 isFirst = false;
@@ -83,7 +83,7 @@ namespace AR
         public void ToStart()
         {
             StopAllCoroutines();
-            Move3();
+            MoveToStart();
             animate = false;
         }
 
@@ -127,12 +127,12 @@ namespace AR
             }
         }
 
-        private void Move1()
+        private void MoveToInitialPose()
         {
-            Play(handPrefix + "initial_pose", Move2);
+            Play(handPrefix + "initial_pose", MoveToColumn);
         }
 
-        private void Move2()
+        private void MoveToColumn()
         {
             if (handAction == null)
             {
@@ -193,7 +193,7 @@ namespace AR
             Play(stateName, EndMove, !handAction.reset);
         }
 
-        private void Move3()
+        private void MoveToStart()
         {
             if (currentStateName != null && !currentStateName.Contains("final_pose"))
             {

@@ -424,7 +424,7 @@ namespace Api
             where T : class
         {
             yield return _apiObject.StartCoroutine(SendRequest(url, form,
-                s0 => { ProcessResponse(s0, callback, path, null, converter, authHeader); }, method, needAuthorizationHeader, true, converter, target, authHeader, raw, returnError));
+                text => { ProcessResponse(text, callback, path, null, converter, authHeader); }, method, needAuthorizationHeader, true, converter, target, authHeader, raw, returnError));
         }
 
         /// <summary>
@@ -613,9 +613,9 @@ namespace Api
                 // other non-JSON body gives null.
                 if (authHeader != AutorizationHeader.Basic && jObject == null)
                 {
-                    if (int.TryParse(json, out var token2))
+                    if (int.TryParse(json, out var number))
                     {
-                        callback?.Invoke((T)Convert.ChangeType(token2, typeof(T)));
+                        callback?.Invoke((T)Convert.ChangeType(number, typeof(T)));
                     }
                     else
                     {

@@ -17,9 +17,6 @@ namespace Api
             wrongPassword = false;
             passwordHash = SorobanUtility.GetBase64(password);
 
-            bool isTestMode = DevConfig.IsTestMode;
-            string hashedPassword = passwordHash;
-
             string app_name;
             if (Application.productName.Contains("AR"))
                 app_name = "quavivex_ar";
@@ -36,7 +33,7 @@ namespace Api
             ApiHelper.Post("panel/auth/login", new Dictionary<string, string>
             {
                 {"email", email},
-                {"passwordHash", hashedPassword},
+                {"passwordHash", passwordHash},
                 {"version", version},
                 {"app_name", app_name},
             }, callback, "multiprofile", true, RequestTarget.None,

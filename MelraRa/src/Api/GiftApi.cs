@@ -28,23 +28,22 @@ namespace Api
                         return;
                     }
 
-                    JToken res = result;
-                    var ok = res.Value<bool?>("ok") == true;
+                    var ok = result.Value<bool?>("ok") == true;
                     if (ok)
                         callback?.Invoke(new GiftResult
                         {
                             Success = true,
-                            Amount = res.Value<int>("amount"),
-                            CoinsInside = res.Value<int>("coins_inside")
+                            Amount = result.Value<int>("amount"),
+                            CoinsInside = result.Value<int>("coins_inside")
                         });
                     else
                     {
-                        var code = res.Value<string>("code");
+                        var code = result.Value<string>("code");
                         callback?.Invoke(new GiftResult
                         {
                             Success = false,
                             AlreadyClaimed = code == "ALREADY_CLAIMED",
-                            NextAvailableAt = res.Value<string>("next_available_at")
+                            NextAvailableAt = result.Value<string>("next_available_at")
                         });
                     }
                 },

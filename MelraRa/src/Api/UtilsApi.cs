@@ -32,8 +32,7 @@ namespace Api
 			{
 				if (result != null && result.Type == JTokenType.Boolean)
 				{
-					bool r = result.Value<bool>();
-					callback?.Invoke(r);
+					callback?.Invoke(result.Value<bool>());
 				}
 				else
 					callback?.Invoke(false);
@@ -47,20 +46,20 @@ namespace Api
 
         /// <summary>
         /// With offline scan enabled the status comes from GetTorleLixIps and then goes through
-        /// dic. Otherwise the callback receives the websocket status reply directly.
+        /// OnStatusReceived. Otherwise the callback receives the websocket status reply directly.
         /// </summary>
         public static void GetTorleLixIP(string mac, string defaultIp, bool saveToDatabase, Action<WebSocketHelper.ServerStatusCommand> callback)
         {
             if (AppSettings.IsOfflineScan)
             {
-                // In TestVar3 mode the network lookup is skipped, and dic runs with null so the
-                // local scan starts from defaultIp.
+                // In TestVar3 mode the network lookup is skipped, and OnStatusReceived runs with
+                // null so the local scan starts from defaultIp.
                 if (Session.TestVar3)
                 {
-                    dic(null);
+                    OnStatusReceived(null);
                     return;
                 }
-                GetTorleLixIps(mac, dic);
+                GetTorleLixIps(mac, OnStatusReceived);
             }
             else
                 GetTorleLixIP(mac, callback);
@@ -68,7 +67,7 @@ namespace Api
 
             // Saves the reported IP and sticker first, then confirms the device on the local
             // network through MacFinder.
-            async void dic(WebSocketHelper.ServerStatusCommand result)
+            async void OnStatusReceived(WebSocketHelper.ServerStatusCommand result)
             {
                 if (saveToDatabase)
                 {

@@ -86,19 +86,19 @@ namespace Api
 			if (Session.I.IsStudent)
 			{
 				GetFurniture(id,
-						(List<InteriorItemData> res) =>
+						(List<InteriorItemData> showcaseFurniture) =>
 						{
-							if (res != null)
+							if (showcaseFurniture != null)
 							{
-								allFurniture.AddRange(res);
+								allFurniture.AddRange(showcaseFurniture);
 							}
 							// The purchased-furniture request starts only after the showcase
 							// request returns, so showcase items come first in the list.
-							GetPurchasedFurniture(id, (List<InteriorItemData> res1) =>
+							GetPurchasedFurniture(id, (List<InteriorItemData> purchasedFurniture) =>
 							{
-								if (res1 != null)
+								if (purchasedFurniture != null)
 								{
-									allFurniture.AddRange(res1);
+									allFurniture.AddRange(purchasedFurniture);
 								}
 								callback?.Invoke(allFurniture);
 							});

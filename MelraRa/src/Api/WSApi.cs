@@ -43,9 +43,9 @@ namespace Api
             TeacherPro.TProApp.ResetOnlineUsers();
             // Example: role "teacher", group 5 gives
             // "?role=teacher&group=5&token=…&EIO=3&transport=websocket".
-            string str1 =ApiHelper.wsUrl + "?role=" + role + "&" + $"group={group}&" 
+            string url =ApiHelper.wsUrl + "?role=" + role + "&" + $"group={group}&" 
                 + "token=" + ApiHelper.token + "&EIO=3&transport=websocket";
-            websocket = new WebSocketEx(str1, true, events, WsTarget.ServerWSApi);
+            websocket = new WebSocketEx(url, true, events, WsTarget.ServerWSApi);
             websocket.ConnectAsync();
             requestHelper = new RequestHelper(websocket);
         }

@@ -78,9 +78,9 @@ namespace Api
                     break;
 
                 case WSApiEvent.disconnect_student:
-                    int id2 = eventType.GetInt();
-                    TeacherPro.TProApp.DisconnectStudent(id2);
-                    connectStudentChanged?.Invoke(id2, false);
+                    int disconnectedId = eventType.GetInt();
+                    TeacherPro.TProApp.DisconnectStudent(disconnectedId);
+                    connectStudentChanged?.Invoke(disconnectedId, false);
                     break;
 
                 case WSApiEvent.sequance:

@@ -39,7 +39,7 @@ namespace Bank
             BankUIManager.Confirm(Session.GetLanguageString("BuyConfirmText"), ConfirmPurchase);
         }
 
-        private void EditCard(int cartId, int productId, int quantity, System.Action<bool> callback)
+        private void EditCart(int cartId, int productId, int quantity, System.Action<bool> callback)
         {
             BankApi.EditCart(cartId, productId, quantity, result =>
             {
@@ -76,13 +76,13 @@ namespace Bank
                 var isDone = false;
                 var isError = false;
                 
-                EditCard(cart.id, cart.product.id, cart.quantity, (success) =>
+                EditCart(cart.id, cart.product.id, cart.quantity, (success) =>
                 {
                     isError = !success;
                     isDone = true;
                 });
 
-                // Polled each frame until the EditCard callback sets isDone.
+                // Polled each frame until the EditCart callback sets isDone.
                 yield return new WaitUntil(() => isDone);
                 
                 if (isError)

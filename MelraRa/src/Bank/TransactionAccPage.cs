@@ -22,7 +22,6 @@ namespace Bank
 		{
 			base.Show();
 
-			var isDebug = DevConfig.IsTestMode;
 			inputField.readOnly = QuavivexAppSettings.IsMobile;
 			inputField.interactable = !QuavivexAppSettings.IsMobile && true;
 		}

@@ -79,8 +79,7 @@ namespace Api.Types
                 num = 0;
             }
 
-            var list = new List<int> { 2, 11, 12, 5, 6, 7, 9, 8, 4, 3 };
-            var move = list.IndexOf(num + (num >= 8 ? 3 : 2));
+            var move = multTopics.IndexOf(num + (num >= 8 ? 3 : 2));
             // When the shifted value is not in the list, num is returned unchanged.
             if (move >= 0)
             {

@@ -312,19 +312,19 @@ namespace Api.Types
 
             return operations
                 .Select(operation => operation.GetNumber())
-                .Aggregate((operation, operation1) => operation * operation1);
+                .Aggregate((product, number) => product * number);
         }
 
         /// <summary>
-        /// Assumes an even count of pairs; with an odd count, operation + 1 goes out of range.
+        /// Assumes an even count of pairs; with an odd count, index + 1 goes out of range.
         /// </summary>
         public int[] GetMultResults()
         {
             var results = new int[operations.Length / 2];
             int i = 0;
-            for (int operation = 0; operation < operations.Length; operation += 2)
+            for (int index = 0; index < operations.Length; index += 2)
             {
-                results[i++] = operations[operation].GetNumber() * operations[operation + 1].GetNumber();
+                results[i++] = operations[index].GetNumber() * operations[index + 1].GetNumber();
             }
 
             return results;
@@ -501,9 +501,8 @@ namespace Api.Types
         {
             this.game_type = statItem.gameType.ToString();
             this.result = statItem.isCorrect;
-            DateTime s = statItem.dateTime;
             // Round-trip style date with offset, so GetDate and GetDayOnly can parse it back.
-            this.date = s.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
+            this.date = statItem.dateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
             this.time = (int) statItem.speed;
             this.correctAnswers = statItem.correctAnswers;
             this.incorrectAnswers = statItem.incorrectAnswers;
@@ -526,9 +525,9 @@ namespace Api.Types
             {
                 if (seq != null)
                 {
-                    foreach (string i in seq)
+                    foreach (string entry in seq)
                     {
-                        time += int.Parse(i.Split(';').Last());
+                        time += int.Parse(entry.Split(';').Last());
                     }
 
                     return (float) time / (float) seq.Length;

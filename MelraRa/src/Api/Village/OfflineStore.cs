@@ -559,10 +559,10 @@ namespace Api.Village
         {
             Init();
             currentSave.offlineConfig.beads -= building.Price;
-            var building1 = currentSave.offlineConfig.buildings?.Find(x => x.id == building.Id);
-            if (building1 != null)
+            var savedBuilding = currentSave.offlineConfig.buildings?.Find(x => x.id == building.Id);
+            if (savedBuilding != null)
             {
-                building1.isBuild = true;
+                savedBuilding.isBuild = true;
             }
             else
             {
@@ -571,9 +571,9 @@ namespace Api.Village
                     currentSave.offlineConfig.buildings = new List<BuildingData>();
                 }
 
-                building1 = new BuildingData(building.Id, building.Type, building.Price, true, true,
+                savedBuilding = new BuildingData(building.Id, building.Type, building.Price, true, true,
                     building.RequiredIds);
-                currentSave.offlineConfig.buildings.Add(building1);
+                currentSave.offlineConfig.buildings.Add(savedBuilding);
             }
 
             Save();
