@@ -226,7 +226,7 @@ public class Jigsaw : MonoBehaviour
                         float xPos = -jigsawWidth / 2f + x + 0.5f;
                         float yPos = -jigsawHeight / 2f - y + 1.5f;
                         Transform piece =
-                            (Transform)Instantiate(item, transform);
+                            Instantiate(item, transform);
                         piece.localPosition = new Vector3(xPos, 0, yPos);
                         piece.localEulerAngles = Vector3.zero;
                         piece.localScale = Vector3.one / 10;

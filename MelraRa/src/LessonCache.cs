@@ -218,8 +218,7 @@ public class LessonCache : Singleton<LessonCache>
         {
             if (fileInf.Exists)
             {
-                var Html = File.ReadAllText(pathFile, ANSI);
-                return Html;
+                return File.ReadAllText(pathFile, ANSI);
             }
             else
             {
@@ -241,8 +240,7 @@ public class LessonCache : Singleton<LessonCache>
         
         if (fileInf.Exists)
         {
-            var Json = File.ReadAllText(pathFile);
-            return Json;
+            return File.ReadAllText(pathFile);
         }
         else
         {

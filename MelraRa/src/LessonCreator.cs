@@ -44,8 +44,8 @@ public class LessonCreator : MonoBehaviour
         for (var iterText = 1; iterText < parts.Length; iterText++)
         {
             LessonState lesson = new LessonState();
-            string[] parameters = { ";" };
-            string[] arParts = parts[iterText].Split(parameters, StringSplitOptions.RemoveEmptyEntries);
+            string[] separators = { ";" };
+            string[] arParts = parts[iterText].Split(separators, StringSplitOptions.RemoveEmptyEntries);
             if (arParts.Length > 1)
             {
                 Int32.TryParse(arParts[0], out lesson.order);

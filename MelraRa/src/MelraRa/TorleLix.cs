@@ -153,11 +153,11 @@ namespace MelraRa
         {
             var success = true;
             var ssidList = new List<ReadSSID>();
-            var builer = RequestBuilder.Create("GetAllSavedSSid");
+            var builder = RequestBuilder.Create("GetAllSavedSSid");
             const byte totalCount = 8;
             for (var nextSSID = (byte)0; nextSSID < totalCount; nextSSID++)
             {
-                builer.Add(
+                builder.Add(
                     RequestData.ModeAfterSSidData(nextSSID),
                     WebSocketHelper.Types.DataId.ReadSSID,
                     1f
@@ -176,7 +176,7 @@ namespace MelraRa
                 });
             }
 
-            var (canceled, _) = await builer.SendAsync(this, cancellationToken).SuppressCancellationThrow();
+            var (canceled, _) = await builder.SendAsync(this, cancellationToken).SuppressCancellationThrow();
             if (!canceled) // обработка нормального завершения
             {
                 if (success)
@@ -1696,7 +1696,7 @@ namespace MelraRa
                         response = eStatus;
                         // The previous digit count is kept so OnDigitsChanged fires only on a real
                         // change.
-                        var dayInBCMD = digits;
+                        var previousDigits = digits;
                         var property = eStatus.AppMsg;
                         digits = property.Digits;
                         if (property.TestFlags != statusMEA)
@@ -1721,7 +1721,7 @@ namespace MelraRa
                             tickFSM = WebSocketHelper.TickFSMstate.NOP;
                         }
 
-                        if (dayInBCMD != digits && !_reclaimPending)
+                        if (previousDigits != digits && !_reclaimPending)
                             eventsHandler.OnDigitsChanged?.Invoke(this, digits);
 
                         // Mid-reclaim the status is not published.
@@ -1882,32 +1882,32 @@ namespace MelraRa
                         // Send receipt ACK back to prevent device infinite loop
                         SendSummaryReceived();
 
-                        uint _sh = summaryMsg.AppMsg.testHash;
+                        uint summaryHash = summaryMsg.AppMsg.testHash;
                         // The signature covers the whole frame including the checksum. Only a
                         // byte-identical resend is suppressed; any changed field passes as a new
                         // result.
-                        uint _ssig = FrameSig(data);
-                        if (SigSeen(_summarySigs, _sh, _ssig))
+                        uint summarySig = FrameSig(data);
+                        if (SigSeen(_summarySigs, summaryHash, summarySig))
                         {
                             // Byte-identical resend: already reported, still acked.
                             AnomalySeverity.Expected(MAC, "tc1-duplicate-result", "byte-identical Summary resend acked + suppressed");
                             break;
                         }
 
-                        bool _slate;
-                        if (!IsAttributableResultHash(summaryMsg.AppMsg.testHash, out _slate))
+                        bool summaryIsLate;
+                        if (!IsAttributableResultHash(summaryMsg.AppMsg.testHash, out summaryIsLate))
                         {
                             AnomalySeverity.Expected(MAC, "tc1-stale-result",
                                 $"stale-hash Summary (hash {summaryMsg.AppMsg.testHash}) acked but EXCLUDED from results");
                             break;
                         }
-                        if (_slate)
+                        if (summaryIsLate)
                         {
                             AnomalySeverity.Expected(MAC, "tc1-late-result", "Summary for a superseded plan attributed within retention");
                         }
                         // A signature is recorded only after attribution succeeds. An
                         // unattributable frame is checked again on every resend.
-                        SigRecord(_summarySigs, _sh, _ssig);
+                        SigRecord(_summarySigs, summaryHash, summarySig);
                         ESManager.I.OnGetSummary?.Invoke(this, summaryMsg);
                         break;
                     }
@@ -1927,26 +1927,26 @@ namespace MelraRa
                         // Send receipt ACK back to prevent device infinite loop
                         SendStatisticsReceived();
 
-                        uint _ph = statsMsg.AppMsg.testHash;
-                        uint _pssig = FrameSig(data);
-                        if (SigSeen(_statsSigs, _ph, _pssig))
+                        uint statsHash = statsMsg.AppMsg.testHash;
+                        uint statsSig = FrameSig(data);
+                        if (SigSeen(_statsSigs, statsHash, statsSig))
                         {
                             AnomalySeverity.Expected(MAC, "tc1-duplicate-result", "byte-identical Stats resend acked + suppressed");
                             break;
                         }
 
-                        bool _plate;
-                        if (!IsAttributableResultHash(statsMsg.AppMsg.testHash, out _plate))
+                        bool statsIsLate;
+                        if (!IsAttributableResultHash(statsMsg.AppMsg.testHash, out statsIsLate))
                         {
                             AnomalySeverity.Expected(MAC, "tc1-stale-result",
                                 $"stale-hash Stats (hash {statsMsg.AppMsg.testHash}) acked but EXCLUDED from results");
                             break;
                         }
-                        if (_plate)
+                        if (statsIsLate)
                         {
                             AnomalySeverity.Expected(MAC, "tc1-late-result", "Stats for a superseded plan attributed within retention");
                         }
-                        SigRecord(_statsSigs, _ph, _pssig);
+                        SigRecord(_statsSigs, statsHash, statsSig);
                         ESManager.I.OnGetStat?.Invoke(this, statsMsg);
                         break;
                     }

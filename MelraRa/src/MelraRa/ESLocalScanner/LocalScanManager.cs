@@ -173,11 +173,11 @@ namespace MelraRa.ESLocalScanner
     internal static ScanResult GetResultByMac(string mac)
     {
       if (!string.IsNullOrEmpty(mac) &&
-          _resultsCache.TryGetValue(mac, out var cahce) &&
-          cahce.CheckTime(out var delta))
+          _resultsCache.TryGetValue(mac, out var cached) &&
+          cached.CheckTime(out var delta))
       {
-        DebugEx.Log("Return from cache: " + cahce.ToLogFormat() + ". TimeDelta: " + delta);
-        return cahce;
+        DebugEx.Log("Return from cache: " + cached.ToLogFormat() + ". TimeDelta: " + delta);
+        return cached;
       }
 
       return null;

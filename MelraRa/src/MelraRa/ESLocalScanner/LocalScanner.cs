@@ -190,9 +190,8 @@ namespace MelraRa.ESLocalScanner
             if (WebSocketHelper.Crc16.ComputeChecksum(bytes) == 0)
             {
               if (WebSocketHelper.WsParser.ParseDynamic<WebSocketHelper.Msg<WebSocketHelper.Types.MyState>>(bytes) is
-                { } msgOrNull)
+                { } msg)
               {
-                var msg = msgOrNull;
                 MAC = msg.AppMsg?.MAC;
                 this.websocket = ws;
                 this.args = args;
@@ -200,7 +199,7 @@ namespace MelraRa.ESLocalScanner
                 TorleLix.Log(null, msg, bytes, string.Empty);
 
                 // A device that is powering off is not reported, as Skip makes IsAbacus false.
-                if (msgOrNull.poweringOff)
+                if (msg.poweringOff)
                 {
                   DebugEx.LogWarning("Warning: " + MAC + " poweringOff", "");
                   Skip = true;

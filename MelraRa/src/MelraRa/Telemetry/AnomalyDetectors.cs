@@ -66,7 +66,7 @@ namespace MelraRa.Telemetry
             // Records with no MAC (such as fleet records) share one key per code.
             var key = r.Code + "|" + r.Mac;
             long last;
-            if (_lastEmit.TryGetValue(key, out last) && nowMono - last < 3000L)
+            if (_lastEmit.TryGetValue(key, out last) && nowMono - last < AnomalyLimits.DedupeWindowMs)
             {
                 int c; _coalesced.TryGetValue(key, out c);
                 _coalesced[key] = c + 1;

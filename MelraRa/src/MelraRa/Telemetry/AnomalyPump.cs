@@ -19,7 +19,7 @@ namespace MelraRa.Telemetry
             var dtMs = UnityEngine.Time.unscaledDeltaTime * 1000f;
             _acc += dtMs;
             _mono += (long)dtMs;
-            if (_acc >= 1000f)
+            if (_acc >= AnomalyLimits.SweepIntervalMs)
             {
                 // The accumulator is reset rather than reduced by 1000, so leftover time after a
                 // long frame is dropped.

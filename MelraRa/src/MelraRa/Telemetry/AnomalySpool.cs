@@ -21,7 +21,7 @@ namespace MelraRa.Telemetry
         /// <summary>
         /// The default cap is 204800 bytes (200 KiB) across all .ready files.
         /// </summary>
-        public AnomalySpool(string dir) : this(dir, 204800) { }
+        public AnomalySpool(string dir) : this(dir, AnomalyLimits.SpoolTotalBytes) { }
 
         public static string BatchKey(string installId, string sessionId, int seq) =>
             $"{Safe(installId)}_{Safe(sessionId)}_{seq}";

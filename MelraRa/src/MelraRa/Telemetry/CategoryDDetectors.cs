@@ -11,10 +11,10 @@ namespace MelraRa.Telemetry
         {
             if (e.Kind != "timesync") return null;
             d.TimeSyncTimes.Add(e.NowMono);
-            while (d.TimeSyncTimes.Count > 0 && e.NowMono - d.TimeSyncTimes[0] > 60000) d.TimeSyncTimes.RemoveAt(0);
+            while (d.TimeSyncTimes.Count > 0 && e.NowMono - d.TimeSyncTimes[0] > AnomalyLimits.TimeSyncWindowMs) d.TimeSyncTimes.RemoveAt(0);
             // A fourth request within the minute fires the record, and each further one inside the
             // window fires again, subject to coalescing.
-            if (d.TimeSyncTimes.Count <= 3) return null;
+            if (d.TimeSyncTimes.Count <= AnomalyLimits.TimeSyncMax) return null;
             return DetHelper.Make("D3_TIME_SYNC_STORM", "Warning", "device", d, e.NowMono,
                 $"{d.TimeSyncTimes.Count} time-sync reqs in {60000}ms");
         }
@@ -29,7 +29,7 @@ namespace MelraRa.Telemetry
             if (f == null || f.DeviceCount <= 0) return null;
             // Integer percent, so the fleet must be strictly more than half unhealthy: 3 of 6
             // gives 50 and is ignored; 4 of 7 gives 57 and fires.
-            if (f.UnhealthyCount * 100 / f.DeviceCount <= 50) return null;
+            if (f.UnhealthyCount * 100 / f.DeviceCount <= AnomalyLimits.FleetUnhealthyPct) return null;
             return new AnomalyRecord
             {
                 MonoMs = nowMono, Category = "fleet", Code = "F1_FLEET_DEGRADATION",
@@ -64,7 +64,7 @@ namespace MelraRa.Telemetry
 
             // The 21st anomaly in a window produces the one summary; later ones in the same window
             // only increase the count.
-            if (_count > 20 && !_summarised)
+            if (_count > AnomalyLimits.FleetSpikeCount && !_summarised)
             {
                 _summarised = true;
                 if (f != null) f.BackPressure = true;

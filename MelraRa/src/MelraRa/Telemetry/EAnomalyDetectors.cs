@@ -9,7 +9,7 @@ namespace MelraRa.Telemetry
         {
             // Pruning on every sweep keeps the list to the last 120000 ms even when no new
             // disconnects arrive.
-            while (d.DisconnectTimes.Count > 0 && nowMono - d.DisconnectTimes[0] > 120000)
+            while (d.DisconnectTimes.Count > 0 && nowMono - d.DisconnectTimes[0] > AnomalyLimits.DisconnectStormWindowMs)
                 d.DisconnectTimes.RemoveAt(0);
             // Three or more disconnects within the window fire the record.
             if (d.DisconnectTimes.Count <= 2) return null;
@@ -27,7 +27,7 @@ namespace MelraRa.Telemetry
             // A frame stamped at or after the connect time means the socket has spoken, so C7
             // takes over from here.
             if (d.LastFrameMono >= d.ConnectedMono) return null;   // a frame arrived since connect
-            if (nowMono - d.ConnectedMono < 8000) return null;
+            if (nowMono - d.ConnectedMono < AnomalyLimits.SilentSocketMs) return null;
             return DetHelper.Make("C3_SILENT_SOCKET", "Warning", "connection", d, nowMono,
                 "connected but no first frame within " + 8000 + "ms");
         }
@@ -41,7 +41,7 @@ namespace MelraRa.Telemetry
             // Only runs after a frame has arrived since the current connect, so it never overlaps
             // with C3.
             if (!d.TransportConnected || d.LastFrameMono < 0 || d.LastFrameMono < d.ConnectedMono) return null;
-            if (nowMono - d.LastFrameMono < 8000) return null;
+            if (nowMono - d.LastFrameMono < AnomalyLimits.PingTimeoutMs) return null;
             return DetHelper.Make("C7_PING_TIMEOUT", "Warning", "connection", d, nowMono,
                 "no traffic for " + (nowMono - d.LastFrameMono) + "ms while connected");
         }
@@ -54,7 +54,7 @@ namespace MelraRa.Telemetry
         {
             // A device still connected, with no MAC, or never heard from is skipped.
             if (d.TransportConnected || d.Mac == null || d.LastFrameMono < 0) return null;
-            if (nowMono - d.LastFrameMono < 30000) return null;
+            if (nowMono - d.LastFrameMono < AnomalyLimits.MacAbandonMs) return null;
             if (d.ReconnectCount != 0) return null;
             return DetHelper.Make("H3_MAC_ABANDONED", "Error", "connection", d, nowMono,
                 "known MAC abandoned without rediscovery for " + (nowMono - d.LastFrameMono) + "ms");

@@ -40,7 +40,7 @@ namespace MelraRa.Telemetry
         {
             // A second call keeps the first monitor and ignores the new arguments.
             if (I != null) return;
-            I = new EAnomalyMonitor(new AnomalySpool(spoolDir, 204800),
+            I = new EAnomalyMonitor(new AnomalySpool(spoolDir, AnomalyLimits.SpoolTotalBytes),
                                     sealKey, meta);
         }
 
@@ -214,7 +214,7 @@ namespace MelraRa.Telemetry
             {
                 // The map is capped at 64 devices; the one with the smallest LastSeenMono is
                 // removed to make room.
-                if (_byMac.Count >= 64)
+                if (_byMac.Count >= AnomalyLimits.ContextLruCap)
                 {
                     // Evict least-recently-seen.
                     string worst = null; long oldest = long.MaxValue;

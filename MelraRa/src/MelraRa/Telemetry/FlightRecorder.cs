@@ -39,7 +39,7 @@ namespace MelraRa.Telemetry
         /// <summary>
         /// Defaults: 16 FSM samples and 24 frame summaries per recorder.
         /// </summary>
-        public FlightRecorder(ConnectionIdentity id) : this(id, 16, 24) { }
+        public FlightRecorder(ConnectionIdentity id) : this(id, AnomalyLimits.FsmTapeDepth, AnomalyLimits.FrameSummaryRingDepth) { }
 
         public FlightRecorder(ConnectionIdentity id, int fsmDepth, int frameDepth)
         {

@@ -8,7 +8,7 @@ namespace MelraRa.Telemetry
             // Entry time is set in OnFsm whenever the tick state changes, so time spent in
             // Reconnect restarts from each new entry.
             if (d.TickFSM != "Reconnect" || d.TickFsmEnteredMono < 0) return null;
-            if (nowMono - d.TickFsmEnteredMono < 10000) return null;
+            if (nowMono - d.TickFsmEnteredMono < AnomalyLimits.FsmStuckMs) return null;
             return new AnomalyRecord
             {
                 MonoMs = nowMono, Mac = d.Mac, Category = "fsm", Code = "E2_FSM_STUCK_RECONNECT",

@@ -90,7 +90,7 @@ namespace MelraRa.Telemetry
             if (d.Status != "Unassigned") return null;
             // Fires from 10000 ms after the connect time and then on every sweep until the state
             // changes, subject to coalescing.
-            if (nowMono - d.ConnectedMono < 10000) return null;
+            if (nowMono - d.ConnectedMono < AnomalyLimits.AssignTimeoutMs) return null;
             return DetHelper.Make("E6_ASSIGN_TIMEOUT", "Warning", "fsm", d, nowMono,
                 "assign never completed within " + 10000 + "ms of connect");
         }
@@ -106,7 +106,7 @@ namespace MelraRa.Telemetry
             if (d.PowerOffMono < 0) return null;
             // Only events in the first 30000 ms after power-off count; an event at 29999 ms fires,
             // one at 30000 ms does not.
-            if (e.NowMono - d.PowerOffMono >= 30000) return null;
+            if (e.NowMono - d.PowerOffMono >= AnomalyLimits.PowerOffTombstoneMs) return null;
             // Only these kinds are counted as touches; received frames and other events are
             // ignored.
             if (e.Kind != "send" && e.Kind != "reconnect" && e.Kind != "scan" && e.Kind != "open" && e.Kind != "ping") return null;

@@ -189,10 +189,10 @@ namespace MelraRa.TestGame
             {
                 TestStepGameManager.GetSelectedTestGames();
                 // This check never passes, so only a shown hint or the time limit ends the wait.
-                var a = false;
-                var b = TestStepGameManager.CheckSelectedState(TestStepState.HintShow);
-                var c = ((!disableTimer || isEnd) && (isEnd || !needDelay) && (Time.realtimeSinceStartup - startTime) >= time);
-                return a || b || c;
+                var answered = false;
+                var hintShown = TestStepGameManager.CheckSelectedState(TestStepState.HintShow);
+                var timedOut = ((!disableTimer || isEnd) && (isEnd || !needDelay) && (Time.realtimeSinceStartup - startTime) >= time);
+                return answered || hintShown || timedOut;
             });
             if (needDelay)
             {

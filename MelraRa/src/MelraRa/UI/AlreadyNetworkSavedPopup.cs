@@ -18,9 +18,9 @@ namespace MelraRa.UI {
             // Old items are cleared first, so showing the popup again does not duplicate entries.
             content.DestroyAllChildren();
             foreach (ReadSSID savedNetwork in savedNetworks) {
-                var ssid = Instantiate(networkItemPrefab, content);
-                ssid.Init();
-                ssid.UpdateView(savedNetwork);
+                var item = Instantiate(networkItemPrefab, content);
+                item.Init();
+                item.UpdateView(savedNetwork);
             }
             window.On = true;
         }

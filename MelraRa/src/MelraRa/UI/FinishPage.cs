@@ -192,10 +192,10 @@ namespace MelraRa.UI
 
                 SetLoading(Step1, true);
                 
-                bool p = false;
-                IEnumerable<WiFiScanResult> save = scanResults.Where(x => x.ConnectionType == EsConnectionType.Network);
-                if(save.Any()){
-                    TorleLixsDB.SaveTorleLixs(save).Forget();
+                bool needForceScan = false;
+                IEnumerable<WiFiScanResult> networkResults = scanResults.Where(x => x.ConnectionType == EsConnectionType.Network);
+                if(networkResults.Any()){
+                    TorleLixsDB.SaveTorleLixs(networkResults).Forget();
                 }
                 foreach (WiFiScanResult wiFiScanResult in scanResults)
                 {
@@ -207,12 +207,12 @@ namespace MelraRa.UI
                         // yet.
                         if (ESManager.I.GetByMac(wiFiScanResult.mac)?.IsConnected != true)
                         {
-                            p = true;
+                            needForceScan = true;
                         }
                     }
                 }
 
-                if (p)
+                if (needForceScan)
                 {
                     ESScanner.I.ForceScanAll();
                 }

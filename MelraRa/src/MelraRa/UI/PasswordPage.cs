@@ -69,8 +69,8 @@ namespace MelraRa.UI
 
             // Without location permission a loading popup stays up; it is cleared only by the
             // GetSSID callback in auto setup, or by Hide.
-            bool flag = Permission.HasUserAuthorizedPermission(AndroidHelper.locationPermission);
-            if (!flag)
+            bool hasLocationPermission = Permission.HasUserAuthorizedPermission(AndroidHelper.locationPermission);
+            if (!hasLocationPermission)
             {
                 SetLoading(Session.GetLanguageString("GetPermissions"));
             }
@@ -92,7 +92,7 @@ namespace MelraRa.UI
                     ToggleMode(true);
                 }
             }
-            if (flag)
+            if (hasLocationPermission)
             {
                 LoadingDone();
             }

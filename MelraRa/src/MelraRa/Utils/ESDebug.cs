@@ -197,11 +197,11 @@ namespace MelraRa.Utils
         /// </summary>
         public static string GetLogs()
         {
-            var ips = TorleLixsDB.torlelixs;
-            if (ips != null)
+            var devices = TorleLixsDB.torlelixs;
+            if (devices != null)
             {
                 var message = new StringBuilder().AppendLine("MAC (IP) Offline/Online (Start/End/Found)");
-                foreach (var t in ips)
+                foreach (var t in devices)
                 {
                     if (t != null)
                     {

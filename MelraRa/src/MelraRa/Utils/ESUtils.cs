@@ -154,16 +154,16 @@ namespace MelraRa.Utils
             if (numbers?.Count > 0)
             {
                 last = 0;
-                foreach (var step in numbers)
+                foreach (var number in numbers)
                 {
-                    var diff = step - last.Value;
+                    var diff = number - last.Value;
                     if (diff != 0)
                     {
                         mistakesString.Append(diff > 0 ? "+" : string.Empty);
                         mistakesString.Append(diff);
                     }
 
-                    last = step;
+                    last = number;
                 }
             }
 

@@ -299,7 +299,7 @@ namespace MelraRa.Utils
 
         private async UniTask ProcessLogsAsync()
         {
-            bool anyUploaded = false;
+            bool lastUploaded = false;
 
             var folder = new DirectoryInfo(LogHelper.ErrorLogFolder);
             if (folder.Exists)
@@ -313,8 +313,8 @@ namespace MelraRa.Utils
                     if (fileName == GetCurrentLogName()) continue;
 
                     // This holds only the last file's result, not whether any file was uploaded.
-                    anyUploaded = await UploadLogFileAsync(logFile.FullName);
-                    if (anyUploaded)
+                    lastUploaded = await UploadLogFileAsync(logFile.FullName);
+                    if (lastUploaded)
                     {
                         try
                         {
@@ -332,7 +332,7 @@ namespace MelraRa.Utils
                 }
             }
 
-            if (anyUploaded)
+            if (lastUploaded)
             {
                 foreach (var error in errors)
                 {

@@ -48,7 +48,7 @@ namespace MelraRa.Telemetry.Upload
             // may send again. For example, a send at 40000 unblocks a pump at 55000 or later.
             if (_inFlight)
             {
-                if (nowMono - _inFlightStart >= 15000L) _inFlight = false;
+                if (nowMono - _inFlightStart >= AnomalyLimits.UploadTimeoutMs) _inFlight = false;
                 else { Fire(onOutcome, UploadOutcome.Busy); return; }
             }
 
