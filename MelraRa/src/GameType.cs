@@ -1,8 +1,8 @@
 /// <summary>
 /// Kind of exercise. The numbers are fixed by the callers:
 /// PlusMinus, Plus, Minus and Multiply are 0, 1, 2 and 4, since SorobanUtility.TOPIC_SIZE
-/// {25, 13, 13, 0, 10}, HomeworkController's five homework slots ("index 4 is Multiply") and
-/// SaveBase's fallback 4 index by them; Map is 3, since MapItem draws Range(0, 5) and turns Map
+/// {25, 13, 13, 0, 10} and HomeworkController's five homework slots ("index 4 is Multiply")
+/// index by them; Map is 3, since MapItem draws Range(0, 5) and turns Map
 /// into Multiply, and GameSelectionItem keeps Map, GuessNumber and Olympic apart, so GuessNumber
 /// and Olympic follow at 5 and 6.
 /// Ded, Flash, FlashMinus and Mult are the homework names of PlusMinus, Plus, Minus and Multiply

@@ -24,7 +24,7 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
         repeatText.gameObject.SetActive(false);
         if (Singleton<Session>.I.IsHomeworkSet)
         {
-            ((UISorobanMultiplyPanel)host).OnReset();
+            host.OnReset();
             Singleton<PopupController>.I.Show(Session.GetLanguageString(Localize.key_leave_homework, Localize.value_leave_homework),
                 4, PopupType.Default);
             Singleton<HomeworkController>.I.QuitHomework();
@@ -41,7 +41,7 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
         abacusCtrl.ToggleKnuckles(true);
         answerInput.interactable = false;
 
-        ((UISorobanMultiplyPanel)host).HideAllSubPanels();
+        host.HideAllSubPanels();
         Singleton<UIPrimeController>.I.GoSorobanMultiply(false);
         Singleton<DisplayController>.I.GoSettings();
 

@@ -19,7 +19,7 @@ public class MultiplyManualHomeworkGame : MultiplyGame
         }
         else
         {
-            ((UISorobanMultiplyPanel)host).OnReset();
+            host.OnReset();
             Singleton<PopupController>.I.Show(Session.GetLanguageString(Localize.key_leave_homework, Localize.value_leave_homework),
                 4, PopupType.Default);
             hwController.QuitHomework();
@@ -34,7 +34,7 @@ public class MultiplyManualHomeworkGame : MultiplyGame
             abacusCtrl.ToggleKnuckles(true);
             answerInput.interactable = false;
 
-            ((UISorobanMultiplyPanel)host).HideAllSubPanels();
+            host.HideAllSubPanels();
             Singleton<UIPrimeController>.I.GoSorobanMultiply(false);
             Singleton<DisplayController>.I.GoSettings();
             host.Finish(GameStat.empty);
@@ -108,7 +108,7 @@ public class MultiplyManualHomeworkGame : MultiplyGame
             answerInput.Select();
             answerInput.ActivateInputField();
             SceneCamera.Instance.SetCameraPlace(SceneCameraPlace.GameActionOverallView);
-            ((UISorobanMultiplyPanel)host).SequenceReceived(currentResponse, false);
+            host.SequenceReceived(currentResponse, false);
             return false;
         }
 

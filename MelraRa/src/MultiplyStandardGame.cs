@@ -32,7 +32,7 @@ public class MultiplyStandardGame : MultiplyGame
 
         if (host != null)
         {
-            ((UISorobanMultiplyPanel)host).HideAllSubPanels();
+            host.HideAllSubPanels();
         }
         Singleton<UIPrimeController>.I.GoSorobanMultiply(false);
         Singleton<DisplayController>.I.GoSettings();
@@ -134,7 +134,7 @@ public class MultiplyStandardGame : MultiplyGame
                 SceneCamera.Instance.SetCameraPlace(SceneCameraPlace.GameActionOverallView);
             }
 
-            ((UISorobanMultiplyPanel)host).SequenceReceived(currentResponse, false);
+            host.SequenceReceived(currentResponse, false);
             return false;
         }
 

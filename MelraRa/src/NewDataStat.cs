@@ -47,9 +47,9 @@ public class NewDataStat : Singleton<NewDataStat>
 
     if (_dayToday != _dayTemp)
     {
-      foreach (var _key in PlayerPrefsX.GetStringArray("AllKeys"))
+      foreach (var key in PlayerPrefsX.GetStringArray("AllKeys"))
       {
-        PlayerPrefs.DeleteKey(_key);
+        PlayerPrefs.DeleteKey(key);
       }
 
       PlayerPrefs.DeleteKey("AllKeys");
@@ -142,11 +142,11 @@ public class NewDataStat : Singleton<NewDataStat>
     }
   }
 
-  public void SetSaveKey(int _calculate)
+  public void SetSaveKey(int calculate)
   {
     _keyForDay = DateTime.Today.ToShortDateString() +
                   "_" + _name +
-                  "_" + _calculate;
+                  "_" + calculate;
   }
 
   public void IncrementResult(bool isCorrect)

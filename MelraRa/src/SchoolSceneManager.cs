@@ -68,12 +68,12 @@ public class SchoolSceneManager : Singleton<SchoolSceneManager>
 
     public void UnloadScene()
     {
-        var tmp_currentSceneName = SceneManager.GetActiveScene();
+        var activeScene = SceneManager.GetActiveScene();
         
         // Logging out happens before the unload is requested; the unload is asynchronous, so
         // OnUnload fires while the scene may still be loaded.
         Singleton<Session>.I.LogOut();
-        SceneManager.UnloadSceneAsync(tmp_currentSceneName);
+        SceneManager.UnloadSceneAsync(activeScene);
 
         OnUnload?.Invoke();
         // Clearing after invoking keeps the handlers from running a second time when

@@ -92,18 +92,18 @@ public class ScreenshotHelper : MonoBehaviour
         SetActive(showObjects, false);
     }
 
-    private void SetActive([CanBeNull] GameObject[] hideObjects, bool flag)
+    private void SetActive([CanBeNull] GameObject[] objects, bool flag)
     {
-        if (hideObjects == null)
+        if (objects == null)
         {
             return;
         }
 
-        foreach (var hideObject in hideObjects)
+        foreach (var obj in objects)
         {
-            if (hideObject != null)
+            if (obj != null)
             {
-                hideObject.SetActive(flag);
+                obj.SetActive(flag);
             }
         }
     }

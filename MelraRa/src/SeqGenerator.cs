@@ -63,10 +63,10 @@ public class SeqGenerator
 
             var count = 0;
 
-            int z = 0;
+            int requestCount = 0;
             // The cap of 100 requests stops the loop when the server cannot produce enough
             // distinct sequences.
-            while (count < t.Item6 && z < 100)
+            while (count < t.Item6 && requestCount < 100)
             {
                 bool wait = true;
 
@@ -83,7 +83,7 @@ public class SeqGenerator
                     }
                 });
 
-                z++;
+                requestCount++;
 
                 yield return new WaitForEndOfFrame();
 

@@ -1039,7 +1039,7 @@ public class Session : Singleton<Session>
     {
         // The token goes into the query string. iOS sends type 1 and every other platform sends
         // type 0, as GetPlatformIntType does.
-        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + "api/current-card?type=" +
+        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + GET_CURRENT_CARD + "?type=" +
                                                             (ApplicationEx.platform == RuntimePlatform.IPhonePlayer ? "1" : "0") +
                                                             "&token=" + Token + "&"))
         {
@@ -1056,7 +1056,7 @@ public class Session : Singleton<Session>
         WWWForm form = new WWWForm();
         form.AddField("token", Token);
 
-        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + "api/all-cards?type=" +
+        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + GET_ALL_CARDS + "?type=" +
                                                             GetPlatformIntType() +
                                                             "&token=" + Token))
         {
@@ -1106,7 +1106,7 @@ public class Session : Singleton<Session>
 
     private IEnumerator GetAllCardsStudent(Action<CardResponse[]> callback)
     {
-        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + "api/all-cards-student?type=" +
+        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + GET_ALL_CARDS_STUDENT + "?type=" +
                                                             GetPlatformIntType() +
                                                             "&token=" + Token))
         {
@@ -1120,7 +1120,7 @@ public class Session : Singleton<Session>
 
     private IEnumerator GetCardInfo(string id, Action<CardResponse> callback)
     {
-        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + "api/card-info?type=" +
+        using (UnityWebRequest webReq = UnityWebRequest.Get(ApiHelper.OldServerUrl + GET_CARD_INFO + "?type=" +
                                                             GetPlatformIntType() +
                                                             "&token=" + Token + "&id=" + id))
         {
@@ -2259,7 +2259,7 @@ public class Session : Singleton<Session>
         {
             // With the old API, the role "student" maps to role id 5 (DEFAULT_ROLE_ID) and every
             // other role maps to 0.
-            RoleId = user.role.Equals(OLD_DEFAULT_ROLE_ID) ? 5 : 0;
+            RoleId = user.role.Equals(OLD_DEFAULT_ROLE_ID) ? DEFAULT_ROLE_ID : 0;
             Role = user.role;
             payNotification = user.notification == 1;
         }
@@ -2555,7 +2555,7 @@ public class Session : Singleton<Session>
             // a game panel was open. School homework leaves through the room controller instead.
             if (IsHomeworkSet || School.NewRoomController.mode == School.Mode.Homework)
             {
-                var go = false;
+                var closedGamePanel = false;
                 if (School.NewRoomController.mode == School.Mode.Homework)
                 {
                     Singleton<School.NewRoomController>.I.OnExit(false);
@@ -2564,7 +2564,7 @@ public class Session : Singleton<Session>
                 {
                     if (Singleton<UIPrimeController>.I.sorobanMultiplyPanel.gameObject.activeSelf)
                     {
-                        go = true;
+                        closedGamePanel = true;
                         Singleton<UIPrimeController>.I.sorobanMultiplyPanel.OnQuit();
                     }
                 }
@@ -2572,12 +2572,12 @@ public class Session : Singleton<Session>
                 {
                     if (Singleton<UIPrimeController>.I.sorobanGamePanel.gameObject.activeSelf)
                     {
-                        go = true;
+                        closedGamePanel = true;
                         Singleton<UIPrimeController>.I.sorobanGamePanel.OnClose();
                     }
                 }
 
-                if (go)
+                if (closedGamePanel)
                 {
                     Singleton<AudioController>.I.ASource.Stop();
 

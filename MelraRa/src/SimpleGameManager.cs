@@ -145,9 +145,9 @@ public class SimpleGameManager : Singleton<SimpleGameManager>
         
         // The joystick keys and the FreeLook axis names must match, giving "Look X"/"Look Y" on
         // mobile and "Mouse X"/"Mouse Y" on desktop.
-        string camAxisPostfix = onMobile ? "Look" : "Mouse";
-        LookJoystick.xAxis.Key = CinemachineFreeLook.m_XAxis.m_InputAxisName = camAxisPostfix + " X";
-        LookJoystick.yAxis.Key = CinemachineFreeLook.m_YAxis.m_InputAxisName = camAxisPostfix + " Y";
+        string camAxisPrefix = onMobile ? "Look" : "Mouse";
+        LookJoystick.xAxis.Key = CinemachineFreeLook.m_XAxis.m_InputAxisName = camAxisPrefix + " X";
+        LookJoystick.yAxis.Key = CinemachineFreeLook.m_YAxis.m_InputAxisName = camAxisPrefix + " Y";
 
         // _userControl must be fetched before SetInputActive, which writes to it.
         _userControl = player.GetComponent<ThirdPersonUserControl>();

@@ -30,10 +30,10 @@ public class SorobanManualHomeworkGame : PlusMinusGame
 		inputAnswerInt = -1;
 		// TryParse writes 0 on failure, so the board shows 0 rather than -1 for unreadable input.
 		bool flag = int.TryParse(boardCtrl.inputField.text, out inputAnswerInt);
-		bool flag2 = flag && localNextCorrectAnswer == inputAnswerInt;
+		bool isCorrectAnswer = flag && localNextCorrectAnswer == inputAnswerInt;
 		boardCtrl.SetNumberString(inputAnswerInt.ToString());
 
-		if (flag2)
+		if (isCorrectAnswer)
 		{
 			boardCtrl.SetColor(Color.green);
 		}
@@ -46,20 +46,20 @@ public class SorobanManualHomeworkGame : PlusMinusGame
 		{
 			boardCtrl.SetNumberString(localNextCorrectAnswer.ToString());
 		}
-		if (flag2)
+		if (isCorrectAnswer)
 		{
 			float timeBonus = SorobanUtility.GetBonusTime(delay, sequence.Length);
 			Session.I.UpdateTimerOnCorrectAnswer(timeBonus);
 		}
 		// Wrong answers given in repeat mode are not registered.
-		if (flag2 || !repeat)
+		if (isCorrectAnswer || !repeat)
 		{
 			activeCallbacks.Add(CallbackAction.DataSave);
 			UIPrimeController.I.sorobanPanel.RegisterResult(localNextCorrectAnswer, inputAnswerInt, (ICallback)host, null);
 		}
 
 		activeCallbacks.Add(CallbackAction.Animation);
-		if (flag2)
+		if (isCorrectAnswer)
 		{
 			if (!Session.I.IsWinStreakBonus)
 			{

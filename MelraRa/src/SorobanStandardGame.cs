@@ -20,9 +20,9 @@ public class SorobanStandardGame : PlusMinusGame
 		base.ConfirmAnswer(args);
 		inputAnswerInt = -1;
 		bool flag = int.TryParse(answerInput.text, out inputAnswerInt);
-		bool flag2 = flag && localNextCorrectAnswer == inputAnswerInt;
+		bool isCorrectAnswer = flag && localNextCorrectAnswer == inputAnswerInt;
 		boardCtrl.SetNumberString(inputAnswerInt.ToString());
-		if (flag2)
+		if (isCorrectAnswer)
 		{
 			boardCtrl.SetColor(Color.green);
 		}
@@ -37,7 +37,7 @@ public class SorobanStandardGame : PlusMinusGame
 		{
 			boardCtrl.SetNumberString(localNextCorrectAnswer.ToString());
 		}
-		if (flag2)
+		if (isCorrectAnswer)
 		{
 			float timeBonus = SorobanUtility.GetBonusTime(delay, sequence.Length);
 			Session.I.UpdateTimerOnCorrectAnswer(timeBonus);
@@ -49,7 +49,7 @@ public class SorobanStandardGame : PlusMinusGame
 
 		activeCallbacks.Add(CallbackAction.Animation);
 
-		if (flag2)
+		if (isCorrectAnswer)
 		{
 			int numBeads = 0;
 			// Beads are stored locally only for guests, further below.

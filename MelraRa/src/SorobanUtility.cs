@@ -93,10 +93,10 @@ public static class SorobanUtility
 	public static bool IsProperEmail(this string email)
 	{
 		string[] array = email.Split('@');
-		bool num = array.Length == 2 && array[0].Length > 0 && array[1].Length > 0 && !array[1].StartsWith(".");
+		bool hasValidAtParts = array.Length == 2 && array[0].Length > 0 && array[1].Length > 0 && !array[1].StartsWith(".");
 		string[] array2 = email.Split('.');
-		bool flag = array2.Length > 1 && array2[0].Length > 0 && array2[array2.Length - 1].Length > 0;
-		if (num && flag)
+		bool hasValidDotParts = array2.Length > 1 && array2[0].Length > 0 && array2[array2.Length - 1].Length > 0;
+		if (hasValidAtParts && hasValidDotParts)
 		{
 			return true;
 		}
@@ -367,7 +367,7 @@ public static class SorobanUtility
 		}
 		// GameType value 0 reads themePlusAndMinusPanel, and any other value reads
 		// themePlusMinusPanel.
-		UIThemeBtn[] array = ((gameType != 0) ? Singleton<UIThemesManager>.I.themePlusMinusPanel.GetComponentsInChildren<UIThemeBtn>(includeInactive: true) : Singleton<UIThemesManager>.I.themePlusAndMinusPanel.GetComponentsInChildren<UIThemeBtn>(includeInactive: true));
+		UIThemeBtn[] array = ((gameType != GameType.PlusMinus) ? Singleton<UIThemesManager>.I.themePlusMinusPanel.GetComponentsInChildren<UIThemeBtn>(includeInactive: true) : Singleton<UIThemesManager>.I.themePlusAndMinusPanel.GetComponentsInChildren<UIThemeBtn>(includeInactive: true));
 		List<KeyValuePair<ThemeType, string>> list3 = new List<KeyValuePair<ThemeType, string>>();
 		ThemeType themeType = ThemeType.None;
 		string text3 = "";

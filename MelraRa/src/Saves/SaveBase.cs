@@ -17,7 +17,7 @@ namespace Saves
         public void Add([CanBeNull] StatisticsRequest statReq, [CanBeNull] MultStatisticsRequest multStatReq)
         {
             var ms = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
-            var gType = (GameType)(statReq != null ? (int)statReq.gameType : 4);
+            var gType = statReq != null ? statReq.gameType : GameType.Multiply;
 
             if (stat == null) stat = new Dictionary<GameType, List<string[]>>();
             if (!stat.ContainsKey(gType)) stat.Add(gType, new List<string[]>());

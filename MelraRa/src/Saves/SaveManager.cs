@@ -20,7 +20,6 @@ namespace Saves
     [NotNull]
 		public static T CreateSave<T>(string name, string oldName, bool encrypt) where T : SaveBase, new()
 		{
-			var isEncrypt = encrypt;
 			var ext = encrypt ? ".bin" : ".sav";
 			var path = GetPath(name, ext);
 			var cachedSave = string.Empty;
@@ -32,7 +31,7 @@ namespace Saves
 				if (!string.IsNullOrEmpty(oldPath) && File.Exists(oldPath))
 				{
 					cachedSave = File.ReadAllText(oldPath);
-					if (isEncrypt)
+					if (encrypt)
 						cachedSave = Decrypt(cachedSave);
 
 					if (oldPath != path)
@@ -45,7 +44,7 @@ namespace Saves
 								if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
 									Directory.CreateDirectory(dir);
 
-								var toWrite = isEncrypt ? Encrypt(cachedSave) : cachedSave;
+								var toWrite = encrypt ? Encrypt(cachedSave) : cachedSave;
 								File.WriteAllText(path, toWrite);
 							}
 							catch (Exception e)
@@ -65,7 +64,7 @@ namespace Saves
 			}
 
 			var save = new T();
-			save.SetPath(name, path, isEncrypt);
+			save.SetPath(name, path, encrypt);
 			save.SetDefaults();
 
 			try
@@ -74,13 +73,13 @@ namespace Saves
 				if (fromCache || File.Exists(path))
 				{
 					var json = fromCache ? cachedSave : File.ReadAllText(path);
-					if (isEncrypt && !fromCache)
+					if (encrypt && !fromCache)
 						json = Decrypt(json);
 
 					if (!string.IsNullOrEmpty(json))
 					{
 						var fromJson = JsonConvert.DeserializeObject<T>(json);
-						fromJson.SetPath(name, path, isEncrypt);
+						fromJson.SetPath(name, path, encrypt);
 
 						return fromJson;
 					}

@@ -223,11 +223,11 @@ namespace School {
 			// down at 900 and up at 400 is 500 > 400.
 			if (fingerUpPosition < fingerDownPosition) {
 				if (minDistanceSwipe < Math.Abs(fingerUpPosition - fingerDownPosition))
-					GetNullifyArea2(ped);
+					NullifySwipedAreas(ped);
 			}
 		}
 
-		private void GetNullifyArea2(PointerEventData ped) {
+		private void NullifySwipedAreas(PointerEventData ped) {
 			var magnitude = Vector3.Distance(startPointV, endPointV);
 			// Casts through every collider between the swipe start and end points so all crossed
 			// NullifyArea objects fire.

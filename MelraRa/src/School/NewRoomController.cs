@@ -1013,7 +1013,7 @@ namespace School {
 			for (int i = seq.operations.Length - 1; i > index; i--)
 			{
 				var dependOperation = seq.operations[i];
-				var oldSeconds = dependOperation.time;
+				var oldTime = dependOperation.time;
 				dependOperation.time += remainder;
 				// A negative remainder that would push a step below zero sets it to zero and
 				// carries the uncovered part on to the next earlier step; the loop stops once
@@ -1021,7 +1021,7 @@ namespace School {
 				if (dependOperation.time < 0)
 				{
 					dependOperation.time = 0;
-					remainder += oldSeconds - dependOperation.time;
+					remainder += oldTime - dependOperation.time;
 				}
 				else
 				{

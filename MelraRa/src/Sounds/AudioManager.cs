@@ -84,11 +84,11 @@ namespace Sounds
             var sound = Singleton<AudioManager>.I._clips[type.ToString()];
             // The type with value 0 uses the music settings; every other type uses the sound
             // settings.
-            bool isOn = (int)type == 0 ? MusicOn : SoundOn;
+            bool isOn = type == PlatformerSoundType.Music ? MusicOn : SoundOn;
             sound.pitch = pitch;
             if (isOn)
             {
-                sound.volume = (int)type == 0 ? MusicVolume : SoundVolume;
+                sound.volume = type == PlatformerSoundType.Music ? MusicVolume : SoundVolume;
                 // Example: sound volume 0.5 × relative 0.6 = 0.3.
                 sound.volume *= relativeVolume;
             }

@@ -729,17 +729,17 @@ namespace TeacherPro
             
             // Each student in the lesson gets exactly one entry. Students without a stored result
             // get an empty, incorrect entry, so tournament rows line up by student.
-            var statStudentIds = stat.ToList();
+            var statList = stat.ToList();
 
             var newStat = new List<ResultStore>();
 
             foreach (var student in students)
             {
-                var have = statStudentIds.FirstOrDefault(s => s.user_id == student.UserId);
+                var existing = statList.FirstOrDefault(s => s.user_id == student.UserId);
                 
-                if (have != null)
+                if (existing != null)
                 {
-                    newStat.Add(have);
+                    newStat.Add(existing);
                     continue;
                 }
                 

@@ -120,7 +120,7 @@ namespace MelraRa.WebSocketApi {
 
         public float TimeFromOpen => _openTime == 0 ? 0 : (Environment.TickCount - _openTime) / 1000f;
 
-        private void LogOutput(LogData data, string arg2) {
+        private void LogOutput(LogData data, string path) {
             // Skips the log when the message is on the disabled list or the socket never opened,
             // unless the soroban is in Connected mode.
             if ((AppSettings.DisabledWebSocketLogs.Contains(data.Message) || !IsOpened) && soroban?.mode != ESMode.Connected) {
@@ -268,7 +268,7 @@ namespace MelraRa.WebSocketApi {
             CloseAsync(CloseStatusCode.Normal);
         }
 
-        public void Close(CloseStatusCode protocolError) => ws.Close(protocolError);
+        public void Close(CloseStatusCode code) => ws.Close(code);
 
         public void CloseAsync() {
             DebugEx.Log($"Close from code: {GetWebSocketTitle()}");

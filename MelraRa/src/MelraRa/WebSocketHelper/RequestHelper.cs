@@ -542,7 +542,7 @@ namespace MelraRa.WebSocketHelper
 
         public static TrafficOptConfig ShippingDefaults(TrafficOptMode mode)
         {
-            return new TrafficOptConfig(1, mode, HiddenSetup.GameDelayValue, 1.5f, 5f, 2f, 20f, 5f, 5f, 120f, 240, 5000f);
+            return new TrafficOptConfig(1, mode, HiddenSetup.GameDelayValue, 1.5f, 5f, 2f, 20f, 5f, 5f, 120f, ClassSessionToken.ClassSessionIdleTimeoutMinutes, 5000f);
         }
 
         public static TrafficOptConfig Current => _current;

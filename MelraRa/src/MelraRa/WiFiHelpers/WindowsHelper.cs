@@ -114,9 +114,7 @@ namespace MelraRa.WiFiHelpers
 		
 		public override bool CheckNoMobile(bool needConnected = false)
 		{
-			bool result = true;
-			
-			return result;
+			return true;
 		}
 		
 		//callback загружается в mainthread

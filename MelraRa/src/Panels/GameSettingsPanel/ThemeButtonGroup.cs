@@ -14,7 +14,7 @@ namespace Panels.GameSettingsPanel
         public TopicButton[] levels;
         public string ThemeShortName => name;
 
-        public void Init(Action<ThemeButtonGroup, TopicButton> topic)
+        public void Init(Action<ThemeButtonGroup, TopicButton> onTopicClick)
         {
             // Inactive children are included. Sorting by sibling index makes Last() the
             // bottom-most button in the hierarchy.
@@ -23,7 +23,7 @@ namespace Panels.GameSettingsPanel
             {
                 // Each foreach iteration captures its own topicButton, so every listener reports
                 // its own button.
-                topicButton.button.OnClick.AddListener(() => topic?.Invoke(this, topicButton));
+                topicButton.button.OnClick.AddListener(() => onTopicClick?.Invoke(this, topicButton));
             }
         }
         
