@@ -64,8 +64,8 @@ public class ThemeItem : MonoBehaviour
         {
             if (Singleton<SaveLoadLessonsProgress>.I.lessons.Contains(lessonCheck))
             {
-                var tempVariable = Singleton<SaveLoadLessonsProgress>.I.lessons.IndexOf(lessonCheck);
-                lesson = Singleton<SaveLoadLessonsProgress>.I.lessons[tempVariable];
+                var savedIndex = Singleton<SaveLoadLessonsProgress>.I.lessons.IndexOf(lessonCheck);
+                lesson = Singleton<SaveLoadLessonsProgress>.I.lessons[savedIndex];
             }
             else
                 lesson = lessonCheck;

@@ -130,11 +130,11 @@ public class UIBuildingInteriorPanel : MonoBehaviour
         }
     }
     
-    private UIBuildingInteriorItem AddItem(InteriorItem buildingInterior, Transform parent)
+    private UIBuildingInteriorItem AddItem(InteriorItem interiorItem, Transform parent)
     {
         var item = Instantiate(interiorItemPrefab, parent);
         item.transform.localScale = Vector3.one;
-        item.Init(buildingInterior, Singleton<BuildingInteriorController>.I.GetBeadsBalance(), OpenDescription);
+        item.Init(interiorItem, Singleton<BuildingInteriorController>.I.GetBeadsBalance(), OpenDescription);
         
         return item;
     }

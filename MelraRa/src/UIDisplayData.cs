@@ -86,14 +86,14 @@ public class UIDisplayData : MonoBehaviour
 
   internal void UpdateDayView(System.Collections.Generic.List<Statistic> stats)
   {
-    var tempTime = new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day);
+    var today = new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day);
     var rightAnswer = 0;
     var allAnswer = 0;
     if (stats != null)
     {
       foreach (var item in stats)
       {
-        if (item.GetDayOnly() == tempTime)
+        if (item.GetDayOnly() == today)
         {
           rightAnswer += item.result ? 1 : 0;
           allAnswer++;

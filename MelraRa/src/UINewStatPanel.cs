@@ -268,16 +268,16 @@ public class UINewStatPanel : MonoBehaviour
 
         var list = (from statistic in _statistics where statistic.width == _activeDigits && statistic.HomeworkType == _activeHomeworkType select statistic).ToList();
 
-        var abacusGroup = from statistic in list group statistic by statistic.eabacus into g select g;
+        var eabacusGroups = from statistic in list group statistic by statistic.eabacus into g select g;
 
         // Homework mode always shows today. Other modes show the day passed to Init.
         DateTime dayToCheck = mode == School.Mode.Homework ? DateTime.Today : _selectedDateTime;
 
-        foreach (var simulatorGroup in abacusGroup)
+        foreach (var eabacusGroup in eabacusGroups)
         {
             // The date must parse with DateTime.Parse under the current culture. A string it
             // cannot parse throws and stops the whole redraw.
-            var dayGroup = from statistic in simulatorGroup.Where(item => CompareDate(DateTime.Parse(item.date).Date, dayToCheck)) group statistic by statistic.isSimulator into g select g;
+            var dayGroup = from statistic in eabacusGroup.Where(item => CompareDate(DateTime.Parse(item.date).Date, dayToCheck)) group statistic by statistic.isSimulator into g select g;
 
             foreach (var g in dayGroup)
             {
@@ -313,7 +313,7 @@ public class UINewStatPanel : MonoBehaviour
                 }
                 
                 var isSimulator = g.Key;
-                _uIDisplayData.AddItem(simulatorGroup.Key, speed, rightCount, count, isSimulator);
+                _uIDisplayData.AddItem(eabacusGroup.Key, speed, rightCount, count, isSimulator);
             }
         }
     }

@@ -73,11 +73,11 @@ public class UIOlympicLadder : MonoBehaviour
 
 	private void AddItem(OlympicRowData rowData, bool isLeader)
 	{
-		var gameObject = Instantiate(ladderItemPrefab);
-		gameObject.GetComponent<UILadderItem>().Init(rowData, isLeader);
-		gameObject.transform.SetParent(content.transform);
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.transform.SetAsLastSibling();
+		var row = Instantiate(ladderItemPrefab);
+		row.GetComponent<UILadderItem>().Init(rowData, isLeader);
+		row.transform.SetParent(content.transform);
+		row.transform.localScale = Vector3.one;
+		row.transform.SetAsLastSibling();
 	}
 
 	private void ClearList()
@@ -85,14 +85,14 @@ public class UIOlympicLadder : MonoBehaviour
 		// GetComponentsInChildren also returns content itself and grandchildren, hence the skip
 		// and the null check after parents are destroyed.
 		var transforms = content.GetComponentsInChildren<RectTransform>();
-		foreach (var transform in transforms)
+		foreach (var child in transforms)
 		{
-			if (transform == null || transform == content)
+			if (child == null || child == content)
 				continue;
 			// Detaching first removes the row from the layout at once, since Destroy only takes
 			// effect at the end of the frame.
-			transform.SetParent(null);
-			Destroy(transform.gameObject);
+			child.SetParent(null);
+			Destroy(child.gameObject);
 		}
 	}
 }

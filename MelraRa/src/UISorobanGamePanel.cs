@@ -150,12 +150,12 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
         // answer, or -1 when the input is not a number.
         boardCtrl.SetNumberString(nextCorrectAnswer.ToString());
         activeCallbacks.Add(CallbackAction.DataSave);
-        int x;
-        if (!int.TryParse(answerInput.text, out x))
+        int answer;
+        if (!int.TryParse(answerInput.text, out answer))
         {
-            x = -1;
+            answer = -1;
         }
-        HomeworkController.I.RegisterResult(game.GameType, this, nextCorrectAnswer, x, 0, 0);
+        HomeworkController.I.RegisterResult(game.GameType, this, nextCorrectAnswer, answer, 0, 0);
     }
 
     public void OnClose()
@@ -380,10 +380,8 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
             EsClear();
             var esManager = ESManager.I;
             esManager.OnDigitsChanged += OnDigitsChanged;
-            var esManager2 = ESManager.I;
-            esManager2.OnLessonStateEnding += OnStepGameEnding;
-            var esManager3 = ESManager.I;
-            esManager3.OnButtonPressed += OnButtonPressed;
+            esManager.OnLessonStateEnding += OnStepGameEnding;
+            esManager.OnButtonPressed += OnButtonPressed;
             // The simulator receives the negation of mind, so it runs in step mode only when the
             // pupil works on the abacus.
             yield return StartCoroutine(TestGameHelper.StartAndWaitSimulator(sequence, eabacus: !mind, inline: inline, delay, true));
@@ -503,11 +501,11 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
                         inlineResult += sequence[i];
                         // This is the time left from the shared budget. Once it has run out, the
                         // remaining steps are not waited for and the round is marked as hinted.
-                        var _currentDelay = currentDelay - (Time.realtimeSinceStartup - startTime);
-                        if (_currentDelay > 0)
+                        var remainingDelay = currentDelay - (Time.realtimeSinceStartup - startTime);
+                        if (remainingDelay > 0)
                         {
                             yield return StartCoroutine(TestGameHelper.WaitStep(i));
-                            yield return StartCoroutine(TestGameHelper.WaitAnswer(inlineResult, _currentDelay, i == sequence.Length - 1, false, disableTimer: false));
+                            yield return StartCoroutine(TestGameHelper.WaitAnswer(inlineResult, remainingDelay, i == sequence.Length - 1, false, disableTimer: false));
                         }
                         else
                         {
@@ -576,8 +574,7 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
                     opStr = opStr.Replace('-', glyphs[1]);
                 }
 
-                var number = opStr;
-                boardCtrl.SetNumberString(number);
+                boardCtrl.SetNumberString(opStr);
                 AudioController.I.PlaySequenceItem(i);
 
                 if (isConnected)
@@ -617,10 +614,8 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
     {
         var esManager = ESManager.I;
         esManager.OnDigitsChanged -= OnDigitsChanged;
-        var esManager2 = ESManager.I;
-        esManager2.OnLessonStateEnding -= OnStepGameEnding;
-        var esManager3 = ESManager.I;
-        esManager3.OnButtonPressed -= OnButtonPressed;
+        esManager.OnLessonStateEnding -= OnStepGameEnding;
+        esManager.OnButtonPressed -= OnButtonPressed;
     }
 
     private IEnumerator WaitSimulator(int result, float customDelay, int i)
@@ -659,7 +654,7 @@ public class UISorobanGamePanel : Replay, IReusable, ICallback, ISubmitAcceptor
         }
     }
 
-    private void OnButtonPressed(TorleLix arg1, int arg2)
+    private void OnButtonPressed(TorleLix soroban, int count)
     {
         if (numpadInput.MyObject.activeSelf)
         {

@@ -259,12 +259,12 @@ public class UISorobanMultiplyPanel : Replay, IGameStarter, IReusable, ICallback
         blockExit = true;
         if (TestStepGameManager.IsStepGameActive())
         {
-            bool parseSuccess = int.TryParse(answerInput.text, out int otherMinAnswer);
+            bool parseSuccess = int.TryParse(answerInput.text, out int answer);
             // The expected answer is abacus times factor, for example 7 and 8 give 56; a failed
             // parse always counts as wrong.
-            var maxAnswer = currentResponse.abacus * currentResponse.factor;
-            bool correct = parseSuccess && otherMinAnswer == maxAnswer;
-            TestStepGameManager.ShowNumberHint((uint)maxAnswer, correct);
+            var correctAnswer = currentResponse.abacus * currentResponse.factor;
+            bool correct = parseSuccess && answer == correctAnswer;
+            TestStepGameManager.ShowNumberHint((uint)correctAnswer, correct);
             ApiHelper.GetHelper().Invoke(TestStepGameManager.EndGame, 1f);
         }
         numpadInput.IsInteractable = false;
@@ -319,7 +319,7 @@ public class UISorobanMultiplyPanel : Replay, IGameStarter, IReusable, ICallback
         SequenceReceived(response);
     }
 
-    private void OnButtonPressed(TorleLix arg1, int arg2)
+    private void OnButtonPressed(TorleLix soroban, int count)
     {
         if (numpadInput.MyObject.activeSelf)
         {
@@ -327,7 +327,7 @@ public class UISorobanMultiplyPanel : Replay, IGameStarter, IReusable, ICallback
         }
     }
 
-    private void OnDigitsChanged(TorleLix arg1, int value)
+    private void OnDigitsChanged(TorleLix soroban, int value)
     {
         if (numpadInput.MyObject.activeSelf)
         {
@@ -419,15 +419,15 @@ public class UISorobanMultiplyPanel : Replay, IGameStarter, IReusable, ICallback
         // DataSave is registered before the request, so its callback can close out the pending
         // list through Notify.
         activeCallbacks.Add(CallbackAction.DataSave);
-        int maxAnswer = currentResponse.abacus * currentResponse.factor;
+        int correctAnswer = currentResponse.abacus * currentResponse.factor;
         // An unparsable answer is saved as -1.
-        if (!int.TryParse(answerInput.text.Trim(), out int otherMinAnswer))
-            otherMinAnswer = -1;
+        if (!int.TryParse(answerInput.text.Trim(), out int answer))
+            answer = -1;
         Singleton<HomeworkController>.I.RegisterResult(
             GameType.Multiply,
             this,
-            maxAnswer,
-            otherMinAnswer,
+            correctAnswer,
+            answer,
             (int)(answerTimerTotal - answerTimer),
             currentResponse.factor);
     }

@@ -363,10 +363,10 @@ public class UIStatPanel : MonoBehaviour
 						byTypeAndDates[dateTime].Add(key, new int[3]);
 					}
 
-					var isCorrentitem = int.TryParse(strData[5], out var isCorrect);
-					var isCorrentitem2 = int.TryParse(strData[7], out var calculateId);
+					var isCorrectParsed = int.TryParse(strData[5], out var isCorrect);
+					var calculateIdParsed = int.TryParse(strData[7], out var calculateId);
                     
-					if (isCorrentitem && isCorrentitem2)
+					if (isCorrectParsed && calculateIdParsed)
 					{
 						// calculateId picks the slot in the three-slot counter: 0 and 1 keep their
 						// own slots and any other value goes to slot 2.
@@ -398,7 +398,7 @@ public class UIStatPanel : MonoBehaviour
 
 					// Speed is parsed with fixed en-US rules so that a "1.5" from the server reads
 					// the same under any device locale.
-					var speed = float.TryParse(strData[4], NumberStyles.Float, new CultureInfo("en-US"), out float time2) ? time2 : 0f;
+					var speed = float.TryParse(strData[4], NumberStyles.Float, new CultureInfo("en-US"), out float parsedSpeed) ? parsedSpeed : 0f;
 					var item = new StatItem
 					{
 						dateTime = time,
@@ -453,7 +453,7 @@ public class UIStatPanel : MonoBehaviour
 						byDates.Add(dateTime, new List<StatItem>());
 					}
 
-					var speed = float.TryParse(strData[5], NumberStyles.Float, new CultureInfo("en-US"), out float time2) ? time2 : 0f;
+					var speed = float.TryParse(strData[5], NumberStyles.Float, new CultureInfo("en-US"), out float parsedSpeed) ? parsedSpeed : 0f;
 					var item = new StatItem
 					{
 						dateTime = time,
@@ -492,10 +492,10 @@ public class UIStatPanel : MonoBehaviour
 					}
 
 
-					var isCorrentitem = int.TryParse(strData[5], out var isCorrect);
-					var isCorrentitem2 = int.TryParse(strData[7], out var calculateId);
+					var isCorrectParsed = int.TryParse(strData[5], out var isCorrect);
+					var calculateIdParsed = int.TryParse(strData[7], out var calculateId);
 
-					if (isCorrentitem && isCorrentitem2)
+					if (isCorrectParsed && calculateIdParsed)
 					{
 						switch (calculateId)
 						{
@@ -523,7 +523,7 @@ public class UIStatPanel : MonoBehaviour
 					_correctAnswers += isCorrupt ? isCorrect : 0;
 					_incorrectAnswers += isCorrupt ? 0 : isCorrect;
 
-					var speed = float.TryParse(strData[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float time2) ? time2 : 0f;
+					var speed = float.TryParse(strData[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float parsedSpeed) ? parsedSpeed : 0f;
 					var item = new StatItem
 					{
 						dateTime = time,

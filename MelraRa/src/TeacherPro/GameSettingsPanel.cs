@@ -531,17 +531,17 @@ namespace TeacherPro
         private string GetTopic()
         {
             var selectedThemeGroup = _themeButtonsGroups.First(group => group.gameObject.activeSelf);
-            var group2 = _themeButtonsGroups.Where(group => group.gameObject.activeSelf)
+            var topicGroup = _themeButtonsGroups.Where(group => group.gameObject.activeSelf)
                 .Where(group => group.GetSelectedLevel() > 0).LastOrDefault();
 
             // With no group having a level above 0, the first active group is used at level 2.
             var level = 2;
-            if (group2 == null)
-                group2 = selectedThemeGroup;
+            if (topicGroup == null)
+                topicGroup = selectedThemeGroup;
             else
-                level = group2.GetSelectedLevel();
+                level = topicGroup.GetSelectedLevel();
             
-            return group2.ThemeShortName + level;
+            return topicGroup.ThemeShortName + level;
         }
 
         private int GetTopicId()
@@ -602,17 +602,17 @@ namespace TeacherPro
 
             // Groups listed before the clicked one are set to their maximum topic and those after
             // are cleared, so the selection is treated as a prefix of the theme order.
-            var themeButtonTypeIndex = true;
+            var beforeClickedGroup = true;
             foreach (var group in _themeButtonsGroups)
             {
                 if (group == themeGroup)
                 {
                     group.SetTopic(topicButton);
-                    themeButtonTypeIndex = false;
+                    beforeClickedGroup = false;
                     continue;
                 }
 
-                if (themeButtonTypeIndex)
+                if (beforeClickedGroup)
                     group.SetMaxTopic();
                 else
                     group.ClearTopic();

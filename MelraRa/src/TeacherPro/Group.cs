@@ -53,11 +53,10 @@ namespace TeacherPro
         {
             get
             {
-                Group group = this;
                 // dbName takes priority. Without it, the instance must be a GroupStrTitle or
                 // GroupObjTitle, because any other type fails the cast.
                 return string.IsNullOrEmpty(dbName)
-                    ? (group.GetType() == typeof(GroupStrTitle) ? ((GroupStrTitle)(object)this).title : ((GroupObjTitle)(object)group).GetTitle()
+                    ? (GetType() == typeof(GroupStrTitle) ? ((GroupStrTitle)this).title : ((GroupObjTitle)this).GetTitle()
                       )
                     : dbName;
             }

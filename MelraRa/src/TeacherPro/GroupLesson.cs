@@ -123,18 +123,18 @@ namespace TeacherPro
                 .Select(grouping => grouping.ToList())
                 .ToList();
 
-            foreach (var stats2 in allStatsByUser)
+            foreach (var userStats in allStatsByUser)
             {
-                var stat = stats2.First();
-                var lastStat = stats2.Last();
+                var stat = userStats.First();
+                var lastStat = userStats.Last();
                 // First() already throws on an empty group and GroupBy never yields one, so this
                 // fallback never changes stat.
-                stat ??= stats2[0];
+                stat ??= userStats[0];
 
-                if (stats2.Count == 1)
+                if (userStats.Count == 1)
                 {
                     // A single entry is returned as the same object, not a copy.
-                    result.Add(stats2[0]);
+                    result.Add(userStats[0]);
                 }
                 else
                 {
@@ -149,20 +149,20 @@ namespace TeacherPro
                         {
                             soroban = soroban,
                             student = stud,
-                            actions = stats2.Sum(x => x.actions),
-                            isCorrect = stats2.TrueForAll(x => x.isCorrect),
-                            speed = stats2.Average(x => x.speed),
+                            actions = userStats.Sum(x => x.actions),
+                            isCorrect = userStats.TrueForAll(x => x.isCorrect),
+                            speed = userStats.Average(x => x.speed),
                             answer = lastStat.answer,
-                            mistakes = stats2.Sum(x => x.mistakes),
-                            isOnline = stats2.Exists(x => x.isOnline)
+                            mistakes = userStats.Sum(x => x.mistakes),
+                            isOnline = userStats.Exists(x => x.isOnline)
                         };
                         // Example: actions 3 and 4 with mistakes 1 and 0 give actions 7, mistakes
                         // 1, correctNum 6; an online entry adds its right answers instead. Speed is
                         // the plain mean, answer comes from the last entry, and isCorrect needs
                         // every entry correct.
-                        resultExample.correctNum = stats2.Sum(x => x.isOnline ? x.correctNum : x.actions - x.mistakes);
+                        resultExample.correctNum = userStats.Sum(x => x.isOnline ? x.correctNum : x.actions - x.mistakes);
 
-                        var resultList = stats2.Where(x => !string.IsNullOrEmpty(x.mistakesText));
+                        var resultList = userStats.Where(x => !string.IsNullOrEmpty(x.mistakesText));
                         if (resultList.Any())
                         {
                             // Non-empty texts are joined in entry order, e.g. "a" and "b" give "a,

@@ -261,17 +261,17 @@ namespace TeacherPro
 
         internal void ShowTournamentStats()
         {
-            var score = Singleton<TProUIManager>.I.GetPanel<GameSettingsPanel>();
+            var settingsPanel = Singleton<TProUIManager>.I.GetPanel<GameSettingsPanel>();
             // With no tournament data, existing rows are left on screen unchanged.
-            if (score.tournamentStats == null || score.tournamentStats.Count == 0)
+            if (settingsPanel.tournamentStats == null || settingsPanel.tournamentStats.Count == 0)
                 return;
 
-            var gameType = score.currentGameType;
+            var gameType = settingsPanel.currentGameType;
 
             List<TournamentResultStore> stats = new List<TournamentResultStore>();
             // Each entry holds one tournament round's answers. The score is the count of correct
             // ones.
-            foreach (var stat in score.tournamentStats)
+            foreach (var stat in settingsPanel.tournamentStats)
             {
                 int correctAnswers = 0;
                 foreach (var stud in stat)
@@ -309,10 +309,10 @@ namespace TeacherPro
                 // Theme, capacity, actions and speed are read from the settings panel, so every
                 // row shares the same settings and differs only in correctAnswers.
                 TournamentResultStore res = new TournamentResultStore(game,
-                                                                      score.GetThemeString(),
-                                                                      score.Capacity,
-                                                                      score.Actions,
-                                                                      score.Speed,
+                                                                      settingsPanel.GetThemeString(),
+                                                                      settingsPanel.Capacity,
+                                                                      settingsPanel.Actions,
+                                                                      settingsPanel.Speed,
                                                                       correctAnswers);
 
                 stats.Add(res);
@@ -330,7 +330,7 @@ namespace TeacherPro
             }
 
             // Cleared after display so a later call does not show the same rounds again.
-            score.tournamentStats.Clear();
+            settingsPanel.tournamentStats.Clear();
         }
     }
 }

@@ -204,7 +204,7 @@ namespace TeacherPro
                 {
                     t.Open();
                     DebugEx.Log($"Open panel: {panel.GetType()}");
-                    return panel as T;
+                    return t;
                 }
             }
 

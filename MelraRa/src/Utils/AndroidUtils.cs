@@ -143,7 +143,7 @@ namespace Utils
                 return;
             }
             AndroidUtils.Init();
-            options[options.Length - 1] = new AndroidPluginCallback<T>(callback) as object;
+            options[options.Length - 1] = new AndroidPluginCallback<T>(callback);
             new AndroidJavaObject(androidJavaClass).Call(method, options);
         }
 

@@ -127,7 +127,7 @@ namespace Utils
                 }
             }
 
-            var responseBody = string.Empty;
+            var requestBodyText = string.Empty;
             bool isError = req.isHttpError || req.isNetworkError;
             // Only records that an authorization header was present, masking its value.
             if (Application.isEditor || isError)
@@ -141,7 +141,7 @@ namespace Utils
 
             if (!string.IsNullOrEmpty(requestBody))
             {
-                responseBody = $"Body: \"{requestBody}\"\n";
+                requestBodyText = $"Body: \"{requestBody}\"\n";
             }
             string downloaded = "↓".AddColorTag(Color.red, true) + (isCanceled ? "Canceled ".AddColorTag(Color.red, true) : string.Empty);
             // Byte count is integer-divided by 1024 before formatting, so 1500 bytes shows as
@@ -150,7 +150,7 @@ namespace Utils
             if (isError)
             {
                 string message = $"{downloaded}HttpError. ResponseCode: {req.responseCode} {time}\n" +
-                                 "NetworkError: " + req.error + "Url: " + url + ", " + responseBody + bodyString;
+                                 "NetworkError: " + req.error + "Url: " + url + ", " + requestBodyText + bodyString;
                 DebugEx.Log(message);
                 Unity.Cloud.UserReporting.Plugin.UnityUserReporting.CurrentClient.LogEvent(Unity.Cloud.UserReporting.UserReportEventLevel.Error, message);
             }
@@ -159,7 +159,7 @@ namespace Utils
                 // Successful requests with no response body (asset bundles) are not logged at all.
                 if (!string.IsNullOrEmpty(bodyString))
                 {
-                    DebugEx.Log(downloaded + url +" "+ time + ", " + responseBody + bodyString);
+                    DebugEx.Log(downloaded + url +" "+ time + ", " + requestBodyText + bodyString);
                 }
             }
         }

@@ -45,15 +45,15 @@ namespace Utils
         public void Update()
         {
             //find out internally of we are hovering over a link
-            int indexOfClickedHyperlink = TMP_TextUtilities.FindIntersectingLink(pTextMeshPro, Input.mousePosition, null);
-            if (indexOfClickedHyperlink != -1)
+            int indexOfHoveredHyperlink = TMP_TextUtilities.FindIntersectingLink(pTextMeshPro, Input.mousePosition, null);
+            if (indexOfHoveredHyperlink != -1)
             {
                 // Tints the hovered link, then resets the previous one if the pointer moved to
                 // another link.
-                SetLinkToColor(indexOfClickedHyperlink, hyperlinkColor.Tint(0.75f));
-                if (lastLink != indexOfClickedHyperlink)
+                SetLinkToColor(indexOfHoveredHyperlink, hyperlinkColor.Tint(0.75f));
+                if (lastLink != indexOfHoveredHyperlink)
                     SetLinkToColor(lastLink, hyperlinkColor);
-                lastLink = indexOfClickedHyperlink;
+                lastLink = indexOfHoveredHyperlink;
             }
             else
             {

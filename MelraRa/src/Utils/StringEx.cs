@@ -48,9 +48,9 @@ namespace Utils
 
         public static string AddLogType(this string message, WSLogType type)
         {
-            string message2 = type == WSLogType.Send ? "↑" : "↓";
+            string arrow = type == WSLogType.Send ? "↑" : "↓";
             var col = type == WSLogType.Send ? Colors.Green : Colors.Red;
-            return message2.AddColorTag(col, true) + message;
+            return arrow.AddColorTag(col, true) + message;
         }
 
         public static string AddTorleLixTag(this string message, MelraRa.TorleLix soroban, bool editorOnly = false)

@@ -23,8 +23,8 @@ namespace Utils
 
         public static void SetActive(this GameObject[] go, bool flag)
         {
-            foreach (var gameObject1 in go)
-                gameObject1.SetActive(flag);
+            foreach (var gameObject in go)
+                gameObject.SetActive(flag);
         }
 
         /// <summary>
@@ -35,12 +35,12 @@ namespace Utils
             // Walk backwards because SetParent(null) removes the child at once, which would shift
             // the indices of children not yet visited.
             for (var i = transform.childCount - 1; i >= 0; i--) {
-                var children = transform.GetChild(i);
+                var child = transform.GetChild(i);
                 // An empty pattern destroys every child; otherwise children whose name starts with
                 // the pattern are kept.
-                if (string.IsNullOrEmpty(excludePattern) || !children.name.StartsWith(excludePattern)) {
-                    children.SetParent(null); //need this since Destroy does not happen immediately
-                    Object.Destroy(children.gameObject);
+                if (string.IsNullOrEmpty(excludePattern) || !child.name.StartsWith(excludePattern)) {
+                    child.SetParent(null); //need this since Destroy does not happen immediately
+                    Object.Destroy(child.gameObject);
                 }
             }
         }

@@ -47,12 +47,12 @@ namespace TeacherPro.Lessons {
             if (_currentSequence != null) {
                 if (_currentGame.gameType == GameType.Mult) {
                     if (multIndex < 0) {
-                        result = (int)_currentSequence.GetLastMultResult();
+                        result = _currentSequence.GetLastMultResult();
                     } else {
-                        result = (int)_currentSequence.GetMultResults()[multIndex];
+                        result = _currentSequence.GetMultResults()[multIndex];
                     }
                 } else {
-                    result = (int)_currentSequence.GetResult();
+                    result = _currentSequence.GetResult();
                 }
 
                 if (ignoreHigh && esValue > 0) {
@@ -103,8 +103,8 @@ namespace TeacherPro.Lessons {
                 panel.Init(true, false);
                 // Test mode keeps the devices on.
                 if (!DevConfig.IsTestMode) {
-                    foreach (var soroban in _students) {
-                        ESManager.I.PowerOff(soroban.Mac);
+                    foreach (var student in _students) {
+                        ESManager.I.PowerOff(student.Mac);
                     }
                 }
             }

@@ -265,19 +265,19 @@ namespace UnityStandardAssets.Characters.ThirdPerson
                 // with the default range.
                 Vector3 v = (m_IsGrounded ? m_Animator.deltaPosition : transform.forward * m_ForwardAmount / m_JumpRange + m_Animator.deltaPosition);
 
-                Vector3 velocity1;
-                if (m_IsGrounded) velocity1 = v * m_MoveSpeedMultiplier / Time.deltaTime;
-                else velocity1 = v * m_MoveSpeedMultiplier / Time.fixedDeltaTime;
+                Vector3 newVelocity;
+                if (m_IsGrounded) newVelocity = v * m_MoveSpeedMultiplier / Time.deltaTime;
+                else newVelocity = v * m_MoveSpeedMultiplier / Time.fixedDeltaTime;
 
                 // we preserve the existing y part of the current velocity.
                 
                 velocity = Vector3.MoveTowards(velocity, Vector3.zero, Time.deltaTime * 10);  // Выглядит как затухание
-                velocity1 += velocity;
+                newVelocity += velocity;
 
                 // The rigidbody's own vertical speed (gravity, jump) is kept, and the pushed y is
                 // added only once.
-                velocity1.y = m_Rigidbody.velocity.y + velocity.y;
-                m_Rigidbody.velocity = velocity1;
+                newVelocity.y = m_Rigidbody.velocity.y + velocity.y;
+                m_Rigidbody.velocity = newVelocity;
                 // Clearing y makes the vertical push a single impulse, while the horizontal part
                 // keeps decaying.
                 velocity.y = 0;
