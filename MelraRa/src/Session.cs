@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Api;
 using Api.Types;
@@ -847,7 +848,7 @@ public class Session : Singleton<Session>
         WWWForm form = new WWWForm();
         form.AddField("token", statReq.token);
         form.AddField("theme", JsonUtility.ToJson(statReq.theme));
-        form.AddField("speed", statReq.speed.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+        form.AddField("speed", statReq.speed.ToString("0.00", CultureInfo.InvariantCulture));
         form.AddField("actions", currentSequenceResponse.sequence.Length);
         form.AddField("calculate", statReq.calculate);
         form.AddField("digits", statReq.digits);
@@ -876,7 +877,7 @@ public class Session : Singleton<Session>
     {
         WWWForm form = new WWWForm();
         form.AddField("token", statReq.token);
-        form.AddField("time", statReq.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+        form.AddField("time", statReq.time.ToString("0.00", CultureInfo.InvariantCulture));
         form.AddField("factor", statReq.factor);
         form.AddField("digits", statReq.digits);
         form.AddField("task_id", statReq.task_id);
@@ -955,7 +956,7 @@ public class Session : Singleton<Session>
         form.AddField("token", Token);
         form.AddField("levelId", levelId);
         form.AddField("correct_answer", correctAnswers);
-        form.AddField("play_time", playTime.ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture));
+        form.AddField("play_time", playTime.ToString("0.0000", CultureInfo.InvariantCulture));
         string serverUrl = ApiHelper.OldServerUrl + SAVE_OLYMPIC_RESULT;
         string responseStr;
         yield return StartCoroutine(ApiHelper.SendRequest(serverUrl, form, (string s) => { responseStr = s; }));

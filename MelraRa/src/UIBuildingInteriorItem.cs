@@ -17,8 +17,8 @@ public class UIBuildingInteriorItem : MonoBehaviour
     private InteriorItem boundItem;
 
     /// <summary>
-    /// Button listeners are added on every call and never removed here, so a row should be initialised
-    /// once and then destroyed rather than reused.
+    /// Button listeners are added on every call and never removed here, so a row should be
+    /// initialised once and then destroyed rather than reused.
     /// </summary>
     public void Init(InteriorItem interiorItem, int balance, System.Action<InteriorItem> OnConstruct)
     {
