@@ -250,11 +250,13 @@ namespace Api
                         AuthApi.wrongPassword = true;
                         done = true;
                         callback?.Invoke(null);
+                        invokeCallback = false;
                         break;
                     case "There is no tutorial attached to this topic":
                         HomeworkApi.NoTutorial = true;
                         done = true;
                         callback?.Invoke(null);
+                        invokeCallback = false;
                         break;
                     case "Completed 2 days homework":
                         HomeworkApi.CompletedAllHomework = true;
