@@ -85,13 +85,16 @@ namespace MelraRa.Tests
         {
             var persistent = Directory.CreateDirectory(Path.Combine(Prefs.Fresh(), "persistent")).FullName;
             File.WriteAllText(Path.Combine(persistent, "id8.bin"), new DESEncryption().Encrypt("{not json", Pass));
+            // A save under the old name that does not decrypt is not moved, and stays where it is.
+            File.WriteAllText(Path.Combine(persistent, "old8.bin"), "{\"chatId\":\"c-8\"}");
 
-            var save = CreateSave("id8", "id8", true);
+            var save = CreateSave("id8", "old8", true);
 
             Assert.Null(save.chatId);
             Assert.NotNull(save.village);
             Assert.True(File.Exists(Path.Combine(persistent, "id8.bin.corrupted")));
             Assert.False(File.Exists(Path.Combine(persistent, "id8.bin")));
+            Assert.True(File.Exists(Path.Combine(persistent, "old8.bin")));
         }
 
         [Fact]

@@ -46,14 +46,13 @@ namespace Saves
 
 								var toWrite = encrypt ? Encrypt(cachedSave) : cachedSave;
 								File.WriteAllText(path, toWrite);
+								File.Delete(oldPath);
 							}
 							catch (Exception e)
 							{
 								DebugEx.LogError("Migration write failed: " + e.Message);
 							}
 						}
-
-						File.Delete(oldPath);
 					}
 				}
 				
