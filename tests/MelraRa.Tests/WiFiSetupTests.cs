@@ -48,6 +48,19 @@ wait 1
         }
 
         [Fact]
+        public void NextOnTheNetworkListTakesThePreselectedNetworkToThePasswordPage()
+        {
+            using var backend = new Backend();
+            using var abacus = new Abacus("", Programs.FreePort());
+
+            // The phone is on another network in range than the first of the list, which is preselected.
+            var output = App.Run(null, ToPassword.Replace("call SetupPages/WiFiSelectPage/content/eabacusItemPrefab(Clone) OnSelect", "set WifiAir.Connected Cafe\ncall SetupPages NextPage") +
+                "print PasswordPage.ssidInputField.text", Settings(backend, abacus, "127.0.0.1").Replace(",e-soroban-01", ",Cafe,e-soroban-01"));
+
+            Assert.Contains("PasswordPage.ssidInputField.text = HomeNet", output);
+        }
+
+        [Fact]
         public void WhereWiFiSetupIsNotSupportedStoppingTheScanThrowsNothing()
         {
             using var backend = new Backend();

@@ -90,10 +90,11 @@ namespace MelraRa.UI
         {
             if (_currentPage != null)
             {
-                // ShowPage replaces _currentPage, so ToNext runs on the new page, not the one
-                // being left; if the next page is null, ToNext runs on the unchanged page.
-                ShowPage(_currentPage.GetNextPage());
+                // ToNext runs on the page being left, before the switch; its next page is taken
+                // first, as ToNext may show another page.
+                var nextPage = _currentPage.GetNextPage();
                 _currentPage.ToNext();
+                ShowPage(nextPage);
             }
 
             DebugEx.Assert(_currentPage != null || !Singleton<Session>.CheckInstance(true), "_currentPage != null");
