@@ -117,8 +117,12 @@ namespace MelraRa.TestGame
 
         public static void Start(List<GameStep> steps)
         {
-            ApplyToSelected(soroban => soroban.testStepGame.StartGame(steps, null, true, true, false, false, null));
+            ApplyToSelected(soroban => soroban.testStepGame.StartGame(CopySteps(steps), null, true, true, false, false, null));
         }
+
+        // Each device gets its own steps, as its game writes its answers and times into them.
+        private static List<GameStep> CopySteps(List<GameStep> steps) => steps.ConvertAll(s =>
+            new GameStep((int)s.tgtNumber, s.time, s.lessonStateIndex, s.inLessonIndex, s.isFirstStep, s.isLastStep));
 
         [CanBeNull]
         public static TestStepGame? GetTestGame()
@@ -202,7 +206,7 @@ namespace MelraRa.TestGame
 
         /// <summary>
         /// Returns false if any active simulator rejects the step. A device with no active step
-        /// game sets result back to true, so a later inactive device hides an earlier failure.
+        /// game leaves the result as it is.
         /// </summary>
         internal static bool ChangeStepSimulators(int operationIndex)
         {
@@ -213,10 +217,6 @@ namespace MelraRa.TestGame
                 {
                     if (x.testStepGame?.ChangeStepSimulator(operationIndex) == false)
                         result = false;
-                }
-                else
-                {
-                    result = true;
                 }
             });
             return result;
@@ -259,7 +259,7 @@ namespace MelraRa.TestGame
             // is empty.
             steps.Last().isLastStep = true;
 
-            ApplyToSelected(soroban => soroban.testStepGame.StartGame(steps, null, true, showHints, inline, autoGame
+            ApplyToSelected(soroban => soroban.testStepGame.StartGame(CopySteps(steps), null, true, showHints, inline, autoGame
                 , gameSeq));
         }
 
@@ -297,7 +297,7 @@ namespace MelraRa.TestGame
 
             steps[^1].isLastStep = true;
 
-            ApplyToSelected(soroban => soroban.testStepGame.StartGame(steps
+            ApplyToSelected(soroban => soroban.testStepGame.StartGame(CopySteps(steps)
                 , null, true, showHints, inline, false, null));
         }
         
