@@ -106,7 +106,7 @@ namespace MelraRa.ESLocalScanner
       Api.ApiHelper.JsonInit();
 
       DebugEx.LogObject(ips);
-      DebugEx.Log("LocalIPs: " + ips.Aggregate((x, y) => x + ", " + y));
+      DebugEx.Log("LocalIPs: " + string.Join(", ", ips));
 
       // Manual IPs are excluded here so each address is probed only once, through the manual
       // queue.
@@ -134,10 +134,10 @@ namespace MelraRa.ESLocalScanner
     {
       _forceStop = true;
 
-      macFinders.Clear();
       _needScan = false;
       DebugEx.Log("Scanner stop");
       ScanActive = false;
+      macFinders.Clear();
     }
 
     public static List<ScanResult> GetAllResults() => _resultsCache.Values.OrderByDescending(x => x.time).ToList();
