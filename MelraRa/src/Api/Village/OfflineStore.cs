@@ -437,12 +437,12 @@ namespace Api.Village
             {
                 if (currentSave.offlineConfig.guestChests == null || currentSave.offlineConfig.guestChests.Count == 0)
                 {
-                    // The callback is invoked only on this path.
                     AddChest(id, beads, callback);
                 }
                 else
                 {
                     IncreaseBeadsForRandomChest(beads);
+                    callback?.Invoke(true);
                 }
             }
             else
@@ -454,6 +454,7 @@ namespace Api.Village
                 else
                 {
                     IncreaseBeadsForRandomChest(beads);
+                    callback?.Invoke(true);
                 }
             }
         }
