@@ -87,12 +87,8 @@ namespace AR
             animate = false;
         }
 
-        /// <summary>
-        /// The offset is applied twice, so the parent moves by twice the vector.
-        /// </summary>
         public void ToRelativeParentPosition(Vector3 vector3)
         {
-            transform.parent.localPosition += vector3;
             transform.parent.localPosition += vector3;
         }
 
