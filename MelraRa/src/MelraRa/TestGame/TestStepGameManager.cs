@@ -120,7 +120,9 @@ namespace MelraRa.TestGame
             ApplyToSelected(soroban => soroban.testStepGame.StartGame(CopySteps(steps), null, true, true, false, false, null));
         }
 
-        // Each device gets its own steps, as its game writes its answers and times into them.
+        /// <summary>
+        /// Each device gets its own steps, as its game writes its answers and times into them.
+        /// </summary>
         private static List<GameStep> CopySteps(List<GameStep> steps) => steps.ConvertAll(s =>
             new GameStep((int)s.tgtNumber, s.time, s.lessonStateIndex, s.inLessonIndex, s.isFirstStep, s.isLastStep));
 
